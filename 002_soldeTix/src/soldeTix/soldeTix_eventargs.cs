@@ -1,0 +1,51 @@
+using System;
+
+namespace soldeTix
+{
+    public delegate void soldeTixEvent(object Sender, soldeTixRadio Radio);
+    public delegate void soldeTixGetSdpAttributesEvent(object Sender, out ushort[] Protocols, out soldeTixSdpProfile[] Profiles, out byte[] Formats, out uint Cod);
+    public delegate void soldeTixIoCapabilityRequestEvent(object Sender, soldeTixRadio Radio, long Address, out soldeTixMitmProtection Mitm, out soldeTixIoCapability IoCapability, out bool OobPresent);
+    public delegate void soldeTixLEAdvertiserAdvertisingError(object Sender, int Index, int Error);
+    public delegate void soldeTixLeAdvertisementExtFrameInformationEvent(object Sender, long Address, long Timestamp, sbyte Rssi, soldeTixAddressType AddressType, sbyte TxPower, soldeTixLeExtendedFrameFlag Flags);
+    public delegate void soldeTixLeAdvertisementFrameInformationEvent(object Sender, long Address, long Timestamp, sbyte Rssi, string Name, soldeTixLeAdvertisementType PacketType, soldeTixLeAdvertisementFlag Flags);
+    public delegate void soldeTixLeAdvertisementRawFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, byte DataType, byte[] Data);
+    public delegate void soldeTixLeAdvertisementReceivedEvent(object Sender, long Address, long Timestamp, sbyte Rssi, byte[] Data);
+    public delegate void soldeTixLeAdvertisementService128DataFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, Guid Uuid, byte[] Data);
+    public delegate void soldeTixLeAdvertisementService16DataFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, ushort Uuid, byte[] Data);
+    public delegate void soldeTixLeAdvertisementService32DataFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, uint Uuid, byte[] Data);
+    public delegate void soldeTixLeAdvertisementServiceSol128FrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, Guid Uuid);
+    public delegate void soldeTixLeAdvertisementServiceSol16FrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, ushort Uuid);
+    public delegate void soldeTixLeAdvertisementServiceSol32FrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, uint Uuid);
+    public delegate void soldeTixLeAdvertisementUuidFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, Guid Uuid);
+    public delegate void soldeTixLeAdvertiserAdvertisementEvent(object Sender, int Index);
+    public delegate void soldeTixLeAltBeaconFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, ushort CompanyId, ushort Major, ushort Minor, Guid Uuid, sbyte TxRssi, byte Reserved, byte[] Data);
+    public delegate void soldeTixLeEddystoneTlmFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, uint AdvCnt, ushort Batt, uint SecCnt, double Temp, byte[] Data);
+    public delegate void soldeTixLeEddystoneUidFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, sbyte TxRssi, Guid Uuid, byte[] Data);
+    public delegate void soldeTixLeEddystoneUrlFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, sbyte TxRssi, string Url);
+    public delegate void soldeTixLeManufacturerRawFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, ushort CompanyId, byte[] Data);
+    public delegate void soldeTixLeProximityBeaconFrameEvent(object Sender, long Address, long Timestamp, sbyte Rssi, ushort CompanyId, ushort Major, ushort Minor, Guid Uuid, sbyte TxRssi, byte[] Data);
+    public delegate void soldeTixNumericComparisonEvent(object Sender, soldeTixRadio Radio, long Address, uint Number, out bool Confirm);
+    public delegate void soldeTixOobDataRequestEvent(object Sender, soldeTixRadio Radio, long Address, out soldeTixOobData OobData);
+    public delegate void soldeTixPasskeyNotificationEvent(object Sender, soldeTixRadio Radio, long Address, uint Passkey);
+    public delegate void soldeTixPasskeyRequestEvent(object Sender, soldeTixRadio Radio, long Address, out uint Passkey);
+    public delegate void soldeTixPinRequestEvent(object Sender, soldeTixRadio Radio, long Address, out string Pin);
+    public delegate void soldeTixProtectionLevelRequestEvent(object Sender, soldeTixRadio Radio, long Address, out soldeTixLeProtectionLevel Protection);
+    public delegate void soldeTixResultEvent(object Sender, soldeTixRadio Radio, int Error);
+    public delegate void wclGattCharacteristicChangedEvent(object Sender, ushort Handle, byte[] Value);
+    public delegate void wclGattLocalCharacteristicReadEvent(object Sender, wclGattServerClient Client, wclGattLocalCharacteristic Characteristic, wclGattLocalCharacteristicValue Value);
+    public delegate void wclGattLocalCharacteristicSubscribedClientsChangedEvent(object Sender, wclGattServerClient Client, wclGattLocalCharacteristic Characteristic);
+    public delegate void wclGattLocalCharacteristicWriteEvent(object Sender, wclGattServerClient Client, wclGattLocalCharacteristic Characteristic, byte[] Data);
+    public delegate void wclGattServerClientEvent(object Sender, wclGattServerClient Client);
+    public delegate void wclRfCommServerConnectEvent(object Sender, wclRfCommServerClientConnection Client, int Error);
+    public delegate void wclRfCommServerDataEvent(object Sender, wclRfCommServerClientConnection Client, byte[] Data);
+    public delegate void wclRfCommServerDisconnectEvent(object Sender, wclRfCommServerClientConnection Client, int Reason);
+    public delegate void wclWiiRemoteAccelChangedEvent(object Sender, wclWiiRemoteAccel Accel);
+    public delegate void wclWiiRemoteBalanceBoardChangedEvent(object Sender, wclWiiRemoteBalanceBoard Board);
+    public delegate void wclWiiRemoteButtonsChangedEvent(object Sender, wclWiiRemoteButtons Buttons);
+    public delegate void wclWiiRemoteClassicControllerChangedEvent(object Sender, wclWiiRemoteClassicController Controller);
+    public delegate void wclWiiRemoteDrumsChangedEvent(object Sender, wclWiiRemoteDrums Drums);
+    public delegate void wclWiiRemoteGuitarChangedEvent(object Sender, wclWiiRemoteGuitar Guitar);
+    public delegate void wclWiiRemoteIrChangedEvent(object Sender, wclWiiRemoteIrSensors Ir);
+    public delegate void wclWiiRemoteNunchukChangedEvent(object Sender, wclWiiRemoteNunchuk Nunchuk);
+    public delegate void wclWiiRemoteStatusChangedEvent(object Sender, double Batt, wclWiiRemoteLeds Leds);
+}

@@ -1,0 +1,8 @@
+namespace soldeTix
+{
+    using wclCommon;
+
+    internal static partial class wclBlueSoleil
+    {
+    }
+}

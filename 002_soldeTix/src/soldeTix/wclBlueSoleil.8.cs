@@ -1,0 +1,9 @@
+namespace soldeTix
+{
+    using wclCommon;
+
+    internal static partial class wclBlueSoleil
+    {
+    }      // END OF CLASS wclBlueSoleil
+
+}    // END OF NAMESPACE soldeTix
