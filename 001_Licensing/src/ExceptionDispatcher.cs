@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows;
 using System.Windows.Threading;
+using ExceptionRoll;
 
 internal class ExceptionDispatcher
 {
