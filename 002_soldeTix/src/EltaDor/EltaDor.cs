@@ -640,8 +640,8 @@ namespace EltaDor
             try
             {
                 this.actualNtripClientNeeded = false;
-                this.actualNtripClientSocket.Disconnect(false);
                 this.actualNtripClientSocket.Shutdown(SocketShutdown.Both);
+                this.actualNtripClientSocket.Disconnect(false);
                 this.actualNtripClientSocket.Close();
                 dis = true;
             }
@@ -793,6 +793,10 @@ namespace EltaDor
                     lastSentGgga = DateTime.Now.ToString("HH:mm:ss") + " >>> " + this.actualGnssNmeaGgga;
                     this.actualNtripRequest += Environment.NewLine + this.actualGnssNmeaGgga + Environment.NewLine;
                 }
+                else
+                {
+                    this.actualNtripRequest += Environment.NewLine;
+                }
 
                 byte[] byteRequest = Encoding.ASCII.GetBytes(this.actualNtripRequest);
                 this.bytesSent = this.actualNtripClientSocket.SendTo(byteRequest, this.actualNtripClientSocketEndPoint);
@@ -823,6 +827,7 @@ namespace EltaDor
                         this.AddByteToRawInputLog(resultBytes);
 
                     this.bytesRec += receivedBytes;
+                    this.actualNtripResponseBytesList.Add(resultBytes);
 
                     // Appends by writing the old bytes and then the new ones into a stream, so the
                     // new array length equals the updated count.

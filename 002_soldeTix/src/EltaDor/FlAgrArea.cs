@@ -10,15 +10,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using Microsoft.SqlServer.Types;
 
 using OSGeo.OSR;
 
 using DotSpatial.Projections;
 
-using ClipperLib;
-using Ab3d.PowerToys.Geometry;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 using Point3DCollection = System.Windows.Media.Media3D.Point3DCollection;
 using Vector3D = System.Windows.Media.Media3D.Vector3D;
@@ -89,12 +87,12 @@ namespace EltaDor
         public double FarmRecRelMinZ { get; set; }
         public double FarmRecRelMaxZ { get; set; }
 
-        public List<IGeometry> SegPolys { get; set; }
+        public List<Geometry> SegPolys { get; set; }
         /// <summary>
         /// The constructor does not set this, so it stays null until a union result is stored;
         /// check for null before use.
         /// </summary>
-        public IGeometry UnitedPoly { get; set; }
+        public Geometry UnitedPoly { get; set; }
         public List<Vertex> FarmRecRelVertices { get; set; }
 
         public string RecFileName { get; set; }
@@ -223,7 +221,7 @@ namespace EltaDor
             FarmRecRelMinZ = double.MaxValue;
             FarmRecRelMaxZ = double.MinValue;
 
-            SegPolys = new List<IGeometry>();
+            SegPolys = new List<Geometry>();
             FarmRecRelVertices = new List<Vertex>();
 
             RecFileName = string.Empty;
@@ -293,7 +291,16 @@ namespace EltaDor
 
         public bool SegPolysCascadedPolygonUnion()
         {
-            return false;
+            try
+            {
+                UnitedPoly = NetTopologySuite.Operation.Union.CascadedPolygonUnion.Union(SegPolys);
+                AreaUnited = UnitedPoly.Area;
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }

@@ -7,10 +7,9 @@
 using System;
 using System.Collections.Generic;
 
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 using DotSpatial.Projections;
 
-using Ab3d.PowerToys.Geometry;
 using MathNet.Spatial.Euclidean;
 using System.Data.SqlTypes;
 
@@ -34,9 +33,9 @@ namespace EltaDor
         public double FarmRecReToolCentr1Y { get; set; }
 
         public List<double[]> VerticesProjXyzList { get; set; }
-        public IGeometry RawMultiPoint { get; set; }
-        public IGeometry RawConvexHull { get; set; }
-        public IPolygon HullPolygon { get; set; }
+        public Geometry RawMultiPoint { get; set; }
+        public Geometry RawConvexHull { get; set; }
+        public Polygon HullPolygon { get; set; }
 
         public List<double[]> VerticesLonLatAltList { get; set; }
         public List<double[]> VerticesActRelXyzList { get; set; }

@@ -13,10 +13,8 @@ using System.Linq;
 
 using System.Globalization;
 
-using ClipperLib;
 
-using GeoAPI.CoordinateSystems.Transformations;
-using GeoAPI.Geometries;
+using NetTopologySuite.Geometries;
 
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.SqlServer.Types;
