@@ -1,47 +1,47 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using dorleviaCommon;
+using wclCommon;
 using System.Runtime.InteropServices;
 
 namespace soldeTix
 {
-  internal static partial class dorleviaMicrosoft
+  internal static partial class wclMicrosoft
   {
     #region Rssi readers
-    private class dorleviaMicrosoftClassicRssiReader : dorleviaMicrosoftRssiReader
+    private class wclMicrosoftClassicRssiReader : wclMicrosoftRssiReader
     {
       protected override int InternalReadRssi(long Address, out sbyte Rssi)
       {
         Rssi = 0;
         IBluetoothDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           IntPtr DevId;
-          if (dorleviaHelpers.Failed(Device.get_DeviceId(out DevId)))
+          if (wclHelpers.Failed(Device.get_DeviceId(out DevId)))
             Res = 327795;
           else
           {
             Res = this.WinRtReadRssi(DevId, out Rssi);
-            dorleviaWinRT.DeleteHString(DevId);
+            wclWinRT.DeleteHString(DevId);
           }
         }
         return Res;
       }
     }
 
-    private class dorleviaMicrosoftLeRssiReader : dorleviaMicrosoftRssiReader
+    private class wclMicrosoftLeRssiReader : wclMicrosoftRssiReader
     {
       protected override int InternalReadRssi(long Address, out sbyte Rssi)
       {
         Rssi = 0;
         IBluetoothLEDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetLeDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetLeDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           IntPtr DevId;
-          if (dorleviaHelpers.Failed(Device.get_DeviceId(out DevId)))
+          if (wclHelpers.Failed(Device.get_DeviceId(out DevId)))
             Res = 331869;
           else
           {
@@ -69,12 +69,12 @@ namespace soldeTix
               case 327782:
                 Res = 331872;
                 break;
-              case dorleviaErrors.DORLEVIA_E_SUCCESS:
+              case wclErrors.WCL_E_SUCCESS:
                 break;
               case 327795:
                 break;
             }
-            dorleviaWinRT.DeleteHString(DevId);
+            wclWinRT.DeleteHString(DevId);
           }
         }
 
@@ -84,7 +84,7 @@ namespace soldeTix
     #endregion
 
     #region Remote Name readers
-    private abstract class dorleviaMicrosoftRemoteNameReader : dorleviaMicrosoftRemoteInfoReader
+    private abstract class wclMicrosoftRemoteNameReader : wclMicrosoftRemoteInfoReader
     {
       private string FName;
 
@@ -95,7 +95,7 @@ namespace soldeTix
         return this.InternalReadName(Address, out this.FName);
       }
 
-      public dorleviaMicrosoftRemoteNameReader()
+      public wclMicrosoftRemoteNameReader()
       {
         FName = "";
       }
@@ -108,23 +108,23 @@ namespace soldeTix
       }
     }
 
-    private class dorleviaMicrosoftClassicRemoteNameReader : dorleviaMicrosoftRemoteNameReader
+    private class wclMicrosoftClassicRemoteNameReader : wclMicrosoftRemoteNameReader
     {
       protected override int InternalReadName(long Address, out string Name)
       {
         Name = "";
         IBluetoothDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           IntPtr DevName;
-          if (dorleviaHelpers.Failed(Device.get_Name(out DevName)))
+          if (wclHelpers.Failed(Device.get_Name(out DevName)))
             Res = 327768;
           else
           {
-            Name = dorleviaWinRT.HStringToString(DevName);
-            dorleviaWinRT.DeleteHString(DevName);
-            Res = dorleviaErrors.DORLEVIA_E_SUCCESS;
+            Name = wclWinRT.HStringToString(DevName);
+            wclWinRT.DeleteHString(DevName);
+            Res = wclErrors.WCL_E_SUCCESS;
           }
         }
 
@@ -132,23 +132,23 @@ namespace soldeTix
       }
     }
 
-    private class dorleviaMicrosoftLeRemoteNameReader : dorleviaMicrosoftRemoteNameReader
+    private class wclMicrosoftLeRemoteNameReader : wclMicrosoftRemoteNameReader
     {
       protected override int InternalReadName(long Address, out string Name)
       {
         Name = "";
         IBluetoothLEDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetLeDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetLeDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           IntPtr DevName;
-          if (dorleviaHelpers.Failed(Device.get_Name(out DevName)))
+          if (wclHelpers.Failed(Device.get_Name(out DevName)))
             Res = 327768;
           else
           {
-            Name = dorleviaWinRT.HStringToString(DevName);
-            dorleviaWinRT.DeleteHString(DevName);
-            Res = dorleviaErrors.DORLEVIA_E_SUCCESS;
+            Name = wclWinRT.HStringToString(DevName);
+            wclWinRT.DeleteHString(DevName);
+            Res = wclErrors.WCL_E_SUCCESS;
           }
         }
 
@@ -158,29 +158,29 @@ namespace soldeTix
     #endregion
 
     #region Remote Connected readers
-    private class dorleviaMicrosoftLeConnectionStatusReader : dorleviaMicrosoftRemoteInfoReader
+    private class wclMicrosoftLeConnectionStatusReader : wclMicrosoftRemoteInfoReader
     {
       private bool FConnected;
 
       protected override int ReadInfo(long Address)
       {
         IBluetoothLEDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetLeDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetLeDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           BluetoothConnectionStatus Status;
-          if (dorleviaHelpers.Failed(Device.get_ConnectionStatus(out Status)))
+          if (wclHelpers.Failed(Device.get_ConnectionStatus(out Status)))
             Res = 331906;
           else
           {
             FConnected = (Status == BluetoothConnectionStatus.BluetoothConnectionStatus_Connected);
-            Res = dorleviaErrors.DORLEVIA_E_SUCCESS;
+            Res = wclErrors.WCL_E_SUCCESS;
           }
         }
         return Res;
       }
 
-      public dorleviaMicrosoftLeConnectionStatusReader()
+      public wclMicrosoftLeConnectionStatusReader()
       {
         FConnected = false;
       }
@@ -195,7 +195,7 @@ namespace soldeTix
     #endregion
 
     #region Devices Info readers
-    private class dorleviaMicrosoftDeviceTypeReader : dorleviaMicrosoftRemoteInfoReader
+    private class wclMicrosoftDeviceTypeReader : wclMicrosoftRemoteInfoReader
     {
       private soldeTixDeviceType FDevType;
 
@@ -203,8 +203,8 @@ namespace soldeTix
       {
         DevId = null;
         IBluetoothLEDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetLeDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetLeDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           IBluetoothLEDevice4 Dev4;
 
@@ -212,11 +212,11 @@ namespace soldeTix
           catch { Dev4 = null; }
           if (Dev4 == null)
             Res = 331871;
-          else if (dorleviaHelpers.Failed(Dev4.get_BluetoothDeviceId(out DevId)))
+          else if (wclHelpers.Failed(Dev4.get_BluetoothDeviceId(out DevId)))
             Res = 331871;
           else
           {
-            Res = dorleviaErrors.DORLEVIA_E_SUCCESS;
+            Res = wclErrors.WCL_E_SUCCESS;
           }
         }
         return Res;
@@ -226,8 +226,8 @@ namespace soldeTix
       {
         DevId = null;
         IBluetoothDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           IBluetoothDevice4 Dev4;
 
@@ -235,11 +235,11 @@ namespace soldeTix
           catch { Dev4 = null; }
           if (Dev4 == null)
             Res = 327700;
-          else if (dorleviaHelpers.Failed(Dev4.get_BluetoothDeviceId(out DevId)))
+          else if (wclHelpers.Failed(Dev4.get_BluetoothDeviceId(out DevId)))
             Res = 327700;
           else
           {
-            Res = dorleviaErrors.DORLEVIA_E_SUCCESS;
+            Res = wclErrors.WCL_E_SUCCESS;
           }
         }
         return Res;
@@ -249,18 +249,18 @@ namespace soldeTix
       {
         IBluetoothDeviceId DevId;
         int Res = this.GetLeDeviceId(Address, out DevId);
-        if (Res != dorleviaErrors.DORLEVIA_E_SUCCESS)
+        if (Res != wclErrors.WCL_E_SUCCESS)
           Res = this.GetClassicDeviceId(Address, out DevId);
 
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           bool Classic;
           bool isLowEnergyDevice = false;
           int Res2 = DevId.get_IsClassicDevice(out Classic);
-          if (dorleviaHelpers.Succeeded(Res2))
+          if (wclHelpers.Succeeded(Res2))
             Res2 = DevId.get_IsLowEnergyDevice(out isLowEnergyDevice);
 
-          if (dorleviaHelpers.Failed(Res2))
+          if (wclHelpers.Failed(Res2))
             Res = 327700;
           else if (Classic && isLowEnergyDevice)
             FDevType = soldeTixDeviceType.dtMixed;
@@ -274,7 +274,7 @@ namespace soldeTix
         return Res;
       }
 
-      public dorleviaMicrosoftDeviceTypeReader()
+      public wclMicrosoftDeviceTypeReader()
       {
         FDevType = soldeTixDeviceType.dtUnknown;
       }
@@ -287,15 +287,15 @@ namespace soldeTix
       }
     }
 
-    private class dorleviaMicrosoftLePairedReader : dorleviaMicrosoftRemoteInfoReader
+    private class wclMicrosoftLePairedReader : wclMicrosoftRemoteInfoReader
     {
       private bool FPaired;
 
       protected override int ReadInfo(long Address)
       {
         IBluetoothLEDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetLeDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetLeDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           IBluetoothLEDevice2 LeDevice;
 
@@ -306,24 +306,24 @@ namespace soldeTix
             Res = 331819;
           else
           {
-            dorleviaWinRT.IDeviceInformation DevInfo;
-            if (dorleviaHelpers.Failed(LeDevice.get_DeviceInformation(out DevInfo)))
+            wclWinRT.IDeviceInformation DevInfo;
+            if (wclHelpers.Failed(LeDevice.get_DeviceInformation(out DevInfo)))
               Res = 331820;
             else
             {
-              dorleviaWinRT.IDeviceInformation2 DevInfo2;
+              wclWinRT.IDeviceInformation2 DevInfo2;
 
-              try { DevInfo2 = DevInfo as dorleviaWinRT.IDeviceInformation2; }
+              try { DevInfo2 = DevInfo as wclWinRT.IDeviceInformation2; }
               catch { DevInfo2 = null; }
 
               if (DevInfo2 == null)
                 Res = 331821;
               else
               {
-                dorleviaWinRT.IDeviceInformationPairing Pairing;
-                if (dorleviaHelpers.Failed(DevInfo2.get_Pairing(out Pairing)))
+                wclWinRT.IDeviceInformationPairing Pairing;
+                if (wclHelpers.Failed(DevInfo2.get_Pairing(out Pairing)))
                   Res = 331822;
-                else if (dorleviaHelpers.Failed(Pairing.get_IsPaired(out this.FPaired)))
+                else if (wclHelpers.Failed(Pairing.get_IsPaired(out this.FPaired)))
                   Res = 331909;
               }
             }
@@ -332,7 +332,7 @@ namespace soldeTix
         return Res;
       }
 
-      public dorleviaMicrosoftLePairedReader()
+      public wclMicrosoftLePairedReader()
       {
         FPaired = false;
       }
@@ -345,15 +345,15 @@ namespace soldeTix
       }
     }
 
-    private class dorleviaMicrosoftLeAddrTypeReader : dorleviaMicrosoftRemoteInfoReader
+    private class wclMicrosoftLeAddrTypeReader : wclMicrosoftRemoteInfoReader
     {
       private soldeTixAddressType FAddrType;
 
       protected override int ReadInfo(long Address)
       {
         IBluetoothLEDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetLeDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetLeDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
 
           IBluetoothLEDevice2 LeDevice;
@@ -367,16 +367,16 @@ namespace soldeTix
           {
             BluetoothAddressType Addr;
 
-            if (dorleviaHelpers.Failed(LeDevice.get_BluetoothAddressType(out Addr)))
+            if (wclHelpers.Failed(LeDevice.get_BluetoothAddressType(out Addr)))
               Res = 327826;
             else
-              this.FAddrType = dorleviaMicrosoft.dorleviaMsConvertLeAddressType(Addr);
+              this.FAddrType = wclMicrosoft.wclMsConvertLeAddressType(Addr);
           }
         }
         return Res;
       }
 
-      public dorleviaMicrosoftLeAddrTypeReader()
+      public wclMicrosoftLeAddrTypeReader()
       {
         FAddrType = soldeTixAddressType.atUnspecified;
       }
@@ -391,13 +391,13 @@ namespace soldeTix
     #endregion
 
     #region Le device unpaired
-    private class dorleviaMicrosoftLeUnpair : dorleviaMicrosoftRemoteInfoReader
+    private class wclMicrosoftLeUnpair : wclMicrosoftRemoteInfoReader
     {
       protected override int ReadInfo(long Address)
       {
         IBluetoothLEDevice Device;
-        int Res = dorleviaMicrosoft.dorleviaWinRtGetLeDeviceInstance(Address, out Device);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        int Res = wclMicrosoft.wclWinRtGetLeDeviceInstance(Address, out Device);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           IBluetoothLEDevice2 LeDevice;
 
@@ -408,47 +408,47 @@ namespace soldeTix
             Res = 331819;
           else
           {
-            dorleviaWinRT.IDeviceInformation DevInfo;
-            if (dorleviaHelpers.Failed(LeDevice.get_DeviceInformation(out DevInfo)))
+            wclWinRT.IDeviceInformation DevInfo;
+            if (wclHelpers.Failed(LeDevice.get_DeviceInformation(out DevInfo)))
               Res = 331820;
             else
             {
-              dorleviaWinRT.IDeviceInformation2 DevInfo2;
+              wclWinRT.IDeviceInformation2 DevInfo2;
 
-              try { DevInfo2 = DevInfo as dorleviaWinRT.IDeviceInformation2; }
+              try { DevInfo2 = DevInfo as wclWinRT.IDeviceInformation2; }
               catch { DevInfo2 = null; }
 
               if (DevInfo2 == null)
                 Res = 331821;
               else
               {
-                dorleviaWinRT.IDeviceInformationPairing Pairing;
-                if (dorleviaHelpers.Failed(DevInfo2.get_Pairing(out Pairing)))
+                wclWinRT.IDeviceInformationPairing Pairing;
+                if (wclHelpers.Failed(DevInfo2.get_Pairing(out Pairing)))
                   Res = 331822;
                 else
                 {
-                  dorleviaWinRT.IDeviceInformationPairing2 Pairing2;
-                  try { Pairing2 = Pairing as dorleviaWinRT.IDeviceInformationPairing2; }
+                  wclWinRT.IDeviceInformationPairing2 Pairing2;
+                  try { Pairing2 = Pairing as wclWinRT.IDeviceInformationPairing2; }
                   catch { Pairing2 = null; }
                   if (Pairing2 == null)
                     Res = 331823;
                   else
                   {
-                    dorleviaWinRT.IDeviceUnpairingResultAsyncOperation Op;
-                    if (dorleviaHelpers.Failed(Pairing2.UnpairAsync(out Op)))
+                    wclWinRT.IDeviceUnpairingResultAsyncOperation Op;
+                    if (wclHelpers.Failed(Pairing2.UnpairAsync(out Op)))
                       Res = 331816;
                     else
                     {
-                      dorleviaWinRT.IAsyncInfo Info;
+                      wclWinRT.IAsyncInfo Info;
 
-                      try { Info = Op as dorleviaWinRT.IAsyncInfo; }
+                      try { Info = Op as wclWinRT.IAsyncInfo; }
                       catch { Info = null; }
 
                       if (Info == null)
                         Res = 331817;
                       else
                       {
-                        Res = dorleviaWinRT.WaitAsync(Info);
+                        Res = wclWinRT.WaitAsync(Info);
                         Info.Close();
                       }
                     }
@@ -470,89 +470,89 @@ namespace soldeTix
     #endregion
 
     #region WinRT Enum connected devices
-    private class dorleviaMicrosoftWinRtEnumConnected : dorleviaMicrosoftRemoteInfoReader
+    private class wclMicrosoftWinRtEnumConnected : wclMicrosoftRemoteInfoReader
     {
       private List<long> FDevices;
 
       private int GetClassicSelector(out IntPtr Selector)
       {
         Selector = IntPtr.Zero;
-        dorleviaWinRT.IInspectable Obj;
-        if (dorleviaWinRT.ActivateFactory(BluetoothDeviceName, typeof(IBluetoothDeviceStatics2).GUID, out Obj) != 0)
+        wclWinRT.IInspectable Obj;
+        if (wclWinRT.ActivateFactory(BluetoothDeviceName, typeof(IBluetoothDeviceStatics2).GUID, out Obj) != 0)
           return 327700;
 
-        if (dorleviaHelpers.Failed((Obj as IBluetoothDeviceStatics2).
+        if (wclHelpers.Failed((Obj as IBluetoothDeviceStatics2).
           GetDeviceSelectorFromConnectionStatus(BluetoothConnectionStatus.BluetoothConnectionStatus_Connected, out Selector)))
           return 327700;
 
-        return dorleviaErrors.DORLEVIA_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       private int GetLeSelector(out IntPtr Selector)
       {
         Selector = IntPtr.Zero;
-        dorleviaWinRT.IInspectable Obj;
-        if (dorleviaWinRT.ActivateFactory(BluetoothLEDeviceName, typeof(IBluetoothLEDeviceStatics2).GUID, out Obj) != 0)
+        wclWinRT.IInspectable Obj;
+        if (wclWinRT.ActivateFactory(BluetoothLEDeviceName, typeof(IBluetoothLEDeviceStatics2).GUID, out Obj) != 0)
           return 327700;
 
-        if (dorleviaHelpers.Failed((Obj as IBluetoothLEDeviceStatics2).
+        if (wclHelpers.Failed((Obj as IBluetoothLEDeviceStatics2).
           GetDeviceSelectorFromConnectionStatus(BluetoothConnectionStatus.BluetoothConnectionStatus_Connected, out Selector)))
           return 327700;
 
-        return dorleviaErrors.DORLEVIA_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       private int EnumDevices(bool Le, IntPtr Selector)
       {
-        dorleviaWinRT.IInspectable Obj;
-        int Res = dorleviaWinRT.ActivateFactory("Windows.Devices.Enumeration.DeviceInformation", typeof(dorleviaWinRT.IDeviceInformationStatics).GUID, out Obj);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        wclWinRT.IInspectable Obj;
+        int Res = wclWinRT.ActivateFactory("Windows.Devices.Enumeration.DeviceInformation", typeof(wclWinRT.IDeviceInformationStatics).GUID, out Obj);
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
-          dorleviaWinRT.IDeviceInformationCollectionAsyncOperation Op;
-          if (dorleviaHelpers.Succeeded((Obj as dorleviaWinRT.IDeviceInformationStatics).FindAllAsyncAqsFilter(Selector, out Op)))
+          wclWinRT.IDeviceInformationCollectionAsyncOperation Op;
+          if (wclHelpers.Succeeded((Obj as wclWinRT.IDeviceInformationStatics).FindAllAsyncAqsFilter(Selector, out Op)))
           {
-            dorleviaWinRT.IAsyncInfo Info;
-            try { Info = Op as dorleviaWinRT.IAsyncInfo; }
+            wclWinRT.IAsyncInfo Info;
+            try { Info = Op as wclWinRT.IAsyncInfo; }
             catch { Info = null; }
 
             if (Info != null)
             {
-              if (dorleviaWinRT.WaitAsync(Info) == dorleviaErrors.DORLEVIA_E_SUCCESS)
+              if (wclWinRT.WaitAsync(Info) == wclErrors.WCL_E_SUCCESS)
               {
-                dorleviaWinRT.IDeviceInformationVectorView Results;
+                wclWinRT.IDeviceInformationVectorView Results;
                 int HRes = Op.GetResults(out Results);
-                if (dorleviaHelpers.Succeeded(HRes) && Results != null)
+                if (wclHelpers.Succeeded(HRes) && Results != null)
                 {
                   uint Cnt;
                   HRes = Results.get_Size(out Cnt);
-                  if (dorleviaHelpers.Succeeded(HRes) && (Cnt > 0))
+                  if (wclHelpers.Succeeded(HRes) && (Cnt > 0))
                   {
                     for (uint i = 0; i < Cnt; i++)
                     {
-                      dorleviaWinRT.IDeviceInformation Dev;
+                      wclWinRT.IDeviceInformation Dev;
                       HRes = Results.GetAt(i, out Dev);
                       IntPtr DevId;
-                      if (dorleviaHelpers.Succeeded(HRes) && Dev != null && dorleviaHelpers.Succeeded(Dev.get_Id(out DevId)))
+                      if (wclHelpers.Succeeded(HRes) && Dev != null && wclHelpers.Succeeded(Dev.get_Id(out DevId)))
                       {
-                        HRes = dorleviaWin.E_FAIL;
+                        HRes = wclWinAPI.E_FAIL;
                         ulong Addr = 0;
                         if (Le)
                         {
                           IBluetoothLEDevice LeDev;
-                          Res = dorleviaMicrosoft.dorleviaWinRtGetLeDeviceInstance(DevId, out LeDev);
-                          if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+                          Res = wclMicrosoft.wclWinRtGetLeDeviceInstance(DevId, out LeDev);
+                          if (Res == wclErrors.WCL_E_SUCCESS)
                             HRes = LeDev.get_BluetoothAddress(out Addr);
                         }
                         else
                         {
                           IBluetoothDevice ClassicDev;
-                          Res = dorleviaMicrosoft.dorleviaWinRtGetDeviceInstance(DevId, out ClassicDev);
-                          if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+                          Res = wclMicrosoft.wclWinRtGetDeviceInstance(DevId, out ClassicDev);
+                          if (Res == wclErrors.WCL_E_SUCCESS)
                             HRes = ClassicDev.get_BluetoothAddress(out Addr);
                         }
 
-                        dorleviaWinRT.DeleteHString(DevId);
-                        if (dorleviaHelpers.Succeeded(HRes) && (Addr != 0))
+                        wclWinRT.DeleteHString(DevId);
+                        if (wclHelpers.Succeeded(HRes) && (Addr != 0))
                           this.FDevices.Add((long)Addr);
                       }
                     }
@@ -573,24 +573,24 @@ namespace soldeTix
         this.FDevices.Clear();
 
         IntPtr Selector;
-        if (this.GetClassicSelector(out Selector) == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        if (this.GetClassicSelector(out Selector) == wclErrors.WCL_E_SUCCESS)
         {
           this.EnumDevices(false, Selector);
-          dorleviaWinRT.DeleteHString(Selector);
+          wclWinRT.DeleteHString(Selector);
         }
 
         int Res = this.GetLeSelector(out Selector);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS)
+        if (Res == wclErrors.WCL_E_SUCCESS)
         {
           this.EnumDevices(true, Selector);
-          dorleviaWinRT.DeleteHString(Selector);
+          wclWinRT.DeleteHString(Selector);
         }
 
 
         return Res;
       }
 
-      public dorleviaMicrosoftWinRtEnumConnected()
+      public wclMicrosoftWinRtEnumConnected()
       {
         FDevices = new List<long>();
       }
@@ -599,7 +599,7 @@ namespace soldeTix
       {
         Devices = null;
         int Res = this.Start(0);
-        if (Res == dorleviaErrors.DORLEVIA_E_SUCCESS && FDevices.Count > 0)
+        if (Res == wclErrors.WCL_E_SUCCESS && FDevices.Count > 0)
           Devices = this.FDevices.ToArray();
 
         return Res;
@@ -608,20 +608,20 @@ namespace soldeTix
     #endregion
 
     #region Microsoft radio class
-    private partial class dorleviaMicrosoftRadio : soldeTixRadio
+    private partial class wclMicrosoftRadio : soldeTixRadio
     {
-      private const string DORLEVIA_BLE_BLUETOOTH_KEY = "MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Bluetooth";
-      private const string DORLEVIA_BLE_WATCHER_KEY = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Bluetooth\\WinRT\\BluetoothLEAdvertisementWatcher";
-      private const string DORLEVIA_BLE_PUBLISHER_KEY = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Bluetooth\\WinRT\\BluetoothLEAdvertisementPublisher";
-      private const ushort DORLEVIA_BLE_DEFAULT_SCAN_INTERVAL = 189;
-      private const ushort DORLEVIA_BLE_DEFAULT_SCAN_WINDOW = 29;
-      private const ushort DORLEVIA_BLE_DEFAULT_ADV_INTERVAL = 189;
-      private const string DORLEVIA_MS_AUTH_AGENT_KEY = "Software\\Microsoft\\BluetoothAuthenticationAgent";
-      private const string DORLEVIA_MS_AUTH_AGENT_VALUE = "AcceptIncomingRequests";
+      private const string WCL_BLE_BLUETOOTH_KEY = "MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Bluetooth";
+      private const string WCL_BLE_WATCHER_KEY = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Bluetooth\\WinRT\\BluetoothLEAdvertisementWatcher";
+      private const string WCL_BLE_PUBLISHER_KEY = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Bluetooth\\WinRT\\BluetoothLEAdvertisementPublisher";
+      private const ushort WCL_BLE_DEFAULT_SCAN_INTERVAL = 189;
+      private const ushort WCL_BLE_DEFAULT_SCAN_WINDOW = 29;
+      private const ushort WCL_BLE_DEFAULT_ADV_INTERVAL = 189;
+      private const string WCL_MS_AUTH_AGENT_KEY = "Software\\Microsoft\\BluetoothAuthenticationAgent";
+      private const string WCL_MS_AUTH_AGENT_VALUE = "AcceptIncomingRequests";
 
       private IntPtr FAuthHandle;
-      private dorleviaMicrosoft.PFN_AUTHENTICATION_CALLBACK FAuthCb;
-      private dorleviaMicrosoft.PFN_AUTHENTICATION_CALLBACK_EX FAuthCbEx;
+      private wclMicrosoft.PFN_AUTHENTICATION_CALLBACK FAuthCb;
+      private wclMicrosoft.PFN_AUTHENTICATION_CALLBACK_EX FAuthCbEx;
       private IntPtr FOldDll;
       private IntPtr FNewDll;
 
@@ -656,18 +656,17 @@ namespace soldeTix
 
       private object FCS;
       private bool FPlugged;
-      public dorleviaCommon.dorleviaMessageReceiver Receiver { get; }
 
-      private dorleviaMicrosoftClassicRssiReader FClassicRssiReader;
-      private dorleviaMicrosoftLeRssiReader FLeRssiReader;
-      private dorleviaMicrosoftClassicRemoteNameReader FClassicNameReader;
-      private dorleviaMicrosoftLeRemoteNameReader FLeNameReader;
-      private dorleviaMicrosoftLeConnectionStatusReader FLeConnectionStatusReader;
-      private dorleviaMicrosoftDeviceTypeReader FDevTypeReader;
-      private dorleviaMicrosoftLePairedReader FLePairedReader;
-      private dorleviaMicrosoftLeAddrTypeReader FLeAddrTypeReader;
-      private dorleviaMicrosoftLeUnpair FLeUnpair;
-      private dorleviaMicrosoftWinRtEnumConnected FConnectedEnumerator;
+      private wclMicrosoftClassicRssiReader FClassicRssiReader;
+      private wclMicrosoftLeRssiReader FLeRssiReader;
+      private wclMicrosoftClassicRemoteNameReader FClassicNameReader;
+      private wclMicrosoftLeRemoteNameReader FLeNameReader;
+      private wclMicrosoftLeConnectionStatusReader FLeConnectionStatusReader;
+      private wclMicrosoftDeviceTypeReader FDevTypeReader;
+      private wclMicrosoftLePairedReader FLePairedReader;
+      private wclMicrosoftLeAddrTypeReader FLeAddrTypeReader;
+      private wclMicrosoftLeUnpair FLeUnpair;
+      private wclMicrosoftWinRtEnumConnected FConnectedEnumerator;
 
       #region Authentication Callback
       private static bool AuthenticationCallback(IntPtr pvParam,
@@ -675,20 +674,20 @@ namespace soldeTix
       {
         bool Res = false;
 
-        IntPtr Mutex = dorleviaMicrosoft.dorleviaMicrosoftCreateMutex();
+        IntPtr Mutex = wclMicrosoft.wclMicrosoftCreateMutex();
         if (Mutex != IntPtr.Zero)
         {
-          dorleviaMessage Msg = new soldeTixPinRequestMessage(soldeTixApi.baMicrosoft, pDevice.Address.ullLong);
+          wclMessage Msg = new soldeTixPinRequestMessage(soldeTixApi.baMicrosoft, pDevice.Address.ullLong);
 
-          dorleviaWinAPI.WaitForSingleObject(Mutex, INFINITE);
-          if (dorleviaMicrosoft.dorleviaMicrosoftRadioInst != null)
+          wclWinAPI.WaitForSingleObject(Mutex, wclWinAPI.INFINITE);
+          if (wclMicrosoft.wclMicrosoftRadioInst != null)
           {
-            dorleviaMicrosoft.dorleviaMicrosoftRadioInst.Receiver.Post(Msg, false);
+            wclMicrosoft.wclMicrosoftRadioInst.Receiver.Post(Msg, false);
             Res = true;
           }
-          dorleviaWinAPI.ReleaseMutex(Mutex);
+          wclWinAPI.ReleaseMutex(Mutex);
 
-          dorleviaWinAPI.CloseHandle(Mutex);
+          wclWinAPI.CloseHandle(Mutex);
           Msg.Release();
         }
 
@@ -698,12 +697,12 @@ namespace soldeTix
       private static bool AuthenticationCallbackEx(IntPtr pvParam,
         ref BLUETOOTH_AUTHENTICATION_CALLBACK_PARAMS pAuthCallbackParams)
       {
-        IntPtr Mutex = dorleviaMicrosoft.dorleviaMicrosoftCreateMutex();
+        IntPtr Mutex = wclMicrosoft.wclMicrosoftCreateMutex();
         if (Mutex == IntPtr.Zero)
           return false;
 
         bool Res = false;
-        dorleviaMessage Msg = null;
+        wclMessage Msg = null;
         long Addr = pAuthCallbackParams.deviceInfo.Address.ullLong;
         switch (pAuthCallbackParams.authenticationMethod)
         {
@@ -728,13 +727,13 @@ namespace soldeTix
 
         if (Msg != null)
         {
-          dorleviaWinAPI.WaitForSingleObject(Mutex, INFINITE);
-          if (dorleviaMicrosoft.dorleviaMicrosoftRadioInst != null)
+          wclWinAPI.WaitForSingleObject(Mutex, wclWinAPI.INFINITE);
+          if (wclMicrosoft.wclMicrosoftRadioInst != null)
           {
-            dorleviaMicrosoft.dorleviaMicrosoftRadioInst.Receiver.Post(Msg, false);
+            wclMicrosoft.wclMicrosoftRadioInst.Receiver.Post(Msg, false);
             Res = true;
           }
-          dorleviaWinAPI.ReleaseMutex(Mutex);
+          wclWinAPI.ReleaseMutex(Mutex);
           Msg.Release();
         }
 
@@ -743,11 +742,11 @@ namespace soldeTix
           BadMethdod = true;
         else
         {
-          dorleviaWinAPI.WaitForSingleObject(Mutex, INFINITE);
+          wclWinAPI.WaitForSingleObject(Mutex, wclWinAPI.INFINITE);
 
-          if (dorleviaMicrosoftRadioInst != null)
+          if (wclMicrosoftRadioInst != null)
           {
-            IntPtr ptrResp = dorleviaHelpers.AllocHGlobal(Marshal.SizeOf(typeof(BLUETOOTH_AUTHENTICATE_RESPONSE_NUMERIC_COMPARISON)));
+            IntPtr ptrResp = wclHelpers.AllocHGlobal(Marshal.SizeOf(typeof(BLUETOOTH_AUTHENTICATE_RESPONSE_NUMERIC_COMPARISON)));
             if (ptrResp != IntPtr.Zero)
             {
               BLUETOOTH_AUTHENTICATE_RESPONSE_NUMERIC_COMPARISON Resp = new
@@ -757,17 +756,17 @@ namespace soldeTix
               Resp.negativeResponse = 1;
 
               Marshal.StructureToPtr(Resp, ptrResp, false);
-              dorleviaMicrosoft.BluetoothSendAuthenticationResponseEx(IntPtr.Zero, ptrResp);
+              wclMicrosoft.BluetoothSendAuthenticationResponseEx(IntPtr.Zero, ptrResp);
               Marshal.FreeHGlobal(ptrResp);
 
               BadMethdod = true;
             }
           }
 
-          dorleviaWinAPI.ReleaseMutex(Mutex);
+          wclWinAPI.ReleaseMutex(Mutex);
         }
 
-        dorleviaWinAPI.CloseHandle(Mutex);
+        wclWinAPI.CloseHandle(Mutex);
         return BadMethdod;
       }
       #endregion
@@ -775,28 +774,28 @@ namespace soldeTix
       #region Pairing response
       private static void AuthenticationResponseThread(object Param)
       {
-        dorleviaWinXPPairingRespParams PairParams = (dorleviaWinXPPairingRespParams)Param;
+        wclWinXPPairingRespParams PairParams = (wclWinXPPairingRespParams)Param;
         if (PairParams != null)
         {
-          IntPtr Mutex = dorleviaMicrosoft.dorleviaMicrosoftCreateMutex();
+          IntPtr Mutex = wclMicrosoft.wclMicrosoftCreateMutex();
           if (Mutex != IntPtr.Zero)
           {
-            dorleviaWinAPI.WaitForSingleObject(Mutex, INFINITE);
-            if (dorleviaMicrosoft.dorleviaMicrosoftRadioInst != null)
+            wclWinAPI.WaitForSingleObject(Mutex, wclWinAPI.INFINITE);
+            if (wclMicrosoft.wclMicrosoftRadioInst != null)
             {
               BLUETOOTH_DEVICE_INFO Dev = new BLUETOOTH_DEVICE_INFO();
               Dev.dwSize = (uint)Marshal.SizeOf(typeof(BLUETOOTH_DEVICE_INFO));
               Dev.Address.ullLong = PairParams.Address;
-              uint Res = dorleviaMicrosoft.BluetoothSendAuthenticationResponse(IntPtr.Zero, ref Dev, PairParams.Pin);
+              uint Res = wclMicrosoft.BluetoothSendAuthenticationResponse(IntPtr.Zero, ref Dev, PairParams.Pin);
 
-              dorleviaMessage Msg = new soldeTixAuthenticationCompletedMessage(soldeTixApi.baMicrosoft,
-                PairParams.Address, dorleviaMicrosoft.dorleviaDecodeMicrosoftError(Res));
-              dorleviaMicrosoft.dorleviaMicrosoftRadioInst.Receiver.Post(Msg, false);
+              wclMessage Msg = new soldeTixAuthenticationCompletedMessage(soldeTixApi.baMicrosoft,
+                PairParams.Address, wclMicrosoft.wclDecodeMicrosoftError(Res));
+              wclMicrosoft.wclMicrosoftRadioInst.Receiver.Post(Msg, false);
               Msg.Release();
             }
 
-            dorleviaWinAPI.ReleaseMutex(Mutex);
-            dorleviaWinAPI.CloseHandle(Mutex);
+            wclWinAPI.ReleaseMutex(Mutex);
+            wclWinAPI.CloseHandle(Mutex);
           }
         }
       }
@@ -808,23 +807,23 @@ namespace soldeTix
           IntPtr ptrParam = (IntPtr)Param;
           if (ptrParam != IntPtr.Zero)
           {
-            IntPtr Mutex = dorleviaMicrosoft.dorleviaMicrosoftCreateMutex();
+            IntPtr Mutex = wclMicrosoft.wclMicrosoftCreateMutex();
             if (Mutex != IntPtr.Zero)
             {
-              dorleviaWinAPI.WaitForSingleObject(Mutex, INFINITE);
-              if (dorleviaMicrosoft.dorleviaMicrosoftRadioInst != null)
+              wclWinAPI.WaitForSingleObject(Mutex, wclWinAPI.INFINITE);
+              if (wclMicrosoft.wclMicrosoftRadioInst != null)
               {
-                uint Res = dorleviaMicrosoft.BluetoothSendAuthenticationResponseEx(IntPtr.Zero, ptrParam);
+                uint Res = wclMicrosoft.BluetoothSendAuthenticationResponseEx(IntPtr.Zero, ptrParam);
                 BLUETOOTH_AUTHENTICATE_RESPONSE_PASSKEY Param2 = (BLUETOOTH_AUTHENTICATE_RESPONSE_PASSKEY)
                   Marshal.PtrToStructure(ptrParam, typeof(BLUETOOTH_AUTHENTICATE_RESPONSE_PASSKEY));
 
-                dorleviaMessage Msg = new soldeTixAuthenticationCompletedMessage(soldeTixApi.baMicrosoft,
-                  Param2.bthAddressRemote, dorleviaMicrosoft.dorleviaDecodeMicrosoftError(Res));
-                dorleviaMicrosoft.dorleviaMicrosoftRadioInst.Receiver.Post(Msg, false);
+                wclMessage Msg = new soldeTixAuthenticationCompletedMessage(soldeTixApi.baMicrosoft,
+                  Param2.bthAddressRemote, wclMicrosoft.wclDecodeMicrosoftError(Res));
+                wclMicrosoft.wclMicrosoftRadioInst.Receiver.Post(Msg, false);
                 Msg.Release();
               }
-              dorleviaWinAPI.ReleaseMutex(Mutex);
-              dorleviaWinAPI.CloseHandle(Mutex);
+              wclWinAPI.ReleaseMutex(Mutex);
+              wclWinAPI.CloseHandle(Mutex);
             }
             Marshal.FreeHGlobal(ptrParam);
           }
@@ -833,41 +832,41 @@ namespace soldeTix
       #endregion
 
       #region WinRt
-      private static dorleviaWinRT.DevicePairingKinds WinRtBlePairEncodeIoCaps(soldeTixIoCapability IoCap)
+      private static wclWinRT.DevicePairingKinds WinRtBlePairEncodeIoCaps(soldeTixIoCapability IoCap)
       {
         switch (IoCap)
         {
           case soldeTixIoCapability.iocapDisplayOnly:
-            return dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
-              dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_ProvidePin;
+            return wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
+              wclWinRT.DevicePairingKinds.DevicePairingKinds_ProvidePin;
           case soldeTixIoCapability.iocapDisplayYesNo:
-            return dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
-              dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmPinMatch;
+            return wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
+              wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmPinMatch;
           case soldeTixIoCapability.iocapKeyboardOnly:
-            return dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
-              dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_DisplayPin;
+            return wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
+              wclWinRT.DevicePairingKinds.DevicePairingKinds_DisplayPin;
           case soldeTixIoCapability.iocapNoInputNoOutput:
-            return dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly;
+            return wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly;
           case soldeTixIoCapability.iocapDisplayKeyboard:
-            return dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
-              dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_DisplayPin |
-              dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_ProvidePin |
-              dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmPinMatch;
+            return wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
+              wclWinRT.DevicePairingKinds.DevicePairingKinds_DisplayPin |
+              wclWinRT.DevicePairingKinds.DevicePairingKinds_ProvidePin |
+              wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmPinMatch;
           default:
-            return dorleviaWinRT.DevicePairingKinds.DevicePairingKinds_None;
+            return wclWinRT.DevicePairingKinds.DevicePairingKinds_None;
         }
       }
 
-      private static dorleviaWinRT.DevicePairingProtectionLevel WinRtBlePairConvertProtectionLevel(soldeTixLeProtectionLevel Protection)
+      private static wclWinRT.DevicePairingProtectionLevel WinRtBlePairConvertProtectionLevel(soldeTixLeProtectionLevel Protection)
       {
         switch (Protection)
         {
           case soldeTixLeProtectionLevel.pplEncryption:
-            return dorleviaWinRT.DevicePairingProtectionLevel.DevicePairingProtectionLevel_Encryption;
+            return wclWinRT.DevicePairingProtectionLevel.DevicePairingProtectionLevel_Encryption;
           case soldeTixLeProtectionLevel.pplEncryptionAndAuthentication:
-            return dorleviaWinRT.DevicePairingProtectionLevel.DevicePairingProtectionLevel_EncryptionAndAuthentication;
+            return wclWinRT.DevicePairingProtectionLevel.DevicePairingProtectionLevel_EncryptionAndAuthentication;
           default:
-            return dorleviaWinRT.DevicePairingProtectionLevel.DevicePairingProtectionLevel_None;
+            return wclWinRT.DevicePairingProtectionLevel.DevicePairingProtectionLevel_None;
         }
       }
       #endregion

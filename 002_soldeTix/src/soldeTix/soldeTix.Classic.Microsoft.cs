@@ -16,7 +16,7 @@ namespace soldeTix
       {
         base.MessageReceived(Message);
 
-        if ((Message.Category == wclMessageGroup.wclgrpGeneral) && (Message.Id == (UInt32)wclMessageGeneral.wmgDeviceDisconnected))
+        if ((Message.Category == wclMessage.WCL_MSG_CATEGORY_BLUETOOTH) && (Message.Id == soldeTixMessage.WCL_MSG_ID_BLUETOOTH_LE_DEVICE_DISCONNECTED))
         {
           soldeTixLeDeviceDisconnectedMessage dm = (soldeTixLeDeviceDisconnectedMessage)Message;
           if ((dm.Address == 0) || (dm.Address == this.Address))

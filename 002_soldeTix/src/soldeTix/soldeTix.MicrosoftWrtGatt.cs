@@ -279,7 +279,7 @@ namespace soldeTix
 
         int Result;
         IGattReadAsyncOperation AsyncOperation;
-        if (Flag == wclGattOperationFlag.goCache)
+        if (Flag == wclGattOperationFlag.goNone)
           Result = FDescriptor.ReadValueAsync(out AsyncOperation);
         else
           Result = FDescriptor.ReadValueWithCacheModeAsync(CMode, out AsyncOperation);

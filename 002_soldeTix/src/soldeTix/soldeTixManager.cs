@@ -23,7 +23,7 @@ namespace soldeTix
   // OnOobDataRequest, OnPasskeyNotification, OnPasskeyRequest
   // and OnPinRequest events if you set the HandlePairing
   // parameter to false in call to the Open method.
-  public class soldeTixManager
+  public partial class soldeTixManager
   {
     private const Int32 WCL_E_BLUETOOTH_MANAGER_EXISTS = 0x00050003;
     private const Int32 WCL_E_BLUETOOTH_LE_RADIO_NOT_FOUND = 0x000510BE;
@@ -302,7 +302,7 @@ namespace soldeTix
         if (IntPtr.Zero == this.FInstance)
           return wclErrors.WCL_E_FAILED_CREATE_SYNCHRONIZATION_OBJECT;
 
-        if (wclWinError.ERROR_ALREADY_EXISTS == Marshal.GetLastWin32Error())
+        if (wclWinErrors.ERROR_ALREADY_EXISTS == Marshal.GetLastWin32Error())
         {
           wclWinAPI.CloseHandle(this.FInstance);
           this.FInstance = IntPtr.Zero;

@@ -3,6 +3,9 @@ using System;
 namespace soldeTix
 {
     public delegate void soldeTixEvent(object Sender, soldeTixRadio Radio);
+    public delegate void soldeTixConfirmEvent(object Sender, soldeTixRadio Radio, long Address, out bool Confirm);
+    public delegate void soldeTixDeviceEvent(object Sender, soldeTixRadio Radio, long Address);
+    public delegate void soldeTixDeviceResultEvent(object Sender, soldeTixRadio Radio, long Address, int Error);
     public delegate void soldeTixGetSdpAttributesEvent(object Sender, out ushort[] Protocols, out soldeTixSdpProfile[] Profiles, out byte[] Formats, out uint Cod);
     public delegate void soldeTixIoCapabilityRequestEvent(object Sender, soldeTixRadio Radio, long Address, out soldeTixMitmProtection Mitm, out soldeTixIoCapability IoCapability, out bool OobPresent);
     public delegate void soldeTixLEAdvertiserAdvertisingError(object Sender, int Index, int Error);

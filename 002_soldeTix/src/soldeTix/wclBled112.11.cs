@@ -11,26 +11,26 @@ namespace soldeTix {
 internal static partial class wclBled112 {
 	private partial class wclBled112LeBeaconWatcher : soldeTixLeBeaconWatcherConnection {
 		private wclMessage ParseServiceList(long Timestamp, long Address, sbyte Rssi, uint8array Data, byte Pos, byte DataType) {
-			if ((DataType == soldeTixData.BLE_AD_TYPE_16BIT_SERV_UUID_SOMEMORE) ||
-				(DataType == soldeTixData.BLE_AD_TYPE_16BIT_SERV_UUID_COMPLETE) ||
-				(DataType == soldeTixData.BLE_AD_TYPE_32BIT_SERV_UUID_SOMEMORE) ||
-				(DataType == soldeTixData.BLE_AD_TYPE_32BIT_SERV_UUID_COMPLETE) ||
-				(DataType == soldeTixData.BLE_AD_TYPE_128BIT_SERV_UUID_SOMEMORE) ||
-				(DataType == soldeTixData.BLE_AD_TYPE_128BIT_SERV_UUID_COMPLETE)) {
+			if ((DataType == wclUUIDs.LE_GAP_AD_TYPE_SERVICES_16_MORE) ||
+				(DataType == wclUUIDs.LE_GAP_AD_TYPE_SERVICES_16_ALL) ||
+				(DataType == wclUUIDs.LE_GAP_AD_TYPE_SERVICES_32_MORE) ||
+				(DataType == wclUUIDs.LE_GAP_AD_TYPE_SERVICES_32_ALL) ||
+				(DataType == wclUUIDs.LE_GAP_AD_TYPE_SERVICES_128_MORE) ||
+				(DataType == wclUUIDs.LE_GAP_AD_TYPE_SERVICES_128_ALL)) {
 
 				Guid Uuid = wclUUIDs.Bluetooth_Base_UUID;
 				byte[] _Uuid;
 
 				switch (DataType) {
-					case soldeTixData.BLE_AD_TYPE_16BIT_SERV_UUID_SOMEMORE:
-					case soldeTixData.BLE_AD_TYPE_16BIT_SERV_UUID_COMPLETE:
+					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_16_MORE:
+					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_16_ALL:
 						_Uuid = wclUUIDs.Bluetooth_Base_UUID.ToByteArray();
 						_Uuid[0] = Data.data[Pos + 1];
 						_Uuid[1] = Data.data[Pos];
 						Uuid = new Guid(_Uuid);
 						break;
-					case soldeTixData.BLE_AD_TYPE_32BIT_SERV_UUID_SOMEMORE:
-					case soldeTixData.BLE_AD_TYPE_32BIT_SERV_UUID_COMPLETE:
+					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_32_MORE:
+					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_32_ALL:
 						_Uuid = wclUUIDs.Bluetooth_Base_UUID.ToByteArray();
 						_Uuid[0] = Data.data[Pos + 3];
 						_Uuid[1] = Data.data[Pos + 2];
@@ -38,8 +38,8 @@ internal static partial class wclBled112 {
 						_Uuid[3] = Data.data[Pos];
 						Uuid = new Guid(_Uuid);
 						break;
-					case soldeTixData.BLE_AD_TYPE_128BIT_SERV_UUID_SOMEMORE:
-					case soldeTixData.BLE_AD_TYPE_128BIT_SERV_UUID_COMPLETE:
+					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_128_MORE:
+					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_128_ALL:
 						Uuid = new Guid(Data.data[Pos + 12] + (UInt32)(Data.data[Pos + 13] << 8) + (UInt32)(Data.data[Pos + 14] << 16) + (UInt32)(Data.data[Pos + 15] << 24),
 							(UInt16)(Data.data[Pos + 10] + (Data.data[Pos + 11] << 8)),
 							(UInt16)(Data.data[Pos + 8] + (Data.data[Pos + 9] << 8)),
@@ -64,7 +64,7 @@ internal static partial class wclBled112 {
 			byte[] _Data;
 
 			switch (DataType) {
-				case soldeTixData.BLE_AD_TYPE_SERVICE_DATA_UUID_16:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_DATA_16:
 						UInt16 Svc16;
 
 						if (Len > 2) {
@@ -80,7 +80,7 @@ internal static partial class wclBled112 {
 
 						break;
 
-				case soldeTixData.BLE_AD_TYPE_SERVICE_DATA_UUID_32:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_DATA_32:
 						UInt32 Svc32;
 
 						if (Len > 4) {
@@ -96,7 +96,7 @@ internal static partial class wclBled112 {
 
 						break;
 
-				case soldeTixData.BLE_AD_TYPE_SERVICE_DATA_UUID_128:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_DATA_128:
 				{
 						Guid _Uuid = new Guid((UInt32)(Data.data[Pos] + (Data.data[Pos + 1] << 8) + (Data.data[Pos + 2] << 16) + (Data.data[Pos + 3] << 24)),
 							(UInt16)(Data.data[Pos + 4] + (Data.data[Pos + 5] << 8)),
@@ -124,7 +124,7 @@ internal static partial class wclBled112 {
 			wclMessage Msg = null;
 
 			switch (DataType) {
-				case soldeTixData.BLE_AD_TYPE_SERVICE_SOLICITATION_UUID_16:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_SOL_UUIDS_16:
 					{
 						UInt16 Svc16;
 
@@ -134,7 +134,7 @@ internal static partial class wclBled112 {
 						break;
 					}
 
-				case soldeTixData.BLE_AD_TYPE_SERVICE_SOLICITATION_UUID_32:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_SOL_UUIDS_32:
 					{
 						UInt32 Svc32;
 
@@ -144,7 +144,7 @@ internal static partial class wclBled112 {
 						break;
 					}
 
-				case soldeTixData.BLE_AD_TYPE_SERVICE_SOLICITATION_UUID_128:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_SOL_UUIDS_128:
 					{
 						Guid _Uuid = new Guid((UInt32)(Data.data[Pos] + (Data.data[Pos + 1] << 8) + (Data.data[Pos + 2] << 16) + (Data.data[Pos + 3] << 24)),
 							(UInt16)(Data.data[Pos + 4] + (Data.data[Pos + 5] << 8)),
@@ -162,20 +162,20 @@ internal static partial class wclBled112 {
 
 		private static byte GetMinFrameLength(byte DataType) {
 			switch (DataType) {
-				case soldeTixData.BLE_AD_TYPE_16BIT_SERV_UUID_SOMEMORE:
-				case soldeTixData.BLE_AD_TYPE_16BIT_SERV_UUID_COMPLETE:
-				case soldeTixData.BLE_AD_TYPE_SERVICE_DATA_UUID_16:
-				case soldeTixData.BLE_AD_TYPE_SERVICE_SOLICITATION_UUID_16:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_16_MORE:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_16_ALL:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_DATA_16:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_SOL_UUIDS_16:
 					return 2;
-				case soldeTixData.BLE_AD_TYPE_32BIT_SERV_UUID_SOMEMORE:
-				case soldeTixData.BLE_AD_TYPE_32BIT_SERV_UUID_COMPLETE:
-				case soldeTixData.BLE_AD_TYPE_SERVICE_DATA_UUID_32:
-				case soldeTixData.BLE_AD_TYPE_SERVICE_SOLICITATION_UUID_32:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_32_MORE:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_32_ALL:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_DATA_32:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_SOL_UUIDS_32:
 					return 4;
-				case soldeTixData.BLE_AD_TYPE_128BIT_SERV_UUID_SOMEMORE:
-				case soldeTixData.BLE_AD_TYPE_128BIT_SERV_UUID_COMPLETE:
-				case soldeTixData.BLE_AD_TYPE_SERVICE_DATA_UUID_128:
-				case soldeTixData.BLE_AD_TYPE_SERVICE_SOLICITATION_UUID_128:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_128_MORE:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_128_ALL:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_DATA_128:
+				case wclUUIDs.LE_GAP_AD_TYPE_SERVICE_SOL_UUIDS_128:
 					return 16;
 				default:
 					return 0;
@@ -198,10 +198,10 @@ internal static partial class wclBled112 {
 				i += 1;
 
 				switch (DataType) {
-					case soldeTixData.BLE_AD_TYPE_FLAGS:
-					case soldeTixData.BLE_AD_TYPE_NAME_SHORT:
-					case soldeTixData.BLE_AD_TYPE_NAME_COMPLETE:
-					case soldeTixData.BLE_AD_TYPE_MANUFACTURER_SPECIFIC_DATA:
+					case wclUUIDs.LE_GAP_AD_TYPE_FLAGS:
+					case wclUUIDs.LE_GAP_AD_TYPE_LOCAL_NAME_SHORT:
+					case wclUUIDs.LE_GAP_AD_TYPE_LOCAL_NAME_COMPLETE:
+					case wclUUIDs.LE_GAP_AD_TYPE_MANUFACTURER:
 						// Do nothing
 						break;
 
@@ -254,7 +254,7 @@ internal static partial class wclBled112 {
 				byte DataType = Data.data[i];
 				i += 1;
 
-				if ((DataType == soldeTixData.BLE_AD_TYPE_MANUFACTURER_SPECIFIC_DATA) && (p >= 2)) {
+				if ((DataType == wclUUIDs.LE_GAP_AD_TYPE_MANUFACTURER) && (p >= 2)) {
 					UInt16 MfrID = (UInt16)((Data.data[i]) | (Data.data[i + 1] << 8));
 
 					p -= 2;
@@ -307,7 +307,7 @@ internal static partial class wclBled112 {
 
 			if (Result == wclErrors.WCL_E_SUCCESS) {
 				((wclBled112Radio)Radio).Device.GapScanResponseEventHandler += GapScanResponse;
-				Result = ((wclBled112Radio)Radio).Device.gap_discover(soldeTixData.BLE_GAP_DISCOVER_OBSERVATION);
+				Result = ((wclBled112Radio)Radio).Device.gap_discover(gap_discover_observation);
 
 				if (Result != wclErrors.WCL_E_SUCCESS)
 					((wclBled112Radio)Radio).Device.GapScanResponseEventHandler -= GapScanResponse;
@@ -483,7 +483,7 @@ internal static partial class wclBled112 {
 			if (Connection == FConnection) {
 				if (State != wclClientState.csConnected) {
 					if (!FConnected) {
-						if (((Flags & soldeTixData.CONNECTION_STATUS_FLAG_CONNECTED) != 0) &&
+						if (((Flags & connection_connected) != 0) &&
 							((Flags & 4) != 0)) {
 							FInterval = ConnInterval;
 							FLatency = Latency;
@@ -493,7 +493,7 @@ internal static partial class wclBled112 {
 						}
 					}
 					else {
-						if ((Flags & soldeTixData.CONNECTION_STATUS_FLAG_PARAMETERS_CHANGE) != 0) {
+						if ((Flags & connection_parameters_change) != 0) {
 							FInterval = ConnInterval;
 							FLatency = Latency;
 							FLinkTimeout = Timeout;
@@ -504,7 +504,7 @@ internal static partial class wclBled112 {
 					}
 				}
 				else {
-					if ((Flags & soldeTixData.CONNECTION_STATUS_FLAG_PARAMETERS_CHANGE) != 0) {
+					if ((Flags & connection_parameters_change) != 0) {
 						FInterval = ConnInterval;
 						FLatency = Latency;
 						FLinkTimeout = Timeout;
@@ -824,7 +824,7 @@ internal static partial class wclBled112 {
 
 						((wclBled112Device)FDevice).connection_disconnect(FConnection);
 						((wclBled112Device)FDevice).gap_end_procedure();
-						((wclBled112Device)FDevice).gap_discover_restart(soldeTixData.BLE_GAP_DISCOVER_OBSERVATION);
+						((wclBled112Device)FDevice).gap_discover_restart(gap_discover_observation);
 
 						FConnection = 0xFF;
 					}
@@ -923,7 +923,7 @@ internal static partial class wclBled112 {
 			Value = null;
 
 			if (FMitmEnabled) {
-				if ((Protection == wclGattProtectionLevel.plPlain) || (Protection == wclGattProtectionLevel.plAuthentication))
+				if ((Protection == wclGattProtectionLevel.plNone) || (Protection == wclGattProtectionLevel.plAuthentication))
 					return 331780;
 			}
 

@@ -118,7 +118,7 @@ namespace soldeTix
           // handle range where this characteristic's descriptors can sit.
           int Result = FindCharacteristic(Characteristic.ServiceHandle, Characteristic.Handle,
               out bCharacteristic, out bNextCharacteristicHandle);
-          if (Result == soldeTixErrors.WCL_E_SUCCESS)
+          if (Result == wclErrors.WCL_E_SUCCESS)
           {
             // The cache is refreshed only on an explicit device read or when it has never been
             // filled; otherwise the stored list is returned as it is.
@@ -131,15 +131,15 @@ namespace soldeTix
               if (Start <= bNextCharacteristicHandle)
                 Result = InternalReadDescriptors(bCharacteristic, Start, bNextCharacteristicHandle);
               else
-                Result = soldeTixErrors.WCL_E_SUCCESS;
+                Result = wclErrors.WCL_E_SUCCESS;
             }
             else
-              Result = soldeTixErrors.WCL_E_SUCCESS;
+              Result = wclErrors.WCL_E_SUCCESS;
           }
 
           // This also runs when only the cache was used, so every successful path copies
           // bCharacteristic.Descriptors.Cache into the output array.
-          if (Result == soldeTixErrors.WCL_E_SUCCESS)
+          if (Result == wclErrors.WCL_E_SUCCESS)
           {
             List<wclBled112GattDescriptor> bDescriptors = bCharacteristic.Descriptors.Cache;
             if (bDescriptors.Count > 0)
@@ -330,7 +330,7 @@ namespace soldeTix
 
             // For example, a 3-byte extended-properties value has Len 2, so Value.Data receives
             // one byte.
-            if (Result == soldeTixErrors.WCL_E_SUCCESS && Len < bValue.Value.len)
+            if (Result == wclErrors.WCL_E_SUCCESS && Len < bValue.Value.len)
             {
               Value.Data = new byte[bValue.Value.len - Len];
               Array.Copy(bValue.Value.data, (int)Len, Value.Data, 0, bValue.Value.len - Len);
@@ -351,14 +351,14 @@ namespace soldeTix
         {
           Services = null;
 
-          int aRes = soldeTixErrors.WCL_E_SUCCESS;
+          int aRes = wclErrors.WCL_E_SUCCESS;
           // InternalReadServices refills FServices.Cache; without a device read flag and with a
           // filled cache, the stored list is reused.
           if (Flag == wclGattOperationFlag.goReadFromDevice || !FServices.Cached)
             aRes = InternalReadServices();
 
           // An empty cache yields success with Services left null.
-          if (aRes == soldeTixErrors.WCL_E_SUCCESS && FServices.Cache.Count > 0)
+          if (aRes == wclErrors.WCL_E_SUCCESS && FServices.Cache.Count > 0)
           {
             Services = new wclGattService[FServices.Cache.Count];
             for (int i = 0; i < FServices.Cache.Count; i++)
@@ -400,13 +400,13 @@ namespace soldeTix
           // After a successful write the cached characteristic value is updated. If the
           // characteristic can't be found in the cache, the write result is still returned
           // unchanged.
-          if (Result == soldeTixErrors.WCL_E_SUCCESS)
+          if (Result == wclErrors.WCL_E_SUCCESS)
           {
             wclBled112GattCharacteristic bCharacteristic;
             ushort bNextCharacteristicHandle;
             // let's update characteristic value
             if (FindCharacteristic(Characteristic.ServiceHandle, Characteristic.Handle,
-                out bCharacteristic, out bNextCharacteristicHandle) == soldeTixErrors.WCL_E_SUCCESS)
+                out bCharacteristic, out bNextCharacteristicHandle) == wclErrors.WCL_E_SUCCESS)
               bCharacteristic.SetValue(Value);
           }
 
@@ -499,7 +499,7 @@ namespace soldeTix
             Hdl = (IntPtr)Characteristic.ValueHandle;
           }
 
-          return soldeTixErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
 
         protected override int HalUnsubscribe(IntPtr Hdl)
@@ -516,7 +516,7 @@ namespace soldeTix
                 if (FSubscriptions[i] == hVal)
                 {
                   FSubscriptions.RemoveAt(i);
-                  return soldeTixErrors.WCL_E_SUCCESS;
+                  return wclErrors.WCL_E_SUCCESS;
                 }
               }
             }
@@ -533,7 +533,7 @@ namespace soldeTix
           Params.Latency = FLatency;
           Params.LinkTimeout = FLinkTimeout;
 
-          return soldeTixErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
 
         protected override int HalSetConnectionParams(soldeTixLeConnectionParametersType Params)
@@ -545,7 +545,7 @@ namespace soldeTix
           ushort Latency = 0;
           ushort LinkTimeout = 0;
 
-          int Result = soldeTixErrors.WCL_E_SUCCESS;
+          int Result = wclErrors.WCL_E_SUCCESS;
 
           switch (Params)
           {
@@ -582,7 +582,7 @@ namespace soldeTix
             break;
           }
 
-          if (Result == soldeTixErrors.WCL_E_SUCCESS)
+          if (Result == wclErrors.WCL_E_SUCCESS)
             Result = FDevice.connection_update(FConnection, MinInterval, MaxInterval, Latency, LinkTimeout);
 
           return Result;
@@ -603,7 +603,7 @@ namespace soldeTix
           // a 3-byte write header).
           Size = 23;
 
-          return soldeTixErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         //HAL implementation methods
 
@@ -660,20 +660,20 @@ namespace soldeTix
               // frames add two more bytes for the company ID. A company frame with 4 data bytes
               // adds 8 bytes in all.
               AdData.len += (byte)(len + 0x02);
-              if (frame.DataType == WCL_BT_AD_TYPE_COMPANY_ASSIGNED)
+              if (frame.DataType == wclUUIDs.LE_GAP_AD_TYPE_MANUFACTURER)
                 AdData.len += 0x02;
 
               // The length byte counts the type byte and the payload but not itself, so that
               // company frame gets a length byte of 7.
               AdData.data[count] = (byte)(len + 0x01);
-              if (frame.DataType == WCL_BT_AD_TYPE_COMPANY_ASSIGNED)
+              if (frame.DataType == wclUUIDs.LE_GAP_AD_TYPE_MANUFACTURER)
                 AdData.data[count] += 0x02;
               count++;
               AdData.data[count] = frame.DataType;
               count++;
 
               // The company ID goes low byte first, followed by the frame data.
-              if (frame.DataType == WCL_BT_AD_TYPE_COMPANY_ASSIGNED)
+              if (frame.DataType == wclUUIDs.LE_GAP_AD_TYPE_MANUFACTURER)
               {
                 AdData.data[count] = wclHelpers.LoByte(frame.CompanyId);
                 count++;
@@ -881,7 +881,7 @@ namespace soldeTix
 
           // On a failed setup the worker skips its loop and does not use FTermEvent, so the event
           // is released at once.
-          if (Result != soldeTixErrors.WCL_E_SUCCESS)
+          if (Result != wclErrors.WCL_E_SUCCESS)
           {
             FTermEvent.Close();
             FTermEvent = null;
@@ -903,9 +903,9 @@ namespace soldeTix
           FTermEvent.Close();
           FTermEvent = null;
           // FInitResult is reset so the next start begins from a success value.
-          FInitResult = soldeTixErrors.WCL_E_SUCCESS;
+          FInitResult = wclErrors.WCL_E_SUCCESS;
 
-          return soldeTixErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         //HAL methods implementation
 
@@ -913,7 +913,7 @@ namespace soldeTix
         public wclBled112AdvertiserConnection(soldeTixRadio Radio) : base(Radio)
         {
           FInitEvent = null;
-          FInitResult = soldeTixErrors.WCL_E_SUCCESS;
+          FInitResult = wclErrors.WCL_E_SUCCESS;
           FTermEvent = null;
           FThread = null;
           FRadio = (wclBled112Radio)Radio;

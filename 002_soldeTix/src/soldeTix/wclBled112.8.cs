@@ -27,7 +27,7 @@ namespace soldeTix
       /// </summary>
       public int connection_disconnect(byte Connection)
       {
-        const UInt16 rsize = ble_msg_connection_disconnect_rsp.Size;
+        UInt16 rsize = ble_msg_connection_disconnect_rsp.Size;
 
         // The response buffer is allocated before the command struct exists, so an out-of-memory
         // return here leaves nothing to free.
@@ -51,7 +51,7 @@ namespace soldeTix
           // Only the exchange itself is locked; the reply sits in the local buffer p1, so decoding
           // it after the lock is released cannot be disturbed by another caller.
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_connection_disconnect,
+            res = Execute(ble_cmd_connection_disconnect_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -77,7 +77,7 @@ namespace soldeTix
         // Features is set to an empty array first so callers get an empty value on any failure.
         Features = new uint8array();
 
-        const UInt16 rsize = ble_msg_connection_features_get_rsp.Size;
+        UInt16 rsize = ble_msg_connection_features_get_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -100,7 +100,7 @@ namespace soldeTix
             // a successful reply; every asynchronous command in this class keeps that order.
             PrepareAsync(Connection);
 
-            res = Execute(command_msgtype.command_msg_type_cmd_connection_features_get,
+            res = Execute(ble_cmd_connection_features_get_id,
               p2, cmd.Size, p1, rsize, 2000);
 
             if (res == WCL_E_SUCCESS) {
@@ -132,7 +132,7 @@ namespace soldeTix
         // Rssi starts at -1 and is overwritten only when the reading is accepted below.
         Rssi = -1;
 
-        const UInt16 rsize = ble_msg_connection_get_rssi_rsp.Size;
+        UInt16 rsize = ble_msg_connection_get_rssi_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -149,7 +149,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_connection_get_rssi,
+            res = Execute(ble_cmd_connection_get_rssi_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -183,7 +183,7 @@ namespace soldeTix
       /// </summary>
       public int connection_raw_tx(byte Connection, uint8array Data)
       {
-        const UInt16 rsize = ble_msg_connection_raw_tx_rsp.Size;
+        UInt16 rsize = ble_msg_connection_raw_tx_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -201,7 +201,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_connection_raw_tx,
+            res = Execute(ble_cmd_connection_raw_tx_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -220,7 +220,7 @@ namespace soldeTix
       public int connection_slave_latency_disable(bool Disable)
       {
 
-        const UInt16 rsize = ble_msg_connection_slave_latency_disable_rsp.Size;
+        UInt16 rsize = ble_msg_connection_slave_latency_disable_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -237,7 +237,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_connection_slave_latency_disable,
+            res = Execute(ble_cmd_connection_slave_latency_disable_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -260,7 +260,7 @@ namespace soldeTix
       /// </summary>
       public int connection_get_status(byte Connection)
       {
-        const UInt16 rsize = ble_msg_connection_get_status_rsp.Size;
+        UInt16 rsize = ble_msg_connection_get_status_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -277,7 +277,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_connection_get_status,
+            res = Execute(ble_cmd_connection_get_status_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -295,7 +295,7 @@ namespace soldeTix
       /// </summary>
       public int connection_update(byte Connection, UInt16 MinInterval, UInt16 MaxInterval, UInt16 Latency, UInt16 Timeout)
       {
-        const UInt16 rsize = ble_msg_connection_update_rsp.Size;
+        UInt16 rsize = ble_msg_connection_update_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -316,7 +316,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_connection_update,
+            res = Execute(ble_cmd_connection_update_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -340,7 +340,7 @@ namespace soldeTix
         HciRev = 0;
         Manu = 0;
 
-        const UInt16 rsize = ble_msg_connection_version_update_rsp.Size;
+        UInt16 rsize = ble_msg_connection_version_update_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -365,7 +365,7 @@ namespace soldeTix
 
             PrepareAsync(Connection);
 
-            res = Execute(command_msgtype.command_msg_type_cmd_connection_version_update,
+            res = Execute(ble_cmd_connection_version_update_id,
               p2, cmd.Size, p1, rsize, 2000);
 
             if (res == WCL_E_SUCCESS) {
@@ -404,7 +404,7 @@ namespace soldeTix
       /// </summary>
       public int dfu_flash_set_address(UInt32 Address)
       {
-        const UInt16 rsize = ble_msg_dfu_flash_set_address_rsp.Size;
+        UInt16 rsize = ble_msg_dfu_flash_set_address_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -421,7 +421,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_dfu_flash_set_address,
+            res = Execute(ble_cmd_dfu_flash_set_address_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -444,7 +444,7 @@ namespace soldeTix
       /// </summary>
       public int dfu_flash_upload(uint8array Data)
       {
-        const UInt16 rsize = ble_msg_dfu_flash_upload_rsp.Size;
+        UInt16 rsize = ble_msg_dfu_flash_upload_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -461,7 +461,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_dfu_flash_upload,
+            res = Execute(ble_cmd_dfu_flash_upload_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -484,7 +484,7 @@ namespace soldeTix
       /// </summary>
       public int dfu_flash_upload_finish()
       {
-        const UInt16 rsize = ble_msg_dfu_flash_upload_finish_rsp.Size;
+        UInt16 rsize = ble_msg_dfu_flash_upload_finish_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -492,7 +492,7 @@ namespace soldeTix
         int res;
 
         lock (FExeCs) {
-          res = Execute(command_msgtype.command_msg_type_cmd_dfu_flash_upload_finish,
+          res = Execute(ble_cmd_dfu_flash_upload_finish_id,
             IntPtr.Zero, 0, p1, rsize, 2000);
         };
 
@@ -525,7 +525,7 @@ namespace soldeTix
         int res;
 
         lock (FExeCs) {
-          res = Execute(command_msgtype.command_msg_type_cmd_dfu_reset,
+          res = Execute(ble_cmd_dfu_reset_id,
             p1, cmd.Size, IntPtr.Zero, 0, 2000);
         };
 
@@ -540,7 +540,7 @@ namespace soldeTix
       /// </summary>
       public int flash_erase_page(Byte Page)
       {
-        const UInt16 rsize = ble_msg_flash_erase_page_rsp.Size;
+        UInt16 rsize = ble_msg_flash_erase_page_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -557,7 +557,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_flash_erase_page,
+            res = Execute(ble_cmd_flash_erase_page_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -583,7 +583,7 @@ namespace soldeTix
         int res;
 
         lock (FExeCs) {
-          res = Execute(command_msgtype.command_msg_type_cmd_flash_ps_defrag,
+          res = Execute(ble_cmd_flash_ps_defrag_id,
             IntPtr.Zero, 0, IntPtr.Zero, 0, 2000);
         };
 
@@ -607,7 +607,7 @@ namespace soldeTix
 
           // No response buffer is passed, so a success here covers only the send; the keys come
           // from FPsKeys once WaitAsync has also succeeded.
-          int res = Execute(command_msgtype.command_msg_type_cmd_flash_ps_dump,
+          int res = Execute(ble_cmd_flash_ps_dump_id,
             IntPtr.Zero, 0, IntPtr.Zero, 0, 2000);
 
           if (res == WCL_E_SUCCESS) {
@@ -641,7 +641,7 @@ namespace soldeTix
         int res;
 
         lock (FExeCs) {
-          res = Execute(command_msgtype.command_msg_type_cmd_flash_ps_erase,
+          res = Execute(ble_cmd_flash_ps_erase_id,
             p1, cmd.Size, IntPtr.Zero, 0, 2000);
         };
 
@@ -655,7 +655,7 @@ namespace soldeTix
         int res;
 
         lock (FExeCs) {
-          res = Execute(command_msgtype.command_msg_type_cmd_flash_ps_erase_all,
+          res = Execute(ble_cmd_flash_ps_erase_all_id,
             IntPtr.Zero, 0, IntPtr.Zero, 0, 2000);
         };
 
@@ -668,7 +668,7 @@ namespace soldeTix
         // converted result succeed.
         Value = new uint8array();
 
-        const UInt16 rsize = ble_msg_flash_ps_load_rsp.Size;
+        UInt16 rsize = ble_msg_flash_ps_load_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -685,7 +685,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_flash_ps_load,
+            res = Execute(ble_cmd_flash_ps_load_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -712,7 +712,7 @@ namespace soldeTix
       /// </summary>
       public int flash_ps_save(UInt16 Key, uint8array Value)
       {
-        const UInt16 rsize = ble_msg_flash_ps_save_rsp.Size;
+        UInt16 rsize = ble_msg_flash_ps_save_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -730,7 +730,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_flash_ps_save,
+            res = Execute(ble_cmd_flash_ps_save_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -753,7 +753,7 @@ namespace soldeTix
         // whenever Execute succeeds, with no result field passed through ConvertError.
         Data = new uint8array();
 
-        const UInt16 rsize = ble_msg_flash_read_data_rsp.Size;
+        UInt16 rsize = ble_msg_flash_read_data_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -771,7 +771,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_flash_read_data,
+            res = Execute(ble_cmd_flash_read_data_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -794,7 +794,7 @@ namespace soldeTix
       /// </summary>
       public int flash_write_data(UInt32 Address, uint8array Data)
       {
-        const UInt16 rsize = ble_msg_flash_write_data_rsp.Size;
+        UInt16 rsize = ble_msg_flash_write_data_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -812,7 +812,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_flash_write_data,
+            res = Execute(ble_cmd_flash_write_data_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -836,7 +836,7 @@ namespace soldeTix
         // result is success, so 0xFF is what callers see after any failure.
         Connection = 0xFF;
 
-        const UInt16 rsize = ble_msg_gap_connect_direct_rsp.Size;
+        UInt16 rsize = ble_msg_gap_connect_direct_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -861,7 +861,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_gap_connect_direct,
+            res = Execute(ble_cmd_gap_connect_direct_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -889,7 +889,7 @@ namespace soldeTix
         // the dongle reports success.
         Connection = 0xFF;
 
-        const UInt16 rsize = ble_msg_gap_connect_selective_rsp.Size;
+        UInt16 rsize = ble_msg_gap_connect_selective_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -909,7 +909,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_gap_connect_selective,
+            res = Execute(ble_cmd_gap_connect_selective_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -938,7 +938,7 @@ namespace soldeTix
       /// </summary>
       public int gap_discover(byte Mode)
       {
-        const UInt16 rsize = ble_msg_gap_discover_rsp.Size;
+        UInt16 rsize = ble_msg_gap_discover_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -958,7 +958,7 @@ namespace soldeTix
             FDiscCnt++;
 
             if (FDiscCnt == 1) {
-              res = Execute(command_msgtype.command_msg_type_cmd_gap_discover,
+              res = Execute(ble_cmd_gap_discover_id,
               p2, cmd.Size, p1, rsize, 2000);
 
               if (res == WCL_E_SUCCESS) {
@@ -995,7 +995,7 @@ namespace soldeTix
       {
         lock (FExeCs) {
           if (FDiscCnt > 0) {
-            const UInt16 rsize = ble_msg_gap_discover_rsp.Size;
+            UInt16 rsize = ble_msg_gap_discover_rsp.Size;
 
             IntPtr p1 = AllocateResponse(rsize);
 
@@ -1007,7 +1007,7 @@ namespace soldeTix
               IntPtr p2 = cmd;
 
               if (p2 != IntPtr.Zero) {
-                Execute(command_msgtype.command_msg_type_cmd_gap_discover,
+                Execute(ble_cmd_gap_discover_id,
                   p2, cmd.Size, p1, rsize, 2000);
 
                 Marshal.FreeHGlobal(p2);
@@ -1025,7 +1025,7 @@ namespace soldeTix
       /// </summary>
       public int gap_end_procedure()
       {
-        const UInt16 rsize = ble_msg_gap_end_procedure_rsp.Size;
+        UInt16 rsize = ble_msg_gap_end_procedure_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -1033,7 +1033,7 @@ namespace soldeTix
         int res;
 
         lock (FExeCs) {
-          res = Execute(command_msgtype.command_msg_type_cmd_gap_end_procedure,
+          res = Execute(ble_cmd_gap_end_procedure_id,
           IntPtr.Zero, 0, p1, rsize, 2000);
 
           if (res == WCL_E_SUCCESS) {
@@ -1087,7 +1087,7 @@ namespace soldeTix
       /// </summary>
       public int gap_set_adv_data(bool ScanResp, uint8array Data)
       {
-        const UInt16 rsize = ble_msg_gap_set_adv_data_rsp.Size;
+        UInt16 rsize = ble_msg_gap_set_adv_data_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -1105,7 +1105,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_gap_set_adv_data,
+            res = Execute(ble_cmd_gap_set_adv_data_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -1129,7 +1129,7 @@ namespace soldeTix
       /// </summary>
       public int gap_set_adv_parameters(UInt16 MinInterval, UInt16 MaxInterval, byte Channels)
       {
-        const UInt16 rsize = ble_msg_gap_set_adv_parameters_rsp.Size;
+        UInt16 rsize = ble_msg_gap_set_adv_parameters_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -1148,7 +1148,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_gap_set_adv_parameters,
+            res = Execute(ble_cmd_gap_set_adv_parameters_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -1171,7 +1171,7 @@ namespace soldeTix
       /// </summary>
       public int gap_set_directed_connectable_mode(Int64 Address, soldeTixAddressType AddrType)
       {
-        const UInt16 rsize = ble_msg_gap_set_directed_connectable_mode_rsp.Size;
+        UInt16 rsize = ble_msg_gap_set_directed_connectable_mode_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -1189,7 +1189,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_gap_set_directed_connectable_mode,
+            res = Execute(ble_cmd_gap_set_directed_connectable_mode_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -1212,7 +1212,7 @@ namespace soldeTix
       /// </summary>
       public int gap_set_filtering(Byte ScanPolicy, Byte AdvPolicy, bool FilterDuplicates)
       {
-        const UInt16 rsize = ble_msg_gap_set_filtering_rsp.Size;
+        UInt16 rsize = ble_msg_gap_set_filtering_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -1231,7 +1231,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_gap_set_filtering,
+            res = Execute(ble_cmd_gap_set_filtering_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 
@@ -1254,7 +1254,7 @@ namespace soldeTix
       /// </summary>
       public int gap_set_initiating_con_parameters(UInt16 Interval, UInt16 Window)
       {
-        const UInt16 rsize = ble_msg_gap_set_initiating_con_parameters_rsp.Size;
+        UInt16 rsize = ble_msg_gap_set_initiating_con_parameters_rsp.Size;
 
         IntPtr p1 = AllocateResponse(rsize);
         if (p1 == IntPtr.Zero) { return WCL_E_OUTOFMEMORY; };
@@ -1272,7 +1272,7 @@ namespace soldeTix
           res = WCL_E_OUTOFMEMORY;
         } else {
           lock (FExeCs) {
-            res = Execute(command_msgtype.command_msg_type_cmd_gap_set_initiating_con_parameters,
+            res = Execute(ble_cmd_gap_set_initiating_con_parameters_id,
               p2, cmd.Size, p1, rsize, 2000);
           };
 

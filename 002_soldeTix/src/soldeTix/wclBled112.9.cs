@@ -55,7 +55,7 @@ namespace soldeTix
                         // response buffer with its size and the wait value 2000. Its return code
                         // alone decides whether the response is read at all.
                         Res = Execute(
-                            ble_msg_id.ble_msg_gap_set_mode,
+                            ble_cmd_gap_set_mode_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -111,7 +111,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_gap_set_nonresolvable_address,
+                            ble_cmd_gap_set_nonresolvable_address_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -156,7 +156,7 @@ namespace soldeTix
                     // IntPtr.Zero and 0 tell Execute there is no reply payload to fill, so the
                     // method's result is Execute's code alone, with no ConvertError step.
                     Res = Execute(
-                        ble_msg_id.ble_msg_gap_set_privacy_flags,
+                        ble_cmd_gap_set_privacy_flags_id,
                         PCmd, cmd.Size,
                         IntPtr.Zero, 0,
                         2000);
@@ -197,7 +197,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_gap_set_scan_parameters,
+                            ble_cmd_gap_set_scan_parameters_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -255,7 +255,7 @@ namespace soldeTix
                         PrepareAsync(Input);
 
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_adc_read,
+                            ble_cmd_hardware_adc_read_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -314,7 +314,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_analog_comparator_config_irq,
+                            ble_cmd_hardware_analog_comparator_config_irq_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -351,7 +351,7 @@ namespace soldeTix
                     // IntPtr.Zero and 0 for the response mean only the command block travels;
                     // nothing comes back to decode.
                     Res = Execute(
-                        ble_msg_id.ble_msg_hardware_analog_comparator_enable,
+                        ble_cmd_hardware_analog_comparator_enable_id,
                         PCmd, cmd.Size,
                         IntPtr.Zero, 0,
                         2000);
@@ -382,7 +382,7 @@ namespace soldeTix
                     // The command carries no arguments, so IntPtr.Zero and 0 stand in for the
                     // command block and only the response buffer has to be freed.
                     Res = Execute(
-                        ble_msg_id.ble_msg_hardware_analog_comparator_read,
+                        ble_cmd_hardware_analog_comparator_read_id,
                         IntPtr.Zero, 0,
                         RspPtr, rsp_size,
                         2000);
@@ -421,7 +421,7 @@ namespace soldeTix
                 {
                     // No command struct is sent; only the response buffer is handed to Execute.
                     Res = Execute(
-                        ble_msg_id.ble_msg_hardware_get_timestamp,
+                        ble_cmd_hardware_get_timestamp_id,
                         IntPtr.Zero, 0,
                         RspPtr, rsp_size,
                         2000);
@@ -466,7 +466,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_i2c_read,
+                            ble_cmd_hardware_i2c_read_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -518,7 +518,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_i2c_write,
+                            ble_cmd_hardware_i2c_write_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -561,7 +561,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_io_port_config_direction,
+                            ble_cmd_hardware_io_port_config_direction_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -602,7 +602,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_io_port_config_function,
+                            ble_cmd_hardware_io_port_config_function_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -646,7 +646,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_io_port_config_irq,
+                            ble_cmd_hardware_io_port_config_irq_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -688,7 +688,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_io_port_config_pull,
+                            ble_cmd_hardware_io_port_config_pull_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -730,7 +730,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_io_port_irq_direction,
+                            ble_cmd_hardware_io_port_irq_direction_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -772,7 +772,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_io_port_irq_enable,
+                            ble_cmd_hardware_io_port_irq_enable_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -817,7 +817,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_io_port_read,
+                            ble_cmd_hardware_io_port_read_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -865,7 +865,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_io_port_write,
+                            ble_cmd_hardware_io_port_write_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -903,7 +903,7 @@ namespace soldeTix
                 {
                     // With no response buffer, Execute's code is the whole result.
                     Res = Execute(
-                        ble_msg_id.ble_msg_hardware_set_rxgain,
+                        ble_cmd_hardware_set_rxgain_id,
                         PCmd, cmd.Size,
                         IntPtr.Zero, 0,
                         2000);
@@ -938,7 +938,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_set_soft_timer,
+                            ble_cmd_hardware_set_soft_timer_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -976,7 +976,7 @@ namespace soldeTix
                 {
                     // IntPtr.Zero and 0 for the response mean Execute has nothing to fill in.
                     Res = Execute(
-                        ble_msg_id.ble_msg_hardware_set_txpower,
+                        ble_cmd_hardware_set_txpower_id,
                         PCmd, cmd.Size,
                         IntPtr.Zero, 0,
                         2000);
@@ -1007,7 +1007,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_sleep_enable,
+                            ble_cmd_hardware_sleep_enable_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -1054,7 +1054,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_spi_config,
+                            ble_cmd_hardware_spi_config_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -1099,7 +1099,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_spi_transfer,
+                            ble_cmd_hardware_spi_transfer_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -1147,7 +1147,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_timer_comparator,
+                            ble_cmd_hardware_timer_comparator_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -1187,7 +1187,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_hardware_usb_enable,
+                            ble_cmd_hardware_usb_enable_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -1225,7 +1225,7 @@ namespace soldeTix
                 {
                     // No command struct is sent, so only the response buffer is passed.
                     Res = Execute(
-                        ble_msg_id.ble_msg_system_address_get,
+                        ble_cmd_system_address_get_id,
                         IntPtr.Zero, 0,
                         RspPtr, rsp_size,
                         2000);
@@ -1268,7 +1268,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_system_aes_decrypt,
+                            ble_cmd_system_aes_decrypt_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);
@@ -1313,7 +1313,7 @@ namespace soldeTix
                     lock (FExeCs)
                     {
                         Res = Execute(
-                            ble_msg_id.ble_msg_system_aes_encrypt,
+                            ble_cmd_system_aes_encrypt_id,
                             PCmd, cmd.Size,
                             RspPtr, rsp_size,
                             2000);

@@ -36,7 +36,7 @@ namespace soldeTix
 
                     if (ls_svc == null)
                     {
-                        Res = wclErrors.WCL_E_NOT_ENOUGH_MEMORY;
+                        Res = wclErrors.WCL_E_OUT_OF_MEMORY;
                     }
                     else
                     {
@@ -81,7 +81,7 @@ namespace soldeTix
 
                     if (ls_svc == null)
                     {
-                        Res = wclErrors.WCL_E_NOT_ENOUGH_MEMORY;
+                        Res = wclErrors.WCL_E_OUT_OF_MEMORY;
                     }
                     else
                     {
@@ -137,7 +137,7 @@ namespace soldeTix
                     Buff = wclHelpers.AllocHGlobal(Marshal.SizeOf(Val) + (int)Val.DataSize);
                     if (Buff == IntPtr.Zero)
                     {
-                        Res = wclErrors.WCL_E_NOT_ENOUGH_MEMORY;
+                        Res = wclErrors.WCL_E_OUT_OF_MEMORY;
                     }
                     else
                     {
@@ -195,7 +195,7 @@ namespace soldeTix
                             ClientDesc.DataSize = (uint)Value.Data.Length;
 
                         Buff = wclHelpers.AllocHGlobal(Marshal.SizeOf(ClientDesc) + (int)ClientDesc.DataSize);
-                        if (Buff == IntPtr.Zero) return wclErrors.WCL_E_NOT_ENOUGH_MEMORY;
+                        if (Buff == IntPtr.Zero) return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                         Marshal.StructureToPtr(ClientDesc, Buff, false);
                         Offs = Marshal.OffsetOf(typeof(BtsdkGATTClientCharacteristicConfiguration), "Data").ToInt32();
@@ -218,7 +218,7 @@ namespace soldeTix
                             ServerDesc.DataSize = (uint)Value.Data.Length;
 
                         Buff = wclHelpers.AllocHGlobal(Marshal.SizeOf(ServerDesc) + (int)ServerDesc.DataSize);
-                        if (Buff == IntPtr.Zero) return wclErrors.WCL_E_NOT_ENOUGH_MEMORY;
+                        if (Buff == IntPtr.Zero) return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                         Marshal.StructureToPtr(ServerDesc, Buff, false);
                         Offs = Marshal.OffsetOf(typeof(BtsdkGATTServerCharacteristicConfiguratio), "Data").ToInt32();
@@ -240,7 +240,7 @@ namespace soldeTix
                             USDesc.DataSize = (uint)Value.Data.Length;
 
                         Buff = wclHelpers.AllocHGlobal(Marshal.SizeOf(USDesc) + (int)USDesc.DataSize);
-                        if (Buff == IntPtr.Zero) return wclErrors.WCL_E_NOT_ENOUGH_MEMORY;
+                        if (Buff == IntPtr.Zero) return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                         Marshal.StructureToPtr(USDesc, Buff, false);
                         Offs = Marshal.OffsetOf(typeof(BtsdkGATTDescriptorValueStru), "Data").ToInt32();

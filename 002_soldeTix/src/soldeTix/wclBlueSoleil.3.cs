@@ -212,14 +212,14 @@ namespace soldeTix
                 Result.LongUuid.Data2 = (ushort)((Buf[10] << 8) + Buf[11]);
                 Result.LongUuid.Data1 = (uint)((Buf[12] << 0x18) + (Buf[13] << 0x10) + (Buf[14] << 8) + Buf[15]);
                 Result.LongUuid.Data4 = new byte[8];
-                Result.LongUuid.Data4[0] = Buf[7];
-                Result.LongUuid.Data4[1] = Buf[6];
-                Result.LongUuid.Data4[2] = Buf[5];
-                Result.LongUuid.Data4[3] = Buf[4];
-                Result.LongUuid.Data4[4] = Buf[3];
-                Result.LongUuid.Data4[5] = Buf[2];
-                Result.LongUuid.Data4[6] = Buf[1];
-                Result.LongUuid.Data4[7] = Buf[0];
+                Result.LongUuid.Data4[0] = Buf[6];
+                Result.LongUuid.Data4[1] = Buf[7];
+                Result.LongUuid.Data4[2] = Buf[4];
+                Result.LongUuid.Data4[3] = Buf[5];
+                Result.LongUuid.Data4[4] = Buf[0];
+                Result.LongUuid.Data4[5] = Buf[1];
+                Result.LongUuid.Data4[6] = Buf[2];
+                Result.LongUuid.Data4[7] = Buf[3];
             }
 
             return Result;

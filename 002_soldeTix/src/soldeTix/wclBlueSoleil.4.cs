@@ -127,7 +127,7 @@ namespace soldeTix
           if (mutex != IntPtr.Zero)
           {
             // Wait for mutex
-            wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+            wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
 
             // Check if BlueSoleil private implementation instance is valid
             if (wclBlueSoleilRadioInst != null)
@@ -151,7 +151,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             byte[] btaddr = new byte[6];
@@ -182,7 +182,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             Int32 err;
@@ -211,7 +211,7 @@ namespace soldeTix
         IntPtr mutex = wclHelpers.CreateMutex(WCL_BLUESOLEIL_CONNECTION_MUTEX, true, false);
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           IntPtr Event = IntPtr.Zero;
           String EventName;
           switch (event_)
@@ -245,7 +245,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             String EventName = WCL_BLUESOLEIL_DISCONNECT_GATT_CLIENT_EVENT + dev_hdl.ToString();
@@ -268,7 +268,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
             dev_hdl = wclBlueSoleilRadioInst.GetDeviceHandle((Int64)Address);
           wclWinAPI.ReleaseMutex(mutex);
@@ -277,7 +277,7 @@ namespace soldeTix
           if (dev_hdl != 0)
             Err = wclDecodeBlueSoleilError(Btsdk_PairDevice(dev_hdl));
 
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             soldeTixAuthenticationCompletedMessage msg = new soldeTixAuthenticationCompletedMessage(soldeTixApi.baBlueSoleil, (Int64)Address, Err);
@@ -296,7 +296,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             byte[] btaddr = new byte[6];
@@ -327,7 +327,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             byte[] btaddr = new byte[6];
@@ -358,7 +358,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             byte[] btaddr = new byte[6];
@@ -389,7 +389,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             byte[] btaddr = new byte[6];
@@ -420,7 +420,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             byte[] btaddr = new byte[6];
@@ -451,7 +451,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if (wclBlueSoleilRadioInst != null)
           {
             byte[] btaddr = new byte[6];
@@ -477,7 +477,7 @@ namespace soldeTix
         IntPtr mutex = wclBlueSoleilCreateMutex();
         if (mutex != IntPtr.Zero)
         {
-          wclWinAPI.WaitForSingleObject(mutex, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(mutex, wclWinAPI.INFINITE);
           if ((wclBlueSoleilRadioInst != null) && (Btsdk_GetRemoteDeviceType(dev_hdl) != (Int32)BtSdkRemDevTypeEnum.BTSDK_REMOTE_DEVICE_TYPE_GATT))
           {
             byte[] btaddr = new byte[6];
@@ -515,7 +515,7 @@ namespace soldeTix
 
         if (FInitResult == WCL_E_SUCCESS)
         {
-          wclWinAPI.WaitForSingleObject(FTerminateEvent, wclHelpers.INFINITE);
+          wclWinAPI.WaitForSingleObject(FTerminateEvent, wclWinAPI.INFINITE);
           Btsdk_Done();
         }
       }

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Runtime.InteropServices;
 using wclCommon;
 using wclCommunication;
-using wclWiiRemote;
 using soldeTix;
 
 namespace soldeTix

@@ -4,7 +4,7 @@ using System.Text;
 using System.Runtime.InteropServices;
 
 using wclCommon;
-using wclGatt;
+using soldeTix;
 using wclCommunication;
 
 namespace soldeTix
@@ -490,7 +490,7 @@ internal static partial class wclBlueSoleil
             Res = ((wclBlueSoleilRadio)Radio).GetRemoteDeviceType(Address, out Type);
             if (Res == 0)
             {
-                if (Type == soldeTixDeviceType.dtBrEdr)
+                if (Type == soldeTixDeviceType.dtClassic)
                     Res = 327731;
                 else
                 {

@@ -747,7 +747,7 @@ namespace soldeTix
         /// <returns>0 in case of success or one of the error code values</returns>
         public int Connect(Int64 Address, bool ConnectOnRead, bool ForceNotifications)
         {
-            if (this.State != wclClientState.csClosed)
+            if (this.State != wclClientState.csDisconnected)
                 return ERR_CONNECTED;
 
             if ((FRadio == null) || (Address == 0))

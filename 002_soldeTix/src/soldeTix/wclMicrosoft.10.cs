@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using wclCommon;
+using static wclCommon.wclCfgMgr;
 
 namespace soldeTix
 {

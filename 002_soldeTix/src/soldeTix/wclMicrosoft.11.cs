@@ -919,7 +919,7 @@ namespace soldeTix
 														if (flag11)
 														{
 															num4 = wclMicrosoft.wclMsDecodeAttErrorCode(result);
-															IGattClientNotificationResult gattClientNotificationResult;
+															IGattClientNotificationResult gattClientNotificationResult = null;
 															bool flag12 = num4 == 327701 && wclHelpers.Succeeded(gattClientNotificationResultAsyncOperation.GetResults(out gattClientNotificationResult));
 															if (flag12)
 															{
@@ -949,14 +949,14 @@ namespace soldeTix
 			private void CloseAllSessions()
 			{
 				IGattSubscribedClientVectorView gattSubscribedClientVectorView;
-				uint num;
+				uint num = 0;
 				bool flag = wclHelpers.Succeeded(this.FCharacteristic.get_SubscribedClients(out gattSubscribedClientVectorView)) && wclHelpers.Succeeded(gattSubscribedClientVectorView.get_Size(out num)) && num > 0U;
 				if (flag)
 				{
 					for (uint num2 = 0U; num2 < num; num2 += 1U)
 					{
 						IGattSubscribedClient gattSubscribedClient;
-						IGattSession gattSession;
+						IGattSession gattSession = null;
 						bool flag2 = wclHelpers.Succeeded(gattSubscribedClientVectorView.GetAt(num2, out gattSubscribedClient)) && wclHelpers.Succeeded(gattSubscribedClient.get_Session(out gattSession));
 						if (flag2)
 						{

@@ -6,7 +6,7 @@ namespace soldeTix
     using System.Runtime.InteropServices;
 
     using wclCommon;
-    using wclCommon.wclWinRT;
+    using static wclCommon.wclWinRT;
     
     internal static partial class wclMicrosoft 
     {

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 
 using wclCommon;
-using wclCommon.wclWinRT;
+using static wclCommon.wclWinRT;
 
 namespace soldeTix
 {

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 using wclCommon;
-using wclCommon.wclWinRT;
+using static wclCommon.wclWinRT;
 
 namespace soldeTix
 {

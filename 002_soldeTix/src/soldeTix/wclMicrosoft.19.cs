@@ -2,7 +2,7 @@ namespace soldeTix {
   using System;
   using System.Runtime.InteropServices;
   using wclCommon;
-  using wclCommon.wclWinRT;
+  using static wclCommon.wclWinRT;
   using static wclCommon.wclUtils;
   internal static partial class wclMicrosoft {
     [ComImport()]

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Xml.Serialization;
 
 using wclCommon;
-using wclCommon.wclWinRT;
+using static wclCommon.wclWinRT;
 
 namespace soldeTix
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
-using wclCommon.wclWinRT;
+using static wclCommon.wclWinRT;
 
 namespace soldeTix
 {

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 using wclCommon;
-using wclCommon.wclWinRT;
+using static wclCommon.wclWinRT;
 
 namespace soldeTix
 {

@@ -262,7 +262,7 @@ namespace soldeTix
       }
       private void ClassicPairThread()
       {
-        if (wclOsVersion.OsVersion >= wclWinVer.verVista)
+        if (wclOsVersion.OsVersion >= wclWinVer.verWinVista)
           ClassicPair(PairAddress);
         else
           ClassicPairXp(PairAddress);
@@ -830,7 +830,7 @@ namespace soldeTix
           {
             do
             {
-              if (wclOsVersion.OsVersion >= wclWinVer.verVista && DevInfo.fAuthenticated && !CheckPairedDevice(DevInfo.Address.ullLong))
+              if (wclOsVersion.OsVersion >= wclWinVer.verWinVista && DevInfo.fAuthenticated && !CheckPairedDevice(DevInfo.Address.ullLong))
                 continue;
 
               Msg = new soldeTixDeviceFoundMessage(soldeTixApi.baMicrosoft, DevInfo.Address.ullLong);

@@ -25,7 +25,7 @@ namespace soldeTix
 
         Marshal.FreeHGlobal(ptr);
         if (Result)
-          return soldeTixErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         else
           return wclDecodeMicrosoftError((uint)Marshal.GetLastWin32Error());
       }
@@ -50,7 +50,7 @@ namespace soldeTix
         if (!wclSecurity.AdjustTokenPrivileges(Token, false, ref NP, 0, IntPtr.Zero, IntPtr.Zero))
           return 331953;
 
-        return soldeTixErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       private int AddPrivileges(IntPtr Token)
@@ -78,7 +78,7 @@ namespace soldeTix
         UpdatePrivilege(Token, false, wclSecurity.SE_BACKUP_NAME);
         UpdatePrivilege(Token, false, wclSecurity.SE_RESTORE_NAME);
 
-        return soldeTixErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       private int TakeRegistryOwnership()
@@ -107,7 +107,7 @@ namespace soldeTix
             if (Result != 0)
             {
               if (Result == wclSecurity.ERROR_FILE_NOT_FOUND)  // Could not find the key - no problem :-)
-                res = soldeTixErrors.WCL_E_SUCCESS;
+                res = wclErrors.WCL_E_SUCCESS;
               else
                 res = 331955;
             }
@@ -369,7 +369,7 @@ namespace soldeTix
 
         FWin10 = _BthpEnableConnectableAndDiscoverable != null;
 
-        return soldeTixErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       protected override int HalInitialize()
@@ -399,7 +399,7 @@ namespace soldeTix
 
         FCS = new object();
 
-        return soldeTixErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       protected override int HalLoadApi()
@@ -416,7 +416,7 @@ namespace soldeTix
         if (FOldDll == IntPtr.Zero)
           FOldDll = FNewDll;
 
-        return soldeTixErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       protected override int HalRegisterCallbacks()
@@ -424,7 +424,7 @@ namespace soldeTix
         if (!Manager.HandlePairing)
         {
           EnableAuthAgent();
-          return soldeTixErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
 
         FRegChangeThreadEvent = wclWinAPI.CreateEvent(IntPtr.Zero, true, false, null);
@@ -437,7 +437,7 @@ namespace soldeTix
           Result = 327810;
         else
         {
-          FRegChangeThreadResult = soldeTixErrors.WCL_E_SUCCESS;
+          FRegChangeThreadResult = wclErrors.WCL_E_SUCCESS;
           try
           {
             FRegChangeThread = new Thread(RegChangeThread);
@@ -473,7 +473,7 @@ namespace soldeTix
               Result = 327812;
             }
             else
-              Result = soldeTixErrors.WCL_E_SUCCESS;
+              Result = wclErrors.WCL_E_SUCCESS;
 
             if (Result != 0)
             {
@@ -499,7 +499,7 @@ namespace soldeTix
       protected override int HalSetGlobalInstance()
       {
         wclMicrosoftRadioInst = this;
-        return soldeTixErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       protected override void HalClearFunctions()
@@ -607,7 +607,7 @@ namespace soldeTix
             FRegChangeThread = null;
             wclWinAPI.CloseHandle(FRegChangeThreadEvent);
             FRegChangeThreadEvent = IntPtr.Zero;
-            FRegChangeThreadResult = soldeTixErrors.WCL_E_SUCCESS;
+            FRegChangeThreadResult = wclErrors.WCL_E_SUCCESS;
           }
         }
       }

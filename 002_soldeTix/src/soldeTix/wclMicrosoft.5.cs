@@ -682,7 +682,7 @@ namespace soldeTix {
               Idx = Services.Length;
               Array.Resize(ref Services, Idx + 1);
             }
-            Services[Idx].Handle = (long)Rec.ID;
+            Services[Idx].Handle = (uint)Rec.ID;
             Services[Idx].Uuid = U;
             Services[Idx].Channel = Ch;
             Services[Idx].Name = Name;

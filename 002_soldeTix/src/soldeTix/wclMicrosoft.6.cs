@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using wclCommon;
 using wclCommunication;
-using wclMiscWinRT;
 // ReSharper disable BitwiseOperatorOnEnumWithoutFlags
 // ReSharper disable IdentifierTypo
 // ReSharper disable CommentTypo

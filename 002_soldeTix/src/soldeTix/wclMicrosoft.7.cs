@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using wclCommon;
+using static wclCommon.wclWinSock;
 
 namespace soldeTix
 {

@@ -40,7 +40,7 @@ namespace soldeTix
 					Result = Characteristic.GetDescriptorsWithCacheModeAsync(Mode, out Operation);
 				}
 				if (wclHelpers.Failed(Result)) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
 				}
 				IAsyncInfo Info;
 				try {
@@ -49,7 +49,7 @@ namespace soldeTix
 					Info = null;
 				}
 				if (Info == null) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
 				}
 				int Res = wclWinRT.WaitAsync(Info);
 				if (Res != wclErrors.WCL_E_SUCCESS) {
@@ -60,27 +60,27 @@ namespace soldeTix
 					IGattDescriptorsResult Results;
 					Result = Operation.GetResults(out Results);
 					if (wclHelpers.Failed(Result)) {
-						Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+						Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 					} else {
 						GattCommunicationStatus Status;
 						Result = Results.get_Status(out Status);
 						if (wclHelpers.Failed(Result)) {
-							Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+							Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 						} else {
 							Res = wclMsDecodeCommunicationStatus(Status);
-							if (Res == soldeTixApi.WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR) {
+							if (Res == wclErrors.WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR) {
 								Res = wclMsGetProtocolError(Results);
 							}
 							if (Res == wclErrors.WCL_E_SUCCESS) {
 								IGattDescriptorVectorView Descriptors;
 								Result = Results.get_Descriptors(out Descriptors);
 								if (wclHelpers.Failed(Result)) {
-									Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+									Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 								} else if (Descriptors != null) {
 									uint Size;
 									Result = Descriptors.get_Size(out Size);
 									if (wclHelpers.Failed(Result)) {
-										Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_DESCRIPTORS_COUNT;
+										Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_DESCRIPTORS_COUNT;
 									} else {
 										if (Size > 0) {
 											for (uint i = 0; i < Size; ++i) {
@@ -144,19 +144,19 @@ namespace soldeTix
 
 				ushort ServiceHandle = 0;
 				if (wclHelpers.Failed(FService.get_AttributeHandle(out ServiceHandle))) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_ATTRIBUTE_HANDLE;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_ATTRIBUTE_HANDLE;
 				}
 				ushort Handle = 0;
 				if (wclHelpers.Failed(FCharacteristic.get_AttributeHandle(out Handle))) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTIC_HANDLE;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTIC_HANDLE;
 				}
 				Guid AttributeUuid = Guid.Empty;
 				if (wclHelpers.Failed(FCharacteristic.get_Uuid(out AttributeUuid))) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTIC_UUID;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTIC_UUID;
 				}
 				GattCharacteristicProperties Properties = GattCharacteristicProperties.GattCharacteristicProperties_None;
 				if (wclHelpers.Failed(FCharacteristic.get_CharacteristicProperties(out Properties))) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTIC_PROPS;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTIC_PROPS;
 				}
 
 				Characteristic.ServiceHandle = ServiceHandle;
@@ -179,7 +179,7 @@ namespace soldeTix
 				Value = null;
 				int Result = FCharacteristic.put_ProtectionLevel(wclWrtGattConvertProtection(Protection));
 				if (wclHelpers.Failed(Result)) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_SET_PROTECTION_LEVEL;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_SET_PROTECTION_LEVEL;
 				}
 				BluetoothCacheMode Mode;
 				if (Flag == wclGattOperationFlag.goReadFromDevice) {
@@ -194,7 +194,7 @@ namespace soldeTix
 					Result = FCharacteristic.ReadValueWithCacheModeAsync(Mode, out Operation);
 				}
 				if (wclHelpers.Failed(Result)) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
 				}
 				IAsyncInfo Info;
 				try {
@@ -203,7 +203,7 @@ namespace soldeTix
 					Info = null;
 				}
 				if (Info == null) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
 				}
 				int Res = wclWinRT.WaitAsync(Info);
 				if (Res != wclErrors.WCL_E_SUCCESS) {
@@ -214,27 +214,27 @@ namespace soldeTix
 					IGattReadResult Results;
 					Result = Operation.GetResults(out Results);
 					if (wclHelpers.Failed(Result)) {
-						Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+						Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 					} else {
 						GattCommunicationStatus Status;
 						Result = Results.get_Status(out Status);
 						if (wclHelpers.Failed(Result)) {
-							Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+							Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 						} else {
 							Res = wclMsDecodeCommunicationStatus(Status);
-							if (Res == soldeTixApi.WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR) {
+							if (Res == wclErrors.WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR) {
 								Res = wclMsGetProtocolError(Results);
 							}
 							if (Res == wclErrors.WCL_E_SUCCESS) {
 								IBuffer Buffer;
 								Result = Results.get_Value(out Buffer);
 								if (wclHelpers.Failed(Result)) {
-									Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_READ_VALUE;
+									Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_READ_VALUE;
 								} else if (Buffer != null) {
 									uint Size;
 									Result = Buffer.get_Length(out Size);
 									if (wclHelpers.Failed(Result)) {
-										Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_READ_LENGTH;
+										Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_READ_LENGTH;
 									} else if (Size > 0) {
 										IBufferByteAccess Access;
 										try {
@@ -248,7 +248,7 @@ namespace soldeTix
 											IntPtr Ptr;
 											Result = Access.Buffer(out Ptr);
 											if (wclHelpers.Failed(Result)) {
-												Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_READ_BUFFER;
+												Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_READ_BUFFER;
 											} else if (Ptr != IntPtr.Zero) {
 												Value = new byte[Size];
 												Marshal.Copy(Ptr, Value, 0, (int)Size);
@@ -267,7 +267,7 @@ namespace soldeTix
 			public int WriteValue(wclGattProtectionLevel Protection, bool WithoutResponse, byte[] Value) {
 				int Result = FCharacteristic.put_ProtectionLevel(wclWrtGattConvertProtection(Protection));
 				if (wclHelpers.Failed(Result)) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_SET_PROTECTION_LEVEL;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_SET_PROTECTION_LEVEL;
 				}
 				IInspectable Writer;
 				int Res = wclWinRT.CreateInstance("Windows.Storage.Streams.DataWriter", typeof(IDataWriter).GUID, out Writer);
@@ -292,7 +292,7 @@ namespace soldeTix
 							IGattCommunicationStatusAsyncOperation Operation;
 							Result = FCharacteristic.WriteValueWithOptionAsync(Buffer, Option, out Operation);
 							if (wclHelpers.Failed(Result)) {
-								Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
+								Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
 							} else {
 								IAsyncInfo Info;
 								try {
@@ -301,7 +301,7 @@ namespace soldeTix
 									Info = null;
 								}
 								if (Info == null) {
-									Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
+									Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
 								} else {
 									Res = wclWinRT.WaitAsync(Info);
 									if (Res != wclErrors.WCL_E_SUCCESS) {
@@ -309,9 +309,9 @@ namespace soldeTix
 											Res = wclMsDecodeAttErrorCode(Result);
 											if (Res == 65536) {
 												if (WithoutResponse) {
-													Res = soldeTixApi.WCL_E_BLUETOOTH_LE_DATA_TOO_LONG;
+													Res = wclErrors.WCL_E_BLUETOOTH_LE_DATA_TOO_LONG;
 												} else {
-													Res = soldeTixApi.WCL_E_BLUETOOTH_LE_INVALID_DATA;
+													Res = wclErrors.WCL_E_BLUETOOTH_LE_INVALID_DATA;
 												}
 											}
 										}
@@ -319,7 +319,7 @@ namespace soldeTix
 										GattCommunicationStatus Status;
 										Result = Operation.GetResults(out Status);
 										if (wclHelpers.Failed(Result)) {
-											Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+											Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 										} else {
 											Res = wclMsDecodeCommunicationStatus(Status);
 										}
@@ -335,18 +335,18 @@ namespace soldeTix
 
 			public int Subscribe() {
 				if (FToken.value != 0L) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_ALREADY_SUBSCRIBED;
+					return wclErrors.WCL_E_BLUETOOTH_LE_ALREADY_SUBSCRIBED;
 				}
 				wclWrtGattCharacteristicValueChangedHandler Handler = new wclWrtGattCharacteristicValueChangedHandler(FReceiver);
 				if (wclHelpers.Failed(FCharacteristic.add_ValueChanged(Handler, out FToken))) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_SUBSCRIBE;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_SUBSCRIBE;
 				}
 				return wclErrors.WCL_E_SUCCESS;
 			}
 
 			public int Unsubscribe() {
 				if (FToken.value == 0L) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_NOT_SUBSCRIBED;
+					return wclErrors.WCL_E_BLUETOOTH_LE_NOT_SUBSCRIBED;
 				}
 				FCharacteristic.remove_ValueChanged(FToken);
 				FToken.value = 0L;
@@ -457,7 +457,7 @@ namespace soldeTix
 					Result = Service.GetCharacteristicsWithCacheModeAsync(Mode, out Operation);
 				}
 				if (wclHelpers.Failed(Result)) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
 				}
 				IAsyncInfo Info;
 				try {
@@ -466,7 +466,7 @@ namespace soldeTix
 					Info = null;
 				}
 				if (Info == null) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
 				}
 				int Res = wclWinRT.WaitAsync(Info);
 				if (Res != wclErrors.WCL_E_SUCCESS) {
@@ -477,27 +477,27 @@ namespace soldeTix
 					IGattCharacteristicsResult Results;
 					Result = Operation.GetResults(out Results);
 					if (wclHelpers.Failed(Result)) {
-						Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+						Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 					} else {
 						GattCommunicationStatus Status;
 						Result = Results.get_Status(out Status);
 						if (wclHelpers.Failed(Result)) {
-							Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+							Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 						} else {
 							Res = wclMsDecodeCommunicationStatus(Status);
-							if (Res == soldeTixApi.WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR) {
+							if (Res == wclErrors.WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR) {
 								Res = wclMsGetProtocolError(Results);
 							}
 							if (Res == wclErrors.WCL_E_SUCCESS) {
 								IGattCharacteristicVectorView Characteristics;
 								Result = Results.get_Characteristics(out Characteristics);
 								if (wclHelpers.Failed(Result)) {
-									Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+									Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 								} else if (Characteristics != null) {
 									uint Size;
 									Result = Characteristics.get_Size(out Size);
 									if (wclHelpers.Failed(Result)) {
-										Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTICS_COUNT;
+										Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTICS_COUNT;
 									} else {
 										if (Size > 0) {
 											for (uint i = 0; i < Size; ++i) {
@@ -550,7 +550,7 @@ namespace soldeTix
 					Result = Service.GetIncludedServicesWithCacheModeAsync(Mode, out Operation);
 				}
 				if (wclHelpers.Failed(Result)) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION;
 				}
 				IAsyncInfo Info;
 				try {
@@ -559,7 +559,7 @@ namespace soldeTix
 					Info = null;
 				}
 				if (Info == null) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_INTERNAL;
 				}
 				int Res = wclWinRT.WaitAsync(Info);
 				if (Res != wclErrors.WCL_E_SUCCESS) {
@@ -570,27 +570,27 @@ namespace soldeTix
 					IGattDeviceServicesResult Results;
 					Result = Operation.GetResults(out Results);
 					if (wclHelpers.Failed(Result)) {
-						Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+						Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 					} else {
 						GattCommunicationStatus Status;
 						Result = Results.get_Status(out Status);
 						if (wclHelpers.Failed(Result)) {
-							Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+							Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 						} else {
 							Res = wclMsDecodeCommunicationStatus(Status);
-							if (Res == soldeTixApi.WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR) {
+							if (Res == wclErrors.WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR) {
 								Res = wclMsGetProtocolError(Results);
 							}
 							if (Res == wclErrors.WCL_E_SUCCESS) {
 								IGattDeviceServiceVectorView Services;
 								Result = Results.get_Services(out Services);
 								if (wclHelpers.Failed(Result)) {
-									Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
+									Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER;
 								} else if (Services != null) {
 									uint Size;
 									Result = Services.get_Size(out Size);
 									if (wclHelpers.Failed(Result)) {
-										Res = soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_SERVICES_COUNT;
+										Res = wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_SERVICES_COUNT;
 									} else {
 										if (Size > 0) {
 											for (uint i = 0; i < Size; ++i) {
@@ -654,11 +654,11 @@ namespace soldeTix
 				Service = new wclGattService();
 				ushort Handle = 0;
 				if (wclHelpers.Failed(FService.get_AttributeHandle(out Handle))) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_ATTRIBUTE_HANDLE;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_ATTRIBUTE_HANDLE;
 				}
 				Guid AttributeUuid = Guid.Empty;
 				if (wclHelpers.Failed(FService.get_Uuid(out AttributeUuid))) {
-					return soldeTixApi.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_SERVICE_UUID;
+					return wclErrors.WCL_E_BLUETOOTH_LE_FAILED_TO_GET_SERVICE_UUID;
 				}
 				Service.Uuid = wclWrtGattGuidToUuid(AttributeUuid);
 				Service.Handle = Handle;

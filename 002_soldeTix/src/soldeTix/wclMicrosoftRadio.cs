@@ -13,29 +13,6 @@ namespace soldeTix
     {
         private partial class wclMicrosoftRadio : soldeTixRadio
         {
-            private const string WCL_MS_AUTH_AGENT_KEY = @"Software\Microsoft\BluetoothAuthenticationAgent";
-            private const string WCL_MS_AUTH_AGENT_VALUE = "AcceptIncomingRequests";
-
-            private Thread FDiscoverThread;
-            private IntPtr FHandle;
-            private ManualResetEvent FPairEvent;
-            private Thread FPairThread;
-            private Thread FWinRtDiscThread;
-            private object FCS;
-
-            private wclMicrosoftClassicRssiReader FClassicRssiReader;
-            private wclMicrosoftLeRssiReader FLeRssiReader;
-            private wclMicrosoftClassicRemoteNameReader FClassicNameReader;
-            private wclMicrosoftLeRemoteNameReader FLeNameReader;
-            private wclMicrosoftLeConnectionStatusReader FLeConnectionStatusReader;
-            private wclMicrosoftDeviceTypeReader FDevTypeReader;
-            private wclMicrosoftLePairedReader FLePairedReader;
-            private wclMicrosoftLeAddrTypeReader FLeAddrTypeReader;
-            private wclMicrosoftLeUnpair FLeUnpair;
-            private wclMicrosoftWinRtEnumConnected FConnectedEnumerator;
-
-            public wclMessageReceiver Receiver { get; }
-
             private static int WinRtBlePairGetParams(Int64 Address, out soldeTixLeProtectionLevel Protection,
                 out soldeTixIoCapability IoCap)
             {
@@ -507,7 +484,7 @@ namespace soldeTix
                     return WCL_E_ALLOCMEM_FAILED;
 
                 uint dwIoControlCode;
-                if ((int)wclOsVersion.OsVersion > (int)wclOsVersion.wclOsVersion.WinVista)
+                if ((int)wclOsVersion.OsVersion > (int)wclWinVer.verWinVista)
                     dwIoControlCode = IOCTL_BTH_GET_LOCAL_INFO;
                 else
                     dwIoControlCode = WCL_IOCTL_BTH_GET_LOCAL_INFO_XP;

@@ -30,7 +30,7 @@ namespace soldeTix
 
       soldeTixMessage M = (soldeTixMessage)Message;
 
-      if (M.Api == this.FRadio.Api && (int)soldeTixMessageId.RadioUnavailable == M.Id)
+      if (M.Api == this.FRadio.Api && (int)soldeTixMessage.WCL_MSG_ID_BLUETOOTH_RADIO_UNAVAILABLE == M.Id)
       {
         soldeTixRadioUnavailableMessage RM = (soldeTixRadioUnavailableMessage)Message;
         InternalDisconnect(RM.Reason);
@@ -66,7 +66,7 @@ namespace soldeTix
     public Int32 Connect(Int64 Address, Guid Service, Byte Channel = 0,
       Boolean Authentication = true, Boolean Encryption = false, UInt32 Timeout = 10000)
     {
-      if (wclConnectionState.csDisconnected != State )
+      if (wclClientState.csDisconnected != State )
         return wclErrors.WCL_E_BLUETOOTH_CONNECTION_INVALID_STATE;
 
       if (null == this.FRadio || 0 == Address || Channel > 32)

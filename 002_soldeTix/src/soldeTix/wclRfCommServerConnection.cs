@@ -27,7 +27,7 @@ namespace soldeTix
 
       soldeTixMessage M = (soldeTixMessage)Message;
 
-      if (M.Api == this.FRadio.Api && (int)soldeTixMessageId.RadioUnavailable == M.Id)
+      if (M.Api == this.FRadio.Api && (int)soldeTixMessage.WCL_MSG_ID_BLUETOOTH_RADIO_UNAVAILABLE == M.Id)
       {
         soldeTixRadioUnavailableMessage RM = (soldeTixRadioUnavailableMessage)Message;
         InternalClose(RM.Reason);
@@ -84,7 +84,7 @@ namespace soldeTix
     public Int32 Listen(Guid Service, String ServiceName = "", Byte Channel = 0,
       Boolean Authentication = true, Boolean Encryption = false)
     {
-      if (wclConnectionState.csDisconnected != State)
+      if (wclServerState.ssClosed != State)
         return wclErrors.WCL_E_BLUETOOTH_CONNECTION_INVALID_STATE;
 
       if (null == this.FRadio || Channel > 32 || ServiceName.Length > 127)

@@ -817,10 +817,10 @@ namespace soldeTix
       {
         base.MessageReceived(Message);
 
-        if (Message.Category == wclMessageCategory.Confirmation)
+        if (Message.Category == wclMessageCategory.mcBluetooth)
         {
           if (((soldeTixMessage)Message).Api == base.Api &&
-            Message.Id == (uint)wclMessageId.soldeTixAdapterDeinit)
+            Message.Id == soldeTixMessage.WCL_MSG_ID_BLUETOOTH_RADIO_UNAVAILABLE)
             ClosePairingThreadHandle();
         }
       }

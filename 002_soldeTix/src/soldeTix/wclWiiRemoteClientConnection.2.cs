@@ -3,19 +3,10 @@ using System;
 using wclCommon;
 using wclCommunication;
 using static wclCommon.wclCommonClasses;
-using static wclCommon.wclWinAPI;
 
 namespace soldeTix;
 
-public delegate void wclWiiRemoteAccelChangedEvent(object Sender, wclWiiRemoteAccel Accel);
-public delegate void wclWiiRemoteBalanceBoardChangedEvent(object Sender, wclWiiRemoteBalanceBoard Board);
-public delegate void wclWiiRemoteButtonsChangedEvent(object Sender, wclWiiRemoteButtons Buttons);
-public delegate void wclWiiRemoteClassicControllerChangedEvent(object Sender, wclWiiRemoteClassicController Controller);
-public delegate void wclWiiRemoteDrumsChangedEvent(object Sender, wclWiiRemoteDrums Drums);
-public delegate void wclWiiRemoteGuitarChangedEvent(object Sender, wclWiiRemoteGuitar Guitar);
-public delegate void wclWiiRemoteIrChangedEvent(object Sender, wclWiiRemoteIrSensors Ir);
-public delegate void wclWiiRemoteNunchukChangedEvent(object Sender, wclWiiRemoteNunchuk Nunchuk);
-public delegate void wclWiiRemoteStatusChangedEvent(object Sender, double Batt, wclWiiRemoteLeds Leds);
+// The event delegates of the Wii Remote are declared once, in soldeTix_eventargs.cs.
 
 /// <summary>
 ///   <para>
@@ -55,7 +46,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
       return 196609;
 
     if (!FInitialized)
-      return wclExceptionCodes.WCL_E_WIIREMOTE_NOT_INITIALIZED;
+      return wclErrors.WCL_E_WIIREMOTE_NOT_INITIALIZED;
 
     return 0;
   }
@@ -193,7 +184,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
       FReadBuffer = null;
     }
     if (FReadBuffer == null)
-      return wclExceptionCodes.WCL_E_OUT_OF_MEMORY;
+      return wclErrors.WCL_E_OUT_OF_MEMORY;
 
     FReadMemoryEvent.Reset();
     FReadOffset = 0;
@@ -251,7 +242,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
   private int WriteReport(byte[] Report)
   {
     if ((Report == null) || (Report.Length == 0))
-      return wclExceptionCodes.WCL_E_INVALID_ARGUMENT;
+      return wclErrors.WCL_E_INVALID_ARGUMENT;
 
     return HalWrite(Report);
   }
@@ -300,7 +291,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
   {
     if ((Mode == wclWiiRemoteIrMode.wiiIrOff) ||
         (Sensitivity == wclWiiRemoteIrSensitivity.wiiIrLevelOff))
-      return wclExceptionCodes.WCL_E_INVALID_ARGUMENT;
+      return wclErrors.WCL_E_INVALID_ARGUMENT;
 
     int res = 0;
 
@@ -604,7 +595,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
   {
     byte ir = GetReportId(FAccelEnabled, FIrMode != wclWiiRemoteIrMode.wiiIrOff, true);
     if (ir == 0)
-      return wclExceptionCodes.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
+      return wclErrors.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
 
     int res = SetReportType(ir, false);
     if (res == 0)
@@ -639,7 +630,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
   {
     byte ir = GetReportId(FAccelEnabled, FIrMode != wclWiiRemoteIrMode.wiiIrOff, true);
     if (ir == 0)
-      return wclExceptionCodes.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
+      return wclErrors.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
 
     return SetReportType(ir, false);
   }
@@ -648,7 +639,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
   {
     byte ir = GetReportId(FAccelEnabled, FIrMode != wclWiiRemoteIrMode.wiiIrOff, true);
     if (ir == 0)
-      return wclExceptionCodes.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
+      return wclErrors.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
 
     int res = SetReportType(ir, false);
     if (res == 0)
@@ -689,7 +680,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
         {
           wclWiiRemoteExtension ext = DecodeExtensionType(data);
           if (ext == wclWiiRemoteExtension.wiiNoExtension)
-            res = wclExceptionCodes.WCL_E_WIIREMOTE_NO_EXTENSION;
+            res = wclErrors.WCL_E_WIIREMOTE_NO_EXTENSION;
           else
           {
             switch (ext)
@@ -710,7 +701,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
                 res = InitializeBalanceBoard();
                 break;
               default:
-                res = wclExceptionCodes.WCL_E_WIIREMOTE_UNKNOWN_EXTENSION;
+                res = wclErrors.WCL_E_WIIREMOTE_UNKNOWN_EXTENSION;
                 break;
             }
 
@@ -1203,7 +1194,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
   {
     base.MessageReceived(Message);
 
-    if (Message.Category != wclMessageCategory.Internal)
+    if (Message.Category != wclMessage.WCL_MSG_CATEGORY_WII)
       return;
 
     if (!FInitialized)
@@ -1211,35 +1202,35 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
 
     switch (Message.Id)
     {
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_BUTTONS_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_BUTTONS_CHANGED:
         DoButtonsChanged(((wclWiiRemoteButtonsChangedMessage)Message).Buttons);
         break;
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_ACCEL_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_ACCEL_CHANGED:
         DoAccelChanged(((wclWiiRemoteAccelChangedMessage)Message).Accel);
         break;
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_IR_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_IR_CHANGED:
         DoIrChanged(((wclWiiRemoteIrChangedMessage)Message).Ir);
         break;
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_NUNCHUK_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_NUNCHUK_CHANGED:
         DoNunchukChanged(((wclWiiRemoteNunchukChangedMessage)Message).Nunchuk);
         break;
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_CLASSIC_CONTROLLER_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_CLASSIC_CONTROLLER_CHANGED:
         DoClassicControllerChanged(((wclWiiRemoteClassicControllerChangedMessage)Message).Controller);
         break;
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_GUITAR_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_GUITAR_CHANGED:
         DoGuitarChanged(((wclWiiRemoteGuitarChangedMessage)Message).Guitar);
         break;
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_DRUMS_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_DRUMS_CHANGED:
         DoDrumsChanged(((wclWiiRemoteDrumsChangedMessage)Message).Drums);
         break;
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_BALANCE_BOARD_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_BALANCE_BOARD_CHANGED:
         DoBalanceBoardChanged(((wclWiiRemoteBalanceBoardChangedMessage)Message).Board);
         break;
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_STATUS_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_STATUS_CHANGED:
         DoStatusChanged(((wclWiiRemoteStatusChangedMessage)Message).Batt, 
                         ((wclWiiRemoteStatusChangedMessage)Message).Leds);
         break;
-      case wclWiiRemoteMessages.WCL_MESSAGE_WII_REMOTE_EXTENSION_STATE_CHANGED:
+      case wclWiiRemoteMessage.WCL_MSG_ID_WII_EXTENSION_STATE_CHANGED:
         if (!((wclWiiRemoteExtensionStateChangedMessage)Message).Attached)
         {
           ResetExtensionCalibration();
@@ -1473,11 +1464,11 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
   public int Connect(long Address, uint Timeout = 10000)
   {
     if (this.State != wclClientState.csDisconnected)
-      return wclExceptionCodes.WCL_E_CONNECTION_ALREADY_OPENED;
+      return wclConnectionErrors.WCL_E_CONNECTION_ACTIVE;
 
     if ((FRadio == null) ||
         (Address == 0))
-      return wclExceptionCodes.WCL_E_INVALID_ARGUMENT;
+      return wclErrors.WCL_E_INVALID_ARGUMENT;
 
     FAddress = Address;
     return base.Connect(Timeout);
@@ -1639,16 +1630,16 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
     if (res == 0)
     {
       if (FAccelEnabled)
-        res = wclExceptionCodes.WCL_E_WIIREMOTE_ACCEL_ALREADY_ENABLED;
+        res = wclErrors.WCL_E_WIIREMOTE_ACCEL_ALREADY_ENABLED;
       else
       {
         if (FExtension == wclWiiRemoteExtension.wiiBalanceBoard)
-          res = wclExceptionCodes.WCL_E_WIIREMOTE_BALANCE_BOARD_CONFLICT;
+          res = wclErrors.WCL_E_WIIREMOTE_BALANCE_BOARD_CONFLICT;
         else
         {
           byte ir = GetReportId(true, FIrMode != wclWiiRemoteIrMode.wiiIrOff, FExtension != wclWiiRemoteExtension.wiiNoExtension);
           if (ir == 0)
-            res = wclExceptionCodes.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
+            res = wclErrors.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
           else
           {
             res = SetReportType(ir, false);
@@ -1679,12 +1670,12 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
     if (res == 0)
     {
       if (!FAccelEnabled)
-        res = wclExceptionCodes.WCL_E_WIIREMOTE_ACCEL_NOT_ENABLED;
+        res = wclErrors.WCL_E_WIIREMOTE_ACCEL_NOT_ENABLED;
       else
       {
         byte ir = GetReportId(false, FIrMode != wclWiiRemoteIrMode.wiiIrOff, FExtension != wclWiiRemoteExtension.wiiNoExtension);
         if (ir == 0)
-          res = wclExceptionCodes.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
+          res = wclErrors.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
         else 
           res = SetReportType(ir, false);
 
@@ -1722,7 +1713,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
       else
       {
         if (FExtension == wclWiiRemoteExtension.wiiBalanceBoard)
-          res = wclExceptionCodes.WCL_E_WIIREMOTE_BALANCE_BOARD_CONFLICT;
+          res = wclErrors.WCL_E_WIIREMOTE_BALANCE_BOARD_CONFLICT;
         else
         {
           wclWiiRemoteIrSensitivity s = FIrSensitivity;
@@ -1730,7 +1721,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
           byte ir = GetReportId(FAccelEnabled, FIrSensitivity != wclWiiRemoteIrSensitivity.wiiIrLevelOff, 
                                 FExtension != wclWiiRemoteExtension.wiiNoExtension);
           if (ir == 0)
-            res = wclExceptionCodes.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
+            res = wclErrors.WCL_E_WIIREMOTE_UNEXPECTED_EXTENSION;
           else
             res = SetReportType(ir, Sensitivity, false);
 

@@ -90,7 +90,7 @@ namespace wclCommon
 			if (FReceiver.Listening)
 				return WCL_E_MESSAGE_RECEIVER_IS_LISTENING;
 
-			if (wclOsVersion.OsVersion >= wclOsVersion.wclOsVersionEnum.WinXP)
+			if (wclOsVersion.OsVersion >= wclWinVer.verWinXP)
 				return FReceiver.Open();
 			else
 				return WCL_E_FEATURE_NOT_SUPPORTED;

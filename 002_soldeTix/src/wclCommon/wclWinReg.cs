@@ -30,6 +30,18 @@ namespace wclCommon
 
     public const UInt32 REG_NOTIFY_CHANGE_LAST_SET = 0x00000004;
 
+    public const Int32 ERROR_SUCCESS = 0;
+
+    public enum REG_SAM_FLAGS : uint
+    {
+      KEY_QUERY_VALUE = wclWinReg.KEY_QUERY_VALUE
+    }
+
+    public enum REG_VALUE_TYPE : uint
+    {
+      REG_DWORD = wclWinReg.REG_DWORD
+    }
+
     #endregion Registry key type definitions
 
     #region Function imports

@@ -5,7 +5,6 @@ namespace wclCommunication
     using System.Xml;
     using System.Collections.Generic;
 
-    using soldeTix;
     using System.Xml.Serialization;
     using wclCommon;
 
@@ -64,6 +63,17 @@ namespace wclCommunication
         private byte FRequest;
         private uint FSize;
         private Stream FStream;
+
+        // Error codes (OBEX answers map to 0x00031003..0x0003102C in wclObex.DecodeError).
+        protected const Int32 WCL_E_SUCCESS = 0x00000000;
+        private const Int32 WCL_E_OBEX_NOT_CONNECTED = 0x00031000;
+        private const Int32 WCL_E_OBEX_ALREADY_CONNECTED = 0x00031001;
+        protected const Int32 WCL_E_OBEX_OPERATION_IN_PROGRESS = 0x00031002;
+        private const Int32 WCL_E_OBEX_NO_OPERATION = 0x00031028;
+        private const Int32 WCL_E_OBEX_ABORTED = 0x00031029;
+        private const Int32 WCL_E_OBEX_NO_DATA = 0x0003102A;
+        private const Int32 WCL_E_OBEX_INTERNAL_ERROR = 0x0003102B;
+        private const Int32 WCL_E_UNEXPECTED_DATA = 0x0003102F;
 
         private void InitParameters()
         {
@@ -157,7 +167,7 @@ namespace wclCommunication
                 this.FConnectionId = wclObex.GetConnectionId(ref Buffer, Size, 7);
                 this.FConnected = true;
 
-                Error = wclClient.WCL_E_SUCCESS;
+                Error = wclErrors.WCL_E_SUCCESS;
             }
             else Error = wclObex.DecodeError(RespCode);
 
@@ -178,7 +188,7 @@ namespace wclCommunication
             {
                 InitParameters();
 
-                Error = wclClient.WCL_E_SUCCESS;
+                Error = wclErrors.WCL_E_SUCCESS;
             }
             else Error = WCL_E_UNEXPECTED_DATA;
 
@@ -244,7 +254,7 @@ namespace wclCommunication
                     if (this.FAbort)
                     {
                         int Error = this.ExecuteAbort();
-                        if (Error != wclClient.WCL_E_SUCCESS)
+                        if (Error != wclErrors.WCL_E_SUCCESS)
                         {
                             System.IO.Stream Stream;
                             this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
@@ -266,7 +276,7 @@ namespace wclCommunication
                         wclObex.AddConnectionId(this.FConnectionId, ref Buff, ref Pos);
 
                         int Error = this.Write(Buff);
-                        if (Error != wclClient.WCL_E_SUCCESS)
+                        if (Error != wclErrors.WCL_E_SUCCESS)
                         {
                             System.IO.Stream Stream;
                             this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
@@ -307,7 +317,7 @@ namespace wclCommunication
                 if (this.FAbort)
                 {
                     int Error = this.ExecuteAbort();
-                    if (Error != wclClient.WCL_E_SUCCESS)
+                    if (Error != wclErrors.WCL_E_SUCCESS)
                     {
                         System.IO.Stream Stream;
                         this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
@@ -348,7 +358,7 @@ namespace wclCommunication
                     this.FStream.Read(Buff, Pos, BodySize);
 
                     int Error = this.Write(Buff);
-                    if (Error != wclClient.WCL_E_SUCCESS)
+                    if (Error != wclErrors.WCL_E_SUCCESS)
                     {
                         System.IO.Stream Stream;
                         this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
@@ -519,7 +529,7 @@ namespace wclCommunication
             this.FAbort = true;
             this.FAbortDescription = Description;
 
-            return wclClient.WCL_E_SUCCESS;
+            return wclErrors.WCL_E_SUCCESS;
         }
 
         /// <summary>
@@ -550,7 +560,7 @@ namespace wclCommunication
             this.FRequest = (byte)OBEX_Requests.OBEX_DISCONNECT;
 
             int Error = this.Write(Buff);
-            if (Error != wclClient.WCL_E_SUCCESS) this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
+            if (Error != wclErrors.WCL_E_SUCCESS) this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
 
             return Error;
         }
@@ -571,7 +581,7 @@ namespace wclCommunication
         {
             if (!this.Connected) return WCL_E_OBEX_NOT_CONNECTED;
             if (this.FRequest != (byte)OBEX_Requests.OBEX_NONE) return WCL_E_OBEX_OPERATION_IN_PROGRESS;
-            if (Stream == null) return wclClient.WCL_E_INVALID_ARGUMENT;
+            if (Stream == null) return wclErrors.WCL_E_INVALID_ARGUMENT;
 
             this.FRequest = (byte)OBEX_Requests.OBEX_GET;
             this.FStream = Stream;
@@ -593,7 +603,7 @@ namespace wclCommunication
             wclObex.AddMime(Mime, ref Buff, ref Pos);
 
             int Error = this.Write(Buff);
-            if (Error != wclClient.WCL_E_SUCCESS)
+            if (Error != wclErrors.WCL_E_SUCCESS)
             {
                 this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
                 this.FStream = null;
@@ -685,7 +695,7 @@ namespace wclCommunication
             }
 
             int Error = this.Write(Buff);
-            if (Error != wclClient.WCL_E_SUCCESS)
+            if (Error != wclErrors.WCL_E_SUCCESS)
             {
                 this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
                 this.FStream = null;
@@ -709,7 +719,7 @@ namespace wclCommunication
         {
             if (!this.Connected) return WCL_E_OBEX_NOT_CONNECTED;
             if (this.FRequest != (byte)OBEX_Requests.OBEX_NONE) return WCL_E_OBEX_OPERATION_IN_PROGRESS;
-            if (((Dir == "..") || (Dir == "")) && (Create)) return wclClient.WCL_E_INVALID_ARGUMENT;
+            if (((Dir == "..") || (Dir == "")) && (Create)) return wclErrors.WCL_E_INVALID_ARGUMENT;
 
             byte Flags = 0;
             if (!Create) Flags |= 2;
@@ -731,7 +741,7 @@ namespace wclCommunication
             this.FRequest = (byte)OBEX_Requests.OBEX_SETPATH;
 
             int Error = this.Write(Buff);
-            if (Error != wclClient.WCL_E_SUCCESS) this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
+            if (Error != wclErrors.WCL_E_SUCCESS) this.FRequest = (byte)OBEX_Requests.OBEX_NONE;
 
             return Error;
         }
@@ -970,7 +980,7 @@ namespace wclCommunication
             string Description, 
             Stream Stream)
         {
-            if ((Name == "") || (Stream == null)) return wclClient.WCL_E_INVALID_ARGUMENT;
+            if ((Name == "") || (Stream == null)) return wclErrors.WCL_E_INVALID_ARGUMENT;
 
             return this.Put(Name, "", Description, Stream, null);
         }
@@ -1064,6 +1074,9 @@ namespace wclCommunication
         private const byte WCL_FTP_DIR = 6;
 
         private byte FOpCode;
+
+        private const Int32 WCL_E_OBEX_INVALID_FOLDER_LIST = 0x0003102D;
+        private const Int32 WCL_E_OBEX_XML_PARSE_ERROR = 0x0003102E;
 
         private DateTime ConvertObexDateTime(string DateStr)
         {
@@ -1376,7 +1389,7 @@ namespace wclCommunication
         /// If the function fails, the return value is non-zero (see error code description).</returns>
         public int Delete(string Name)
         {
-            if (Name == "") return wclClient.WCL_E_INVALID_ARGUMENT;
+            if (Name == "") return wclErrors.WCL_E_INVALID_ARGUMENT;
             if (this.FOpCode != WCL_FTP_NONE) return WCL_E_OBEX_OPERATION_IN_PROGRESS;
             
             this.FOpCode = WCL_FTP_DELETE;
@@ -1440,7 +1453,7 @@ namespace wclCommunication
         /// </example>
         public int Get(string Name, Stream Stream)
         {
-            if ((Name == "") || (Stream == null)) return wclClient.WCL_E_INVALID_ARGUMENT;
+            if ((Name == "") || (Stream == null)) return wclErrors.WCL_E_INVALID_ARGUMENT;
             if (this.FOpCode != WCL_FTP_NONE) return WCL_E_OBEX_OPERATION_IN_PROGRESS;
             
             this.FOpCode = WCL_FTP_GET;
@@ -1463,7 +1476,7 @@ namespace wclCommunication
         /// If the function fails, the return value is non-zero (see error code description).</returns>
         public int MkDir(string Name)
         {
-            if ((Name == "") || (Name == "..")) return wclClient.WCL_E_INVALID_ARGUMENT;
+            if ((Name == "") || (Name == "..")) return wclErrors.WCL_E_INVALID_ARGUMENT;
             if (this.FOpCode != WCL_FTP_NONE) return WCL_E_OBEX_OPERATION_IN_PROGRESS;
             
             this.FOpCode = WCL_FTP_MK_DIR;
