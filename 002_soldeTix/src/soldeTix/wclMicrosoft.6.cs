@@ -790,7 +790,7 @@ namespace soldeTix
 
             }
 
-            public wclCommon.wclMessageReceiver Receiver
+            public new wclCommon.wclMessageReceiver Receiver
             {
               get
               {

@@ -1,0 +1,53 @@
+using System;
+using System.Reflection;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+
+namespace soldeTix.Test
+{
+    /// <summary>
+    /// The Microsoft backend's Win32 error tables and GATT UUID conversion (private static
+    /// members of wclMicrosoft, reached by reflection); they run without the Bluetooth stack.
+    /// </summary>
+    [TestClass]
+    public class MicrosoftWin32Tests
+    {
+        private static object Call(string Name, params object[] Args)
+        {
+            Type T = typeof(wclGattUuid).Assembly.GetType("soldeTix.wclMicrosoft", true);
+            return T.GetMethod(Name, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, Args);
+        }
+
+        [TestMethod]
+        public void DecodesWin32ErrorsAndTheirHResults()
+        {
+            Assert.AreEqual(0, Call("wclDecodeMicrosoftError", 0u));
+            Assert.AreEqual(327720, Call("wclDecodeMicrosoftError", 0x490u));       // ERROR_NOT_FOUND
+            Assert.AreEqual(327720, Call("wclDecodeMicrosoftError", 0x80070490u));  // HRESULT_FROM_WIN32
+            Assert.AreEqual(327701, Call("wclDecodeMicrosoftError", 0x12345u));     // unknown
+        }
+
+        [TestMethod]
+        public void DecodesAttErrors()
+        {
+            Assert.AreEqual(331778, Call("wclMsDecodeAttErrorCode", unchecked((int)0x80650003))); // write not permitted
+            Assert.AreEqual(331910, Call("wclMsDecodeAttErrorCode", unchecked((int)0x80650081))); // ATT protocol error
+            Assert.AreEqual(0, Call("wclMsDecodeAttErrorCode", unchecked((int)0x800700EA)));      // ERROR_MORE_DATA
+            Assert.AreEqual(327721, Call("wclMsDecodeAttErrorCode", unchecked((int)0x80070005))); // access denied
+            Assert.AreEqual(327701, Call("wclMsDecodeAttErrorCode", unchecked((int)0x80004005))); // E_FAIL
+        }
+
+        [TestMethod]
+        public void ConvertsGuidsOnTheBaseUuidToShortUuids()
+        {
+            wclGattUuid Short = (wclGattUuid)Call("wclWrtGattGuidToUuid", new Guid("0000180d-0000-1000-8000-00805f9b34fb"));
+            Assert.IsTrue(Short.IsShortUuid);
+            Assert.AreEqual((ushort)0x180d, Short.ShortUuid);
+            Assert.AreEqual(new Guid("0000180d-0000-1000-8000-00805f9b34fb"), Call("wclGattUuidToGuid", Short));
+
+            Guid Custom = new Guid("6e400001-b5a3-f393-e0a9-e50e24dcca9e");
+            wclGattUuid Long = (wclGattUuid)Call("wclWrtGattGuidToUuid", Custom);
+            Assert.IsFalse(Long.IsShortUuid);
+            Assert.AreEqual(Custom, Long.LongUuid);
+        }
+    }
+}
