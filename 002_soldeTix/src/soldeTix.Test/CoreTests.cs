@@ -158,6 +158,19 @@ namespace soldeTix.Test
         }
 
         [TestMethod]
+        public void EddystoneUrlKeepsPathAndUnknownEnding()
+        {
+            soldeTixLeAdvertisementFrame[] F;
+            new soldeTixLeEddystoneUrlBeaconAdvertisement(0, "http://example.com/ab").GetFrames(out F);
+            CollectionAssert.AreEqual(new byte[] { 0xAA, 0xFE, 0x10, 0x00, 0x02,
+                (byte)'e', (byte)'x', (byte)'a', (byte)'m', (byte)'p', (byte)'l', (byte)'e', 0x07, (byte)'a', (byte)'b' }, F[1].Data);
+
+            new soldeTixLeEddystoneUrlBeaconAdvertisement(0, "https://abc.de").GetFrames(out F);
+            CollectionAssert.AreEqual(new byte[] { 0xAA, 0xFE, 0x10, 0x00, 0x03,
+                (byte)'a', (byte)'b', (byte)'c', (byte)'.', (byte)'d', (byte)'e' }, F[1].Data);
+        }
+
+        [TestMethod]
         public void EddystoneUrlRejectsShortUnknownSchemeAndLong()
         {
             Assert.ThrowsExactly<wclEInvalidArgument>(() => new soldeTixLeEddystoneUrlBeaconAdvertisement(0, "http://"));

@@ -150,7 +150,7 @@ namespace soldeTix
                 {
                   Array.Resize(ref FUrlEncoded, On + 1);
                 }
-                FUrlEncoded[On] = Convert.ToByte(Url[1]);
+                FUrlEncoded[On] = Convert.ToByte(Url[0]);
                 Url = Url.Substring(1, Url.Length - 1);
               }
               else
@@ -166,17 +166,17 @@ namespace soldeTix
                     X += 7;
                 }
 
-                if (Index == -1)
-                {
-                  if ((X == 4) || (X == 11))
-                  { // '.info' or '.info/'
-                    Index = 6;
-                  }
-                  else
-                  {
-                    Index = 5;
-                  }
+                // The expansion's text: '.info' is 5 characters, the others 4, and one more with '/'.
+                if ((X == 4) || (X == 11))
+                { // '.info' or '.info/'
+                  Index = 5;
                 }
+                else
+                {
+                  Index = 4;
+                }
+                if (X >= 7)
+                  Index++;
 
                 if (FUrlEncoded == null)
                 {
@@ -201,8 +201,9 @@ namespace soldeTix
               ASCII = "";
             }
           }
+        }
 
-          if (ASCII != "")
+        if (ASCII != "")
           {
             int Cb = ASCII.Length;
             int On = 0;
@@ -228,7 +229,6 @@ namespace soldeTix
             for (int I = 0; I < Cb; I++)
               FUrlEncoded[On + I] = Convert.ToByte(ASCII[I]);
           }
-        }
       }
 
       return Result;
