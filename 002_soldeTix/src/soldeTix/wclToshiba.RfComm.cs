@@ -16,6 +16,176 @@ namespace soldeTix
     // RFCOMM PSM.
     private const ushort WCL_TOSHIBA_RFCOMM_PSM = 0x0003;
 
+    #region COM port helpers
+
+    private delegate int wclToshibaBufferSizeProc(out uint Size);
+
+    // Reads the virtual COM port of a connection and passes the data on
+    // until the connection is closed (Event), the remote side disconnects
+    // (DiscEvent) or reading fails (Closed gets the reason).
+    private static void wclToshibaReadComPort(IntPtr ComPort, IntPtr Event, IntPtr DiscEvent,
+      wclToshibaBufferSizeProc GetReadBufferSize, Action<byte[]> DataReceived, Action<int> Closed)
+    {
+      IntPtr[] Events = new IntPtr[3];
+      Events[0] = Event;
+      Events[1] = DiscEvent;
+
+      Events[2] = wclWinAPI.CreateEvent(IntPtr.Zero, true, false, null);
+      if (Events[2] == IntPtr.Zero)
+      {
+        Closed(327740);
+        return;
+      }
+
+      wclWinAPI.OVERLAPPED Ovr = new wclWinAPI.OVERLAPPED();
+      Ovr.hEvent = Events[2];
+
+      IntPtr lpOvr = wclHelpers.AllocHGlobal(Marshal.SizeOf(Ovr));
+      if (lpOvr == IntPtr.Zero)
+        Closed(65537);
+      else
+      {
+        Marshal.StructureToPtr(Ovr, lpOvr, false);
+
+        bool Exit = false;
+        while (!Exit)
+        {
+          uint Res = wclWinAPI.WaitForMultipleObjects(2, Events, false, 0);
+          if (Res == wclWinAPI.WAIT_OBJECT_0)
+            break;
+          if (Res == wclWinAPI.WAIT_OBJECT_0 + 1)
+          {
+            Closed(196613);
+            break;
+          }
+
+          uint BuffSize;
+          int Err = GetReadBufferSize(out BuffSize);
+          if (Err != wclErrors.WCL_E_SUCCESS)
+            Exit = true;
+          else
+          {
+            if (BuffSize == 0)
+              BuffSize = 1024;
+
+            IntPtr Buff = wclHelpers.AllocHGlobal((int)BuffSize);
+            if (Buff == IntPtr.Zero)
+            {
+              Err = 65537;
+              Exit = true;
+            }
+            else
+            {
+              uint Bytes = 0;
+              if (!wclWinAPI.ReadFile(ComPort, Buff, BuffSize, out Bytes, lpOvr))
+              {
+                if (Marshal.GetLastWin32Error() != wclWinAPI.ERROR_IO_PENDING)
+                {
+                  Err = 196616;
+                  Exit = true;
+                }
+                else
+                {
+                  Res = wclWinAPI.WaitForMultipleObjects(3, Events, false, wclWinAPI.INFINITE);
+                  switch (Res)
+                  {
+                    case wclWinAPI.WAIT_OBJECT_0:
+                      Exit = true;
+                      break;
+
+                    case wclWinAPI.WAIT_OBJECT_0 + 1:
+                      Err = 196613;
+                      Exit = true;
+                      break;
+
+                    case wclWinAPI.WAIT_OBJECT_0 + 2:
+                      wclWinAPI.GetOverlappedResult(ComPort, lpOvr, out Bytes, false);
+                      break;
+                  }
+
+                  if (Exit)
+                  {
+                    wclWinAPI.CancelIo(ComPort);
+                    wclWinAPI.GetOverlappedResult(ComPort, lpOvr, out Bytes, true);
+                  }
+                }
+              }
+
+              if (!Exit && Bytes == 0)
+              {
+                Err = 196613;
+                Exit = true;
+              }
+
+              if (!Exit)
+              {
+                byte[] Data = new byte[Bytes];
+                Marshal.Copy(Buff, Data, 0, (int)Bytes);
+                DataReceived(Data);
+              }
+
+              Marshal.FreeHGlobal(Buff);
+            }
+          }
+
+          if (Exit && Err != wclErrors.WCL_E_SUCCESS)
+            Closed(Err);
+        }
+
+        Marshal.FreeHGlobal(lpOvr);
+      }
+
+      wclWinAPI.CloseHandle(Events[2]);
+    }
+
+    private static int wclToshibaGetReadBufferSize(IntPtr ComPort, out uint Size)
+    {
+      Size = 0;
+
+      wclWinAPI.COMMPROP Prop = new wclWinAPI.COMMPROP();
+      if (!wclWinAPI.GetCommProperties(ComPort, ref Prop))
+        return 327724;
+
+      Size = Prop.dwMaxRxQueue;
+      if (Size == 0)
+        Size = Prop.dwCurrentRxQueue;
+      return wclErrors.WCL_E_SUCCESS;
+    }
+
+    private static int wclToshibaGetWriteBufferSize(IntPtr ComPort, out uint Size)
+    {
+      Size = 0;
+
+      wclWinAPI.COMMPROP Prop = new wclWinAPI.COMMPROP();
+      if (!wclWinAPI.GetCommProperties(ComPort, ref Prop))
+        return 327725;
+
+      Size = Prop.dwMaxTxQueue;
+      if (Size == 0)
+        Size = Prop.dwCurrentTxQueue;
+      return wclErrors.WCL_E_SUCCESS;
+    }
+
+    private static int wclToshibaSetReadBufferSize(IntPtr ComPort, uint Size)
+    {
+      uint WriteBufferSize;
+      int Err = wclToshibaGetWriteBufferSize(ComPort, out WriteBufferSize);
+      if (Err == wclErrors.WCL_E_SUCCESS && !wclWinAPI.SetupComm(ComPort, Size, WriteBufferSize))
+        Err = 327726;
+      return Err;
+    }
+
+    private static int wclToshibaSetWriteBufferSize(IntPtr ComPort, uint Size)
+    {
+      uint ReadBufferSize;
+      int Err = wclToshibaGetReadBufferSize(ComPort, out ReadBufferSize);
+      if (Err == wclErrors.WCL_E_SUCCESS && !wclWinAPI.SetupComm(ComPort, ReadBufferSize, Size))
+        Err = 327727;
+      return Err;
+    }
+
+    #endregion
+
     #region Client connection
 
     // Connects a virtual COM port of the stack to the remote service and
@@ -268,116 +438,7 @@ namespace soldeTix
 
       protected override int HalCommunicate(IntPtr Event)
       {
-        IntPtr[] Events = new IntPtr[3];
-        Events[0] = Event;
-        Events[1] = FDisconnectEvent;
-
-        Events[2] = wclWinAPI.CreateEvent(IntPtr.Zero, true, false, null);
-        if (Events[2] == IntPtr.Zero)
-        {
-          NotifyClosed(327740);
-          return wclErrors.WCL_E_SUCCESS;
-        }
-
-        wclWinAPI.OVERLAPPED Ovr = new wclWinAPI.OVERLAPPED();
-        Ovr.hEvent = Events[2];
-
-        IntPtr lpOvr = wclHelpers.AllocHGlobal(Marshal.SizeOf(Ovr));
-        if (lpOvr == IntPtr.Zero)
-          NotifyClosed(65537);
-        else
-        {
-          Marshal.StructureToPtr(Ovr, lpOvr, false);
-
-          bool Exit = false;
-          while (!Exit)
-          {
-            uint Res = wclWinAPI.WaitForMultipleObjects(2, Events, false, 0);
-            if (Res == wclWinAPI.WAIT_OBJECT_0)
-              break;
-            if (Res == wclWinAPI.WAIT_OBJECT_0 + 1)
-            {
-              NotifyClosed(196613);
-              break;
-            }
-
-            uint BuffSize;
-            int Err = GetReadBufferSize(out BuffSize);
-            if (Err != wclErrors.WCL_E_SUCCESS)
-              Exit = true;
-            else
-            {
-              if (BuffSize == 0)
-                BuffSize = 1024;
-
-              IntPtr Buff = wclHelpers.AllocHGlobal((int)BuffSize);
-              if (Buff == IntPtr.Zero)
-              {
-                Err = 65537;
-                Exit = true;
-              }
-              else
-              {
-                uint Bytes = 0;
-                if (!wclWinAPI.ReadFile(FComPort, Buff, BuffSize, out Bytes, lpOvr))
-                {
-                  if (Marshal.GetLastWin32Error() != wclWinAPI.ERROR_IO_PENDING)
-                  {
-                    Err = 196616;
-                    Exit = true;
-                  }
-                  else
-                  {
-                    Res = wclWinAPI.WaitForMultipleObjects(3, Events, false, wclWinAPI.INFINITE);
-                    switch (Res)
-                    {
-                      case wclWinAPI.WAIT_OBJECT_0:
-                        Exit = true;
-                        break;
-
-                      case wclWinAPI.WAIT_OBJECT_0 + 1:
-                        Err = 196613;
-                        Exit = true;
-                        break;
-
-                      case wclWinAPI.WAIT_OBJECT_0 + 2:
-                        wclWinAPI.GetOverlappedResult(FComPort, lpOvr, out Bytes, false);
-                        break;
-                    }
-
-                    if (Exit)
-                    {
-                      wclWinAPI.CancelIo(FComPort);
-                      wclWinAPI.GetOverlappedResult(FComPort, lpOvr, out Bytes, true);
-                    }
-                  }
-                }
-
-                if (!Exit && Bytes == 0)
-                {
-                  Err = 196613;
-                  Exit = true;
-                }
-
-                if (!Exit)
-                {
-                  byte[] Data = new byte[Bytes];
-                  Marshal.Copy(Buff, Data, 0, (int)Bytes);
-                  NotifyDataReceived(Data);
-                }
-
-                Marshal.FreeHGlobal(Buff);
-              }
-            }
-
-            if (Exit && Err != wclErrors.WCL_E_SUCCESS)
-              NotifyClosed(Err);
-          }
-
-          Marshal.FreeHGlobal(lpOvr);
-        }
-
-        wclWinAPI.CloseHandle(Events[2]);
+        wclToshibaReadComPort(FComPort, Event, FDisconnectEvent, GetReadBufferSize, NotifyDataReceived, NotifyClosed);
         return wclErrors.WCL_E_SUCCESS;
       }
 
@@ -458,52 +519,22 @@ namespace soldeTix
 
       protected override int HalGetReadBufferSize(out uint Size)
       {
-        Size = 0;
-
-        wclWinAPI.COMMPROP Prop = new wclWinAPI.COMMPROP();
-        if (wclWinAPI.GetCommProperties(FComPort, ref Prop))
-        {
-          Size = Prop.dwMaxRxQueue;
-          if (Size == 0)
-            Size = Prop.dwCurrentRxQueue;
-          return wclErrors.WCL_E_SUCCESS;
-        }
-
-        return 327724;
+        return wclToshibaGetReadBufferSize(FComPort, out Size);
       }
 
       protected override int HalGetWriteBufferSize(out uint Size)
       {
-        Size = 0;
-
-        wclWinAPI.COMMPROP Prop = new wclWinAPI.COMMPROP();
-        if (wclWinAPI.GetCommProperties(FComPort, ref Prop))
-        {
-          Size = Prop.dwMaxTxQueue;
-          if (Size == 0)
-            Size = Prop.dwCurrentTxQueue;
-          return wclErrors.WCL_E_SUCCESS;
-        }
-
-        return 327725;
+        return wclToshibaGetWriteBufferSize(FComPort, out Size);
       }
 
       protected override int HalSetReadBufferSize(uint Size)
       {
-        uint WriteBufferSize;
-        int Err = GetWriteBufferSize(out WriteBufferSize);
-        if (Err == wclErrors.WCL_E_SUCCESS && !wclWinAPI.SetupComm(FComPort, Size, WriteBufferSize))
-          Err = 327726;
-        return Err;
+        return wclToshibaSetReadBufferSize(FComPort, Size);
       }
 
       protected override int HalSetWriteBufferSize(uint Size)
       {
-        uint ReadBufferSize;
-        int Err = GetReadBufferSize(out ReadBufferSize);
-        if (Err == wclErrors.WCL_E_SUCCESS && !wclWinAPI.SetupComm(FComPort, ReadBufferSize, Size))
-          Err = 327727;
-        return Err;
+        return wclToshibaSetWriteBufferSize(FComPort, Size);
       }
 
       public wclToshibaRfCommClientConnection(soldeTixRadio Radio)
@@ -561,116 +592,7 @@ namespace soldeTix
 
       protected override int HalCommunicate(IntPtr Event)
       {
-        IntPtr[] Events = new IntPtr[3];
-        Events[0] = Event;
-        Events[1] = FDiscEvent;
-
-        Events[2] = wclWinAPI.CreateEvent(IntPtr.Zero, true, false, null);
-        if (Events[2] == IntPtr.Zero)
-          NotifyClosed(327740);
-        else
-        {
-          wclWinAPI.OVERLAPPED Ovr = new wclWinAPI.OVERLAPPED();
-          Ovr.hEvent = Events[2];
-
-          IntPtr lpOvr = wclHelpers.AllocHGlobal(Marshal.SizeOf(Ovr));
-          if (lpOvr == IntPtr.Zero)
-            NotifyClosed(65537);
-          else
-          {
-            Marshal.StructureToPtr(Ovr, lpOvr, false);
-
-            bool Exit = false;
-            while (!Exit)
-            {
-              uint Res = wclWinAPI.WaitForMultipleObjects(2, Events, false, 0);
-              if (Res == wclWinAPI.WAIT_OBJECT_0)
-                break;
-              if (Res == wclWinAPI.WAIT_OBJECT_0 + 1)
-              {
-                NotifyClosed(196613);
-                break;
-              }
-
-              uint BuffSize;
-              int Err = GetReadBufferSize(out BuffSize);
-              if (Err != wclErrors.WCL_E_SUCCESS)
-                Exit = true;
-              else
-              {
-                if (BuffSize == 0)
-                  BuffSize = 1024;
-
-                IntPtr Buff = wclHelpers.AllocHGlobal((int)BuffSize);
-                if (Buff == IntPtr.Zero)
-                {
-                  Err = 65537;
-                  Exit = true;
-                }
-                else
-                {
-                  uint Bytes = 0;
-                  if (!wclWinAPI.ReadFile(FComPort, Buff, BuffSize, out Bytes, lpOvr))
-                  {
-                    if (Marshal.GetLastWin32Error() != wclWinAPI.ERROR_IO_PENDING)
-                    {
-                      Err = 196616;
-                      Exit = true;
-                    }
-                    else
-                    {
-                      Res = wclWinAPI.WaitForMultipleObjects(3, Events, false, wclWinAPI.INFINITE);
-                      switch (Res)
-                      {
-                        case wclWinAPI.WAIT_OBJECT_0:
-                          Exit = true;
-                          break;
-
-                        case wclWinAPI.WAIT_OBJECT_0 + 1:
-                          Err = 196613;
-                          Exit = true;
-                          break;
-
-                        case wclWinAPI.WAIT_OBJECT_0 + 2:
-                          wclWinAPI.GetOverlappedResult(FComPort, lpOvr, out Bytes, false);
-                          break;
-                      }
-
-                      if (Exit)
-                      {
-                        wclWinAPI.CancelIo(FComPort);
-                        wclWinAPI.GetOverlappedResult(FComPort, lpOvr, out Bytes, true);
-                      }
-                    }
-                  }
-
-                  if (!Exit && Bytes == 0)
-                  {
-                    Err = 196613;
-                    Exit = true;
-                  }
-
-                  if (!Exit)
-                  {
-                    byte[] Data = new byte[Bytes];
-                    Marshal.Copy(Buff, Data, 0, (int)Bytes);
-                    NotifyDataReceived(Data);
-                  }
-
-                  Marshal.FreeHGlobal(Buff);
-                }
-              }
-
-              if (Exit && Err != wclErrors.WCL_E_SUCCESS)
-                NotifyClosed(Err);
-            }
-
-            Marshal.FreeHGlobal(lpOvr);
-          }
-
-          wclWinAPI.CloseHandle(Events[2]);
-        }
-
+        wclToshibaReadComPort(FComPort, Event, FDiscEvent, GetReadBufferSize, NotifyDataReceived, NotifyClosed);
         return wclErrors.WCL_E_SUCCESS;
       }
 
@@ -694,52 +616,22 @@ namespace soldeTix
 
       protected override int HalGetReadBufferSize(out uint Size)
       {
-        Size = 0;
-
-        wclWinAPI.COMMPROP Prop = new wclWinAPI.COMMPROP();
-        if (wclWinAPI.GetCommProperties(FComPort, ref Prop))
-        {
-          Size = Prop.dwMaxRxQueue;
-          if (Size == 0)
-            Size = Prop.dwCurrentRxQueue;
-          return wclErrors.WCL_E_SUCCESS;
-        }
-
-        return 327724;
+        return wclToshibaGetReadBufferSize(FComPort, out Size);
       }
 
       protected override int HalGetWriteBufferSize(out uint Size)
       {
-        Size = 0;
-
-        wclWinAPI.COMMPROP Prop = new wclWinAPI.COMMPROP();
-        if (wclWinAPI.GetCommProperties(FComPort, ref Prop))
-        {
-          Size = Prop.dwMaxTxQueue;
-          if (Size == 0)
-            Size = Prop.dwCurrentTxQueue;
-          return wclErrors.WCL_E_SUCCESS;
-        }
-
-        return 327725;
+        return wclToshibaGetWriteBufferSize(FComPort, out Size);
       }
 
       protected override int HalSetReadBufferSize(uint Size)
       {
-        uint WriteBufferSize;
-        int Err = GetWriteBufferSize(out WriteBufferSize);
-        if (Err == wclErrors.WCL_E_SUCCESS && !wclWinAPI.SetupComm(FComPort, Size, WriteBufferSize))
-          Err = 327726;
-        return Err;
+        return wclToshibaSetReadBufferSize(FComPort, Size);
       }
 
       protected override int HalSetWriteBufferSize(uint Size)
       {
-        uint ReadBufferSize;
-        int Err = GetReadBufferSize(out ReadBufferSize);
-        if (Err == wclErrors.WCL_E_SUCCESS && !wclWinAPI.SetupComm(FComPort, ReadBufferSize, Size))
-          Err = 327727;
-        return Err;
+        return wclToshibaSetWriteBufferSize(FComPort, Size);
       }
 
       public wclToshibaRfCommServerClientConnection()
