@@ -896,12 +896,6 @@ namespace soldeTix
       get { return FActive && HalGetPlugged(); }
     }
 
-    // The radio was opened.
-    public Boolean Active
-    {
-      get { return FActive; }
-    }
-
     public Boolean Discovering
     {
       get { return FDiscovering; }

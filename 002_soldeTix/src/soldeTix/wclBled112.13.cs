@@ -65,11 +65,6 @@ namespace soldeTix
                 input = Marshal.ReadByte(p);
                 value = Marshal.ReadInt16(p, 1);
             }
-
-            public static ushort Size
-            {
-                get { return (ushort)Marshal.SizeOf(typeof(ble_msg_hardware_adc_result_evt)); }
-            }
         }
 
         // [Hardware] ble_rsp_hardware_get_timestamp(uint32 value);

@@ -194,27 +194,6 @@ namespace soldeTix
 
     #region Descriptor type conversion (the two enums list the types in the same order)
 
-    private static wclGattDescriptorType ConvertDescriptorType(BTH_LE_GATT_DESCRIPTOR_TYPE DescriptorType)
-    {
-      switch (DescriptorType)
-      {
-        case BTH_LE_GATT_DESCRIPTOR_TYPE.CharacteristicExtendedProperties:
-          return wclGattDescriptorType.dtCharacteristicExtendedProperties;
-        case BTH_LE_GATT_DESCRIPTOR_TYPE.CharacteristicUserDescription:
-          return wclGattDescriptorType.dtCharacteristicUserDescription;
-        case BTH_LE_GATT_DESCRIPTOR_TYPE.ClientCharacteristicConfiguration:
-          return wclGattDescriptorType.dtClientCharacteristicConfiguration;
-        case BTH_LE_GATT_DESCRIPTOR_TYPE.ServerCharacteristicConfiguration:
-          return wclGattDescriptorType.dtServerCharacteristicConfiguration;
-        case BTH_LE_GATT_DESCRIPTOR_TYPE.CharacteristicFormat:
-          return wclGattDescriptorType.dtCharacteristicFormat;
-        case BTH_LE_GATT_DESCRIPTOR_TYPE.CharacteristicAggregateFormat:
-          return wclGattDescriptorType.dtCharacteristicAggregateFormat;
-        default:
-          return wclGattDescriptorType.dtCustomDescriptor;
-      }
-    }
-
     private static BTH_LE_GATT_DESCRIPTOR_TYPE ConvertDescriptorType(wclGattDescriptorType DescriptorType)
     {
       switch (DescriptorType)

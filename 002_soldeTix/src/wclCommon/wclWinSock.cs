@@ -31,7 +31,6 @@ namespace wclCommon
 
         public const int FD_READ_BIT = 0;
         public const int FD_WRITE_BIT = 1;
-        public const int FD_OOB_BIT = 2;
         public const int FD_ACCEPT_BIT = 3;
         public const int FD_CONNECT_BIT = 4;
         public const int FD_CLOSE_BIT = 5;
@@ -45,7 +44,6 @@ namespace wclCommon
         public enum WSAESETSERVICEOP
         {
             RNRSERVICE_REGISTER = 0,
-            RNRSERVICE_DEREGISTER = 1,
             RNRSERVICE_DELETE = 2
         }
 
