@@ -1,8 +1,9 @@
 /*
- * Runs EltaDor's NTRIP corrections client against a caster, doing the host's part that the main
- * window does in the program: host, port, mount point and credentials from the arguments, GGA every
- * N seconds, the raw .rcm log on, connect, then the WPF dispatcher for the given time while the
- * status text and the polled bytes are printed; at the end the log is turned off and the client
+ * Runs EltaDor's NTRIP corrections client against a caster, handing it the settings the way the
+ * main window's Connect button does: host, port, mount point and credentials from the arguments,
+ * GGA every N seconds; then the raw .rcm log on (the window's check box), connect, and the WPF
+ * dispatcher for the given time while the status text and the bytes polled from the client (which
+ * the window does not poll) are printed; at the end the log is turned off and the client
  * disconnects. The run ends by leaving a DispatcherFrame: under Mono a DispatcherTimer that ticks
  * after Dispatcher.InvokeShutdown() crashes the process.
  *
