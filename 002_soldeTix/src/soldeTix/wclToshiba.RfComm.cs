@@ -918,8 +918,12 @@ namespace soldeTix
         FScn = 0;
       }
 
+      // The address and CID are cleared first: the stack takes the address
+      // as the device to wait for and fills both for the next client.
       private int NotifyPort()
       {
+        wclHelpers.ZeroHGlobal(FDevAddr, 6);
+        wclHelpers.ZeroHGlobal(FCID, 2);
         Marshal.WriteInt32(FStatus, 0);
         if (!BtNotifyCOMM(FComPortName, WCL_TOSBTAPI_COM_NOTIFY_CONNECT | WCL_TOSBTAPI_COM_NOTIFY_DISCONNECT,
           FDevAddr, FCID, FStatus, FWnd, FCommMsg, IntPtr.Zero))
@@ -1053,6 +1057,11 @@ namespace soldeTix
           uint Res = wclWinAPI.WaitForMultipleObjects(2, Handles, false, wclWinAPI.INFINITE);
           if (Res != wclWinAPI.WAIT_OBJECT_0 + 1)
             break;
+
+          // Drops a disconnect notice that came while no client was reading
+          // (the server's own BtDisconnectCOMM): waiting on the auto-reset
+          // event resets it.
+          wclWinAPI.WaitForSingleObject(FDisconnectEvent, 0);
 
           // A client has connected to the port: open it and pass it to
           // the new client connection.
