@@ -474,7 +474,7 @@ namespace soldeTix
         int Error;
         uint Num = 0;
         IntPtr Buffer = IntPtr.Zero;
-        if (BtGetRemoteDeviceList2(BTDI_BOTH, LastSeen, out Num, out Buffer, out Error))
+        if (BtGetRemoteDeviceList2(BTDI_PAIRED, LastSeen, out Num, out Buffer, out Error))
         {
           if (Buffer != IntPtr.Zero)
           {

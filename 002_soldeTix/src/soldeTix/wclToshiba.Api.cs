@@ -28,8 +28,9 @@ namespace soldeTix
 
     // Discovery option: devices are reported with their friendly names.
     private const uint WCL_BT_CLS_BOTH = TOSBTAPI_DD_NORMAL;
-    // Remote device list condition: every device the stack knows.
-    private const uint BTDI_BOTH = TOSBTAPI_DEVCOND_NOTHING;
+    // Remote device list condition: devices paired later than the condition
+    // time (zero), that is the paired devices, not every device the stack knows.
+    private const uint BTDI_PAIRED = TOSBTAPI_DEVCOND_PAIRINGTIME | TOSBTAPI_DEVCOND_NEW;
     // lParam of the discovery notifications: the window procedure
     // treats lParam 1 as the discovering message.
     private const int BTS_NUMBER_OF_RETRY = WCL_TOSHIBA_LPARAM_DISCOVERY;
