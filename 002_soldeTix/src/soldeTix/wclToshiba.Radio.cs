@@ -76,6 +76,7 @@ namespace soldeTix
         if (!BtGetCIDList2(out Buffer, out Error))
           return wclDecodeToshibaError(Error);
 
+        bool Found = false;
         if (Buffer != IntPtr.Zero)
         {
           BTCONNECTINFOLIST CidList = new BTCONNECTINFOLIST(Buffer);
@@ -86,12 +87,16 @@ namespace soldeTix
           {
             if (CidList.BtConnectInfo[i].wConnectHandle == Handle)
             {
+              Found = true;
               if (!BtDisconnect(CidList.BtConnectInfo[i].wCID, out Error))
                 Res = wclDecodeToshibaError(Error);
             }
           }
         }
 
+        // No channel runs over the link: nothing was disconnected.
+        if (!Found)
+          return wclDecodeToshibaError(TOSBTAPI_ERROR_CONNECTION);
         return Res;
       }
 
