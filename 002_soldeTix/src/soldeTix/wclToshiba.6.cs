@@ -374,7 +374,7 @@ namespace soldeTix
 
         if (uMsg == FDisconnectMessage)
         {
-          byte Code = Marshal.ReadByte(FInfo, 5);
+          byte Code = Marshal.ReadByte(FInfo, Marshal.OffsetOf(typeof(BTNOTIFYINFO), "bNotifyCode").ToInt32());
           if ((wParam == (IntPtr)TOSBTAPI_NM_NOTIFY_RESULT) && (Code == 3))
             FDisconnectEvent.Set();
           return true;
