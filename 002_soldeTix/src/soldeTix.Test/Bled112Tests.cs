@@ -54,11 +54,13 @@ namespace soldeTix.Test
             public override void SetLength(long value) { throw new NotSupportedException(); }
         }
 
-        private static object Run(DongleStream Stream, string Method, object[] Args)
+        private static object Run(DongleStream Stream, string Method, object[] Args, Action<object> Setup = null)
         {
             Type Dev = typeof(wclCommon.wclHelpers).Assembly.GetType("soldeTix.wclBled112+wclBled112Device");
             Type Parser = Dev.BaseType.BaseType;
             object Device = Activator.CreateInstance(Dev, All, null, new object[] { "COM9" }, null);
+            if (Setup != null)
+                Setup(Device);
             Assert.AreEqual(0, Parser.GetMethod("Open", All).Invoke(Device, new object[] { Stream }));
             try
             {
@@ -111,6 +113,41 @@ namespace soldeTix.Test
             Assert.AreEqual(0, Run(S, "hardware_adc_read", Args));
             Assert.AreEqual((short)-2, (short)Args[3]);
             CollectionAssert.AreEqual(new byte[] { 0x00, 0x03, 0x07, 0x02, 3, 1, 2 }, S.Written[0]);
+        }
+
+        [TestMethod, Timeout(10000)]
+        public void ReadByHandleReturnsTheValueThatFollowsAnIndication()
+        {
+            DongleStream S = new DongleStream();
+            // The read is answered, then an indication (type 5) of handle 0x11 comes before the
+            // read value (type 0) of handle 0x10; the confirmation of the indication is answered.
+            S.Reply = c => c[3] == 0x07
+                ? new[] { new byte[] { 0x00, 0x02, 0x04, 0x07, 0x00, 0x00 } }
+                : new[] {
+                    new byte[] { 0x00, 0x03, 0x04, 0x04, 0x00, 0x00, 0x00 },
+                    new byte[] { 0x80, 0x06, 0x04, 0x05, 0x00, 0x11, 0x00, 0x05, 0x01, 0xAA },
+                    new byte[] { 0x80, 0x06, 0x04, 0x05, 0x00, 0x10, 0x00, 0x00, 0x01, 0x42 } };
+            object[] Args = new object[] { (byte)0, (ushort)0x10, null };
+
+            // The GATT client's value handler, which confirms an indication by a command.
+            Action<object> Subscribe = Device =>
+            {
+                Assembly Asm = Device.GetType().Assembly;
+                Type Client = Asm.GetType("soldeTix.wclBled112+wclBled112GattClientConnection");
+                object C = FormatterServices.GetUninitializedObject(Client);
+                Client.GetField("FDevice", All).SetValue(C, Device);
+                Client.GetField("FSubscriptions", All).SetValue(C, new List<ushort>());
+                Client.GetField("FSubscriptionsCs", All).SetValue(C, new object());
+                EventInfo Evt = Device.GetType().GetEvent("AttClientValueEventHandler", All);
+                Evt.AddEventHandler(Device, Delegate.CreateDelegate(Evt.EventHandlerType, C,
+                    Client.GetMethod("AttClientValueEventHandler", All)));
+            };
+
+            Assert.AreEqual(0, Run(S, "attclient_read_by_handle", Args, Subscribe));
+            object Value = Args[2];
+            Assert.AreEqual((ushort)0x10, Value.GetType().GetField("Handle").GetValue(Value));
+            object Data = Value.GetType().GetField("Value").GetValue(Value);
+            Assert.AreEqual((byte)0x42, ((byte[])Data.GetType().GetField("data").GetValue(Data))[0]);
         }
 
         [TestMethod]

@@ -5,11 +5,15 @@
  * message class and byte 3 the message number within the class (together the 16-bit ids of
  * wclBled112.cs). Execute sends one command and waits until the response with the same id has been
  * copied into the caller's buffer. A reader thread takes the messages off the port: responses go
- * straight to the waiting Execute, events are queued to a second thread that builds the event
- * struct from the payload and calls the virtual method for it, so an event handler may itself send
- * commands. Terminate ends the session from any thread: it wakes a waiting Execute with the reason
- * and posts a disconnect message to the Receiver, whose thread then closes the port and raises
- * OnDisconnect.
+ * straight to the waiting Execute, events are queued to one of two threads that build the event
+ * struct from the payload and call the virtual method for it, each in the order of the wire. The
+ * events a waiting command needs (the results of the procedures commands start) go to one; the
+ * events the dongle sends on its own (connection status, disconnection, scan responses, security
+ * requests, and a device's notifications and indications) go to the other, whose handlers may
+ * themselves send commands: such a handler waiting behind a waiting command does not hold back
+ * the event that command waits for. Terminate ends the session from any thread: it wakes a
+ * waiting Execute with the reason and posts a disconnect message to the Receiver, whose thread
+ * then closes the port and raises OnDisconnect.
  */
 using System;
 using System.Collections.Concurrent;
@@ -36,6 +40,8 @@ namespace soldeTix
             private Thread FReadThread;
             private Thread FEventThread;
             private BlockingCollection<byte[]> FEvents;
+            private Thread FNoticeThread;
+            private BlockingCollection<byte[]> FNotices;
 
             // The one command in flight: its id, the caller's response buffer and the result.
             private readonly Object FCmdCs;
@@ -77,10 +83,12 @@ namespace soldeTix
                     if (!ReadBytes(Packet, WCL_BLED112_HEADER_SIZE, Len))
                         break;
 
-                    if ((Packet[0] & 0x80) != 0)
-                        FEvents.Add(Packet);
-                    else
+                    if ((Packet[0] & 0x80) == 0)
                         ResponseReceived(Packet);
+                    else if (IsNotice(Packet))
+                        FNotices.Add(Packet);
+                    else
+                        FEvents.Add(Packet);
                 }
 
                 // The port was lost (not closed by Disconnect): the session ends.
@@ -106,7 +114,34 @@ namespace soldeTix
                 }
             }
 
-            private void EventThread()
+            /// <summary>
+            /// True for an event the dongle sends on its own, not as the result of a command. An
+            /// attribute value of type 1, 2 or 5 is a device's notification or indication; the
+            /// other types are read results (a payload too short for the type reads it as 0, as the
+            /// event struct does).
+            /// </summary>
+            private static Boolean IsNotice(byte[] Packet)
+            {
+                switch ((UInt16)((Packet[2] << 8) | Packet[3]))
+                {
+                    case ble_evt_connection_status_id:
+                    case ble_evt_connection_disconnected_id:
+                    case ble_evt_gap_scan_response_id:
+                    case ble_evt_sm_bonding_fail_id:
+                    case ble_evt_sm_passkey_display_id:
+                    case ble_evt_sm_passkey_request_id:
+                        return true;
+                    case ble_evt_attclient_attribute_value_id:
+                        if (Packet.Length <= WCL_BLED112_HEADER_SIZE + 3)
+                            return false;
+                        byte Type = Packet[WCL_BLED112_HEADER_SIZE + 3];
+                        return (Type == 1) || (Type == 2) || (Type == 5);
+                    default:
+                        return false;
+                }
+            }
+
+            private void EventThread(Object Queue)
             {
                 // The payload is copied into a zeroed buffer, so a struct reading past a short
                 // payload reads zeros.
@@ -114,7 +149,7 @@ namespace soldeTix
                 IntPtr P = Marshal.AllocHGlobal(WCL_BLED112_PAYLOAD_SIZE);
                 try
                 {
-                    foreach (byte[] Packet in FEvents.GetConsumingEnumerable())
+                    foreach (byte[] Packet in ((BlockingCollection<byte[]>)Queue).GetConsumingEnumerable())
                     {
                         Array.Clear(Payload, 0, Payload.Length);
                         Array.Copy(Packet, WCL_BLED112_HEADER_SIZE, Payload, 0, Packet.Length - WCL_BLED112_HEADER_SIZE);
@@ -187,7 +222,7 @@ namespace soldeTix
             }
 
             /// <summary>
-            /// Starts the session on an opened stream: initializes, then starts the reader and
+            /// Starts the session on an opened stream: initializes, then starts the reader and both
             /// event threads.
             /// </summary>
             private int Open(Stream Stream)
@@ -204,7 +239,10 @@ namespace soldeTix
                 FConnected = true;
                 FEventThread = new Thread(EventThread);
                 FEventThread.IsBackground = true;
-                FEventThread.Start();
+                FEventThread.Start(FEvents);
+                FNoticeThread = new Thread(EventThread);
+                FNoticeThread.IsBackground = true;
+                FNoticeThread.Start(FNotices);
                 FReadThread = new Thread(ReadThread);
                 FReadThread.IsBackground = true;
                 FReadThread.Start();
@@ -212,7 +250,7 @@ namespace soldeTix
             }
 
             /// <summary>
-            /// Closes the port, stops both threads and uninitializes.
+            /// Closes the port, stops the threads and uninitializes.
             /// </summary>
             private void Close()
             {
@@ -224,10 +262,14 @@ namespace soldeTix
                 if (Thread.CurrentThread != FReadThread)
                     FReadThread.Join();
                 FEvents.CompleteAdding();
+                FNotices.CompleteAdding();
                 if (Thread.CurrentThread != FEventThread)
                     FEventThread.Join();
+                if (Thread.CurrentThread != FNoticeThread)
+                    FNoticeThread.Join();
                 FReadThread = null;
                 FEventThread = null;
+                FNoticeThread = null;
 
                 Uninitialize();
                 FStream = null;
@@ -261,6 +303,7 @@ namespace soldeTix
             {
                 FRspEvent = new ManualResetEvent(false);
                 FEvents = new BlockingCollection<byte[]>();
+                FNotices = new BlockingCollection<byte[]>();
                 FCmdId = WCL_BLED112_NO_COMMAND;
                 FRsp = IntPtr.Zero;
                 FRspSize = 0;
@@ -273,6 +316,8 @@ namespace soldeTix
                 FRspEvent = null;
                 FEvents.Dispose();
                 FEvents = null;
+                FNotices.Dispose();
+                FNotices = null;
                 return WCL_E_SUCCESS;
             }
 
@@ -444,7 +489,8 @@ namespace soldeTix
                 return Value != 0;
             }
 
-            // Events, called on the event thread with the struct read from the payload.
+            // Events, called on their event thread (see IsNotice) with the struct read from the
+            // payload.
 
             protected virtual void SysProtocolErrorEvent(ble_msg_system_protocol_error_evt Param) { }
             protected virtual void FlashPsKeyEvent(ble_msg_flash_ps_key_evt Param) { }
