@@ -1,12 +1,14 @@
 using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace soldeTix.Test
 {
     /// <summary>
-    /// The Microsoft backend's Win32 error tables and GATT UUID conversion (private static
-    /// members of wclMicrosoft, reached by reflection); they run without the Bluetooth stack.
+    /// The Microsoft backend's Win32 error tables, IOCTL structure layouts and GATT UUID conversion
+    /// (private static members of wclMicrosoft, reached by reflection); they run without the
+    /// Bluetooth stack.
     /// </summary>
     [TestClass]
     public class MicrosoftWin32Tests
@@ -15,6 +17,11 @@ namespace soldeTix.Test
         {
             Type T = typeof(wclGattUuid).Assembly.GetType("soldeTix.wclMicrosoft", true);
             return T.GetMethod(Name, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, Args);
+        }
+
+        private static Type Nested(string Name)
+        {
+            return typeof(wclGattUuid).Assembly.GetType("soldeTix.wclMicrosoft+" + Name, true);
         }
 
         [TestMethod]
@@ -34,6 +41,18 @@ namespace soldeTix.Test
             Assert.AreEqual(0, Call("wclMsDecodeAttErrorCode", unchecked((int)0x800700EA)));      // ERROR_MORE_DATA
             Assert.AreEqual(327721, Call("wclMsDecodeAttErrorCode", unchecked((int)0x80070005))); // access denied
             Assert.AreEqual(327701, Call("wclMsDecodeAttErrorCode", unchecked((int)0x80004005))); // E_FAIL
+        }
+
+        [TestMethod]
+        public void IoctlStructuresHaveTheHeaderLayout()
+        {
+            // bthioctl.h / bthdef.h: natural alignment, no packing.
+            Assert.AreEqual(296, Marshal.SizeOf(Nested("BTH_LOCAL_RADIO_INFO")));
+            Assert.AreEqual(280, Marshal.OffsetOf(Nested("BTH_LOCAL_RADIO_INFO"), "radioInfo").ToInt32());
+            Assert.AreEqual(32, Marshal.SizeOf(Nested("BTH_SDP_CONNECT")));
+            Assert.AreEqual(16, Marshal.OffsetOf(Nested("BTH_SDP_CONNECT"), "hConnection").ToInt32());
+            Assert.AreEqual(24, Marshal.OffsetOf(Nested("BTH_SDP_CONNECT"), "requestTimeout").ToInt32());
+            Assert.AreEqual(8, Marshal.OffsetOf(Nested("BTH_DEVICE_INFO_LIST"), "deviceList").ToInt32());
         }
 
         [TestMethod]

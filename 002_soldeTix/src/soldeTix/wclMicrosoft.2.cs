@@ -728,7 +728,7 @@ namespace soldeTix
 
 		private static wclMicrosoftRadio wclMicrosoftRadioInst = null;
 
-		[StructLayout(LayoutKind.Sequential, Pack = 1)]
+		[StructLayout(LayoutKind.Sequential)]
 		private struct BTH_DEVICE_INFO_LIST
 		{
 			[MarshalAs(UnmanagedType.U4)]

@@ -434,7 +434,7 @@ namespace soldeTix
         };
         // BTH_LE_GATT_SERVICE
 
-        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        [StructLayout(LayoutKind.Sequential)]
         private struct BTH_LOCAL_RADIO_INFO
         {
             public BTH_DEVICE_INFO localInfo;
@@ -448,7 +448,7 @@ namespace soldeTix
         };
         // BTH_LOCAL_RADIO_INFO
 
-        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        [StructLayout(LayoutKind.Sequential)]
         private struct BTH_RADIO_INFO
         {
             [MarshalAs(UnmanagedType.U8)]
@@ -470,7 +470,7 @@ namespace soldeTix
         };
         // BTH_RADIO_IN_RANGE
 
-        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        [StructLayout(LayoutKind.Sequential)]
         private struct BTH_SDP_CONNECT
         {
             [MarshalAs(UnmanagedType.I8)]
