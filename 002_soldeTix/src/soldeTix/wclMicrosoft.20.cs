@@ -16,7 +16,7 @@ namespace soldeTix
 
     [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "The solution doesn't worth the code computition that will be added to workaround the warning.")]
     [SuppressMessage("Microsoft.Design", "CA1010:CollectionsShouldImplementGenericInterface", Justification = "Collection is used to supply a WinRT COM object.")]
-    [ComImport, Guid("63a66b45-aeb7-5fca-8b4b-6c94d9d79c37"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("375791be-321f-4366-bfc1-3bc6b82c79f8"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [SuppressMessage("Microsoft.Design", "CA1034:NestedTypesShouldNotBeVisible", Justification = "Microsoft's API defined in documantation as described.")]
     [SuppressMessage("Microsoft.Design", "CA1010:CollectionsShouldImplementGenericInterface", Justification = "It must implement defined interface in Microsoft's API documentation.")]
     [SuppressMessage("Microsoft.Naming", "CA1720:IdentifiersShouldNotContainTypeNames", MessageId = "int", Justification = "The same signature as Microsoft's interface documentation required.")]
