@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using wclCommon;
 
 namespace soldeTix.Test
 {
@@ -41,6 +42,13 @@ namespace soldeTix.Test
             Assert.AreEqual(0, Call("wclMsDecodeAttErrorCode", unchecked((int)0x800700EA)));      // ERROR_MORE_DATA
             Assert.AreEqual(327721, Call("wclMsDecodeAttErrorCode", unchecked((int)0x80070005))); // access denied
             Assert.AreEqual(327701, Call("wclMsDecodeAttErrorCode", unchecked((int)0x80004005))); // E_FAIL
+        }
+
+        [TestMethod]
+        public void ProtocolErrorCheckMatchesTheDecodedStatus()
+        {
+            object Status = Enum.Parse(Nested("GattCommunicationStatus"), "GattCommunicationStatus_ProtocolError");
+            Assert.AreEqual(wclErrors.WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR, Call("wclMsDecodeCommunicationStatus", Status));
         }
 
         [TestMethod]

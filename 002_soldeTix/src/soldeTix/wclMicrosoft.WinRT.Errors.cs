@@ -2,13 +2,16 @@ namespace wclCommon
 {
   // Error codes of the WinRT GATT wrappers of the Microsoft stack (wclMicrosoft.8.cs: the
   // wclWrtGatt* classes; soldeTix.MicrosoftWrtGatt.cs: descriptor and presentation format access).
-  // No other piece names these failures, so they take codes of their own after the Microsoft
-  // stack's numbered codes (0x00051000 ... 0x000510D7).
+  // Where the backend's own code returns a value for the same step, the constant has that value:
+  // starting an operation 331816, getting its IAsyncInfo 331817, getting its results 331818, the
+  // ATT protocol error 331910, the services count 331903, no IBufferByteAccess 331898, detaching
+  // a buffer 77834. The others take codes of their own after the Microsoft stack's numbered codes
+  // (0x00051000 ... 0x000510D7).
   public static partial class wclErrors
   {
     public const int WCL_E_BLUETOOTH_LE_ALREADY_SUBSCRIBED = 0x00051100;
     public const int WCL_E_BLUETOOTH_LE_DATA_TOO_LONG = 0x00051101;
-    public const int WCL_E_BLUETOOTH_LE_FAILED_INTERNAL = 0x00051102;
+    public const int WCL_E_BLUETOOTH_LE_FAILED_INTERNAL = 0x00051029;
     public const int WCL_E_BLUETOOTH_LE_FAILED_TO_GET_ATTRIBUTE_HANDLE = 0x00051103;
     public const int WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTICS_COUNT = 0x00051104;
     public const int WCL_E_BLUETOOTH_LE_FAILED_TO_GET_CHARACTERISTIC_HANDLE = 0x00051105;
@@ -18,18 +21,18 @@ namespace wclCommon
     public const int WCL_E_BLUETOOTH_LE_FAILED_TO_GET_READ_BUFFER = 0x00051109;
     public const int WCL_E_BLUETOOTH_LE_FAILED_TO_GET_READ_LENGTH = 0x0005110A;
     public const int WCL_E_BLUETOOTH_LE_FAILED_TO_GET_READ_VALUE = 0x0005110B;
-    public const int WCL_E_BLUETOOTH_LE_FAILED_TO_GET_SERVICES_COUNT = 0x0005110C;
+    public const int WCL_E_BLUETOOTH_LE_FAILED_TO_GET_SERVICES_COUNT = 0x0005107F;
     public const int WCL_E_BLUETOOTH_LE_FAILED_TO_GET_SERVICE_UUID = 0x0005110D;
-    public const int WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER = 0x0005110E;
+    public const int WCL_E_BLUETOOTH_LE_FAILED_TO_READ_BUFFER = 0x0005102A;
     public const int WCL_E_BLUETOOTH_LE_FAILED_TO_SET_PROTECTION_LEVEL = 0x0005110F;
-    public const int WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION = 0x00051110;
+    public const int WCL_E_BLUETOOTH_LE_FAILED_TO_START_OPERATION = 0x00051028;
     public const int WCL_E_BLUETOOTH_LE_FAILED_TO_SUBSCRIBE = 0x00051111;
-    public const int WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR = 0x00051112;
+    public const int WCL_E_BLUETOOTH_LE_GATT_PROTOCOL_ERROR = 0x00051086;
     public const int WCL_E_BLUETOOTH_LE_INVALID_DATA = 0x00051113;
     public const int WCL_E_BLUETOOTH_LE_NOT_SUBSCRIBED = 0x00051114;
 
     public const int WCL_E_GATT_SET_ATTRIBUTE_PROTECTION_LEVEL_FAILED = 0x00051120;
-    public const int WCL_E_WINRT_BUFFER_DETACH_FAILED = 0x00051121;
+    public const int WCL_E_WINRT_BUFFER_DETACH_FAILED = 0x0001300A;
     public const int WCL_E_GATT_GET_CHARACTERISTIC_FORMAT_FAILED = 0x00051122;
     public const int WCL_E_GATT_FORMAT_NOT_FOUND = 0x00051123;
     public const int WCL_E_GATT_GET_PRESENTATION_FORMAT_SIZE_FAILED = 0x00051124;
@@ -39,10 +42,10 @@ namespace wclCommon
     public const int WCL_E_GATT_GET_PRESENTATION_FORMAT_UNIT_FAILED = 0x00051128;
     public const int WCL_E_GATT_GET_PRESENTATION_FORMAT_NAMESPACE_FAILED = 0x00051129;
     public const int WCL_E_GATT_GET_PRESENTATION_FORMAT_DESCRIPTOR_FAILED = 0x0005112A;
-    public const int WCL_E_GATT_DESCRIPTOR_READ_RESULT_FAILED = 0x0005112B;
+    public const int WCL_E_GATT_DESCRIPTOR_READ_RESULT_FAILED = 0x0005102A;
     public const int WCL_E_GATT_DESCRIPTOR_READ_RESULT_BUFFER_FAILED = 0x0005112C;
     public const int WCL_E_GATT_READ_DESCRIPTOR_RESULT_BUFFER_LEGNTH_FAILED = 0x0005112D;
-    public const int WCL_E_GATT_IBUFFEBYTEACCESS_NOT_SUPPORTED = 0x0005112E;
+    public const int WCL_E_GATT_IBUFFEBYTEACCESS_NOT_SUPPORTED = 0x0005107A;
     public const int WCL_E_GATT_IBUFFEBYTEACCESS_READ_BUFFER_FAILED = 0x0005112F;
     public const int WCL_E_GATT_DESCRIPTOR_READ_VALUE_LENGTH_FAILED = 0x00051130;
     public const int WCL_E_GATT_GATT_CHARACTERISTIC_IS_NOT_GATTCHARACTERISTIC2 = 0x00051131;
