@@ -7,9 +7,9 @@ using wclCommon;
 namespace soldeTix.Test
 {
     /// <summary>
-    /// The Microsoft backend's Win32 error tables, IOCTL structure layouts and GATT UUID conversion
-    /// (private static members of wclMicrosoft, reached by reflection); they run without the
-    /// Bluetooth stack.
+    /// The Microsoft backend's Win32 error tables, IOCTL structure layouts, GATT UUID conversion
+    /// (private static members of wclMicrosoft, reached by reflection) and the WinRT wait; they run
+    /// without the Bluetooth stack.
     /// </summary>
     [TestClass]
     public class MicrosoftWin32Tests
@@ -23,6 +23,20 @@ namespace soldeTix.Test
         private static Type Nested(string Name)
         {
             return typeof(wclGattUuid).Assembly.GetType("soldeTix.wclMicrosoft+" + Name, true);
+        }
+
+        private class FakeAsync : wclWinRT.IAsyncInfo
+        {
+            public wclWinRT.AsyncStatus Status;
+            public bool Canceled;
+            public int GetIids(out uint iidCount, out Guid[] iids) { iidCount = 0; iids = null; return 0; }
+            public int GetRuntimeClassName(out IntPtr className) { className = IntPtr.Zero; return 0; }
+            public int GetTrustLevel(out wclWinRT.TrustLevel trust) { trust = 0; return 0; }
+            public int get_Id(out uint id) { id = 1; return 0; }
+            public int get_Status(out wclWinRT.AsyncStatus status) { status = Status; return 0; }
+            public int get_ErrorCode(out int errorCode) { errorCode = unchecked((int)0x80004005); return 0; }
+            public int Cancel() { Canceled = true; return 0; }
+            public int Close() { return 0; }
         }
 
         [TestMethod]
@@ -61,6 +75,22 @@ namespace soldeTix.Test
             Assert.AreEqual(16, Marshal.OffsetOf(Nested("BTH_SDP_CONNECT"), "hConnection").ToInt32());
             Assert.AreEqual(24, Marshal.OffsetOf(Nested("BTH_SDP_CONNECT"), "requestTimeout").ToInt32());
             Assert.AreEqual(8, Marshal.OffsetOf(Nested("BTH_DEVICE_INFO_LIST"), "deviceList").ToInt32());
+        }
+
+        [TestMethod]
+        public void WinRtWaitTimesOutAndCancelsTheOperation()
+        {
+            FakeAsync Op = new FakeAsync { Status = wclWinRT.AsyncStatus.Started };
+            Assert.AreEqual(77833, wclWinRT.WaitAsync(Op, 0));
+            Assert.IsTrue(Op.Canceled);
+        }
+
+        [TestMethod]
+        public void WinRtWaitReportsCanceledAndFailedOperationsWithFrameworkCodes()
+        {
+            // Neither success (0) nor an HRESULT (negative).
+            Assert.IsTrue(wclWinRT.WaitAsync(new FakeAsync { Status = wclWinRT.AsyncStatus.Canceled }) > 0);
+            Assert.IsTrue(wclWinRT.WaitAsync(new FakeAsync { Status = wclWinRT.AsyncStatus.Error }) > 0);
         }
 
         [TestMethod]

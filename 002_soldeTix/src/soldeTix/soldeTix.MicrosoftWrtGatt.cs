@@ -47,7 +47,7 @@ namespace soldeTix
         if (AsyncInfo != null)
         {
           Error = wclWinRT.WaitAsync(AsyncInfo);
-          if ((Error != wclErrors.WCL_E_SUCCESS) && wclHelpers.Succeeded(AsyncInfo.get_ErrorCode(out Result)))
+          if ((Error != wclErrors.WCL_E_SUCCESS) && wclHelpers.Succeeded(AsyncInfo.get_ErrorCode(out Result)) && wclHelpers.Failed(Result))
             Error = wclMicrosoft.wclMsDecodeAttErrorCode(Result);
 
           AsyncInfo.Close();
@@ -112,7 +112,7 @@ namespace soldeTix
                 {
                   Error = wclWinRT.WaitAsync(AsyncInfo);
 
-                  if ((Error != wclErrors.WCL_E_SUCCESS) && wclHelpers.Succeeded(AsyncInfo.get_ErrorCode(out Result)))
+                  if ((Error != wclErrors.WCL_E_SUCCESS) && wclHelpers.Succeeded(AsyncInfo.get_ErrorCode(out Result)) && wclHelpers.Failed(Result))
                     Error = wclMicrosoft.wclMsDecodeAttErrorCode(Result);
 
                   AsyncInfo.Close();
@@ -180,7 +180,7 @@ namespace soldeTix
                 {
                   Error = wclWinRT.WaitAsync(AsyncInfo);
 
-                  if ((Error != wclErrors.WCL_E_SUCCESS) && wclHelpers.Succeeded(AsyncInfo.get_ErrorCode(out Result)))
+                  if ((Error != wclErrors.WCL_E_SUCCESS) && wclHelpers.Succeeded(AsyncInfo.get_ErrorCode(out Result)) && wclHelpers.Failed(Result))
                     Error = wclMicrosoft.wclMsDecodeAttErrorCode(Result);
                   
                   AsyncInfo.Close();
@@ -304,7 +304,7 @@ namespace soldeTix
           Error = wclWinRT.WaitAsync(AsyncInfo);
           if (Error != wclErrors.WCL_E_SUCCESS)
           {
-            if (wclHelpers.Succeeded(AsyncInfo.get_ErrorCode(out Result)))
+            if (wclHelpers.Succeeded(AsyncInfo.get_ErrorCode(out Result)) && wclHelpers.Failed(Result))
               Error = wclMicrosoft.wclMsDecodeAttErrorCode(Result);
           }
 

@@ -830,7 +830,7 @@ namespace soldeTix
 					else
 					{
 						int num2 = wclWinRT.WaitAsync(asyncInfo);
-						bool flag3 = num2 != 0 && wclHelpers.Succeeded(asyncInfo.get_ErrorCode(out num));
+						bool flag3 = num2 != 0 && wclHelpers.Succeeded(asyncInfo.get_ErrorCode(out num)) && wclHelpers.Failed(num);
 						if (flag3)
 						{
 							num2 = wclMicrosoft.wclMsDecodeAttErrorCode(num);
@@ -915,7 +915,7 @@ namespace soldeTix
 													else
 													{
 														int num4 = wclWinRT.WaitAsync(asyncInfo);
-														bool flag11 = num4 != 0 && wclHelpers.Succeeded(asyncInfo.get_ErrorCode(out result));
+														bool flag11 = num4 != 0 && wclHelpers.Succeeded(asyncInfo.get_ErrorCode(out result)) && wclHelpers.Failed(result);
 														if (flag11)
 														{
 															num4 = wclMicrosoft.wclMsDecodeAttErrorCode(result);

@@ -53,7 +53,7 @@ namespace soldeTix
 				}
 				int Res = wclWinRT.WaitAsync(Info);
 				if (Res != wclErrors.WCL_E_SUCCESS) {
-					if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result))) {
+					if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result)) && wclHelpers.Failed(Result)) {
 						Res = wclMsDecodeAttErrorCode(Result);
 					}
 				} else {
@@ -207,7 +207,7 @@ namespace soldeTix
 				}
 				int Res = wclWinRT.WaitAsync(Info);
 				if (Res != wclErrors.WCL_E_SUCCESS) {
-					if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result))) {
+					if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result)) && wclHelpers.Failed(Result)) {
 						Res = wclMsDecodeAttErrorCode(Result);
 					}
 				} else {
@@ -305,7 +305,7 @@ namespace soldeTix
 								} else {
 									Res = wclWinRT.WaitAsync(Info);
 									if (Res != wclErrors.WCL_E_SUCCESS) {
-										if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result))) {
+										if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result)) && wclHelpers.Failed(Result)) {
 											Res = wclMsDecodeAttErrorCode(Result);
 											if (Res == 65536) {
 												if (WithoutResponse) {
@@ -470,7 +470,7 @@ namespace soldeTix
 				}
 				int Res = wclWinRT.WaitAsync(Info);
 				if (Res != wclErrors.WCL_E_SUCCESS) {
-					if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result))) {
+					if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result)) && wclHelpers.Failed(Result)) {
 						Res = wclMsDecodeAttErrorCode(Result);
 					}
 				} else {
@@ -563,7 +563,7 @@ namespace soldeTix
 				}
 				int Res = wclWinRT.WaitAsync(Info);
 				if (Res != wclErrors.WCL_E_SUCCESS) {
-					if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result))) {
+					if (wclHelpers.Succeeded(Info.get_ErrorCode(out Result)) && wclHelpers.Failed(Result)) {
 						Res = wclMsDecodeAttErrorCode(Result);
 					}
 				} else {

@@ -387,7 +387,7 @@ namespace soldeTix
           if (Res != 0)
           {
             int ErrorCode;
-            if (wclHelpers.Succeeded(Info.get_ErrorCode(out ErrorCode)))
+            if (wclHelpers.Succeeded(Info.get_ErrorCode(out ErrorCode)) && wclHelpers.Failed(ErrorCode))
             {
               Res = wclMicrosoft.wclMsDecodeAttErrorCode(ErrorCode);
             }

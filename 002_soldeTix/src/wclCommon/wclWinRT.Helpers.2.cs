@@ -9,7 +9,14 @@ namespace wclCommon
     /// </summary>
     public static partial class wclWinRT
     {
-        private const int E_ABORT = unchecked((int)0x80004004);
+        // The results of WaitAsync in the framework's WinRT codes: its callers test for the timeout
+        // 77833; the canceled and failed codes are assigned after the codes the callers use (77834).
+        private const int WCL_E_WINRT_TIMEDOUT = 0x00013009;
+        private const int WCL_E_WINRT_OPERATION_CANCELED = 0x0001300B;
+        private const int WCL_E_WINRT_OPERATION_FAILED = 0x0001300C;
+        // Chosen: longer than the 30-second ATT transaction and SMP pairing timeouts of the
+        // Bluetooth specification, so that the stack reports its own timeouts first.
+        private const uint WINRT_ASYNC_TIMEOUT = 60000;
         private const int E_NOINTERFACE = unchecked((int)0x80004002);
         private const int E_BOUNDS = unchecked((int)0x8000000B);
 
@@ -83,33 +90,37 @@ namespace wclCommon
         }
 
         /// <summary>
-        /// Waits until the asynchronous operation leaves the Started state.
+        /// Waits until the asynchronous operation leaves the Started state, at most Timeout
+        /// milliseconds; an operation still running then is canceled.
         /// </summary>
-        /// <returns>0 if the operation completed, otherwise the HRESULT the operation failed with
-        /// (E_ABORT if it was canceled).</returns>
-        public static int WaitAsync(IAsyncInfo Info)
+        /// <returns>0 if the operation completed, otherwise WCL_E_WINRT_TIMEDOUT,
+        /// WCL_E_WINRT_OPERATION_CANCELED or WCL_E_WINRT_OPERATION_FAILED (the operation's error code
+        /// tells why).</returns>
+        public static int WaitAsync(IAsyncInfo Info, uint Timeout = WINRT_ASYNC_TIMEOUT)
         {
             AsyncStatus Status;
             int Res;
+            int Start = Environment.TickCount;
             for (;;)
             {
                 Res = Info.get_Status(out Status);
                 if (wclHelpers.Failed(Res))
-                    return Res;
+                    return WCL_E_WINRT_OPERATION_FAILED;
                 if (Status != AsyncStatus.Started)
                     break;
+                if ((uint)(Environment.TickCount - Start) >= Timeout)
+                {
+                    Info.Cancel();
+                    return WCL_E_WINRT_TIMEDOUT;
+                }
                 wclWinAPI.SleepEx(1, true);
             }
 
             if (Status == AsyncStatus.Completed)
                 return S_OK;
             if (Status == AsyncStatus.Canceled)
-                return E_ABORT;
-
-            int Error;
-            if (wclHelpers.Succeeded(Info.get_ErrorCode(out Error)) && Error != S_OK)
-                return Error;
-            return wclWinAPI.E_FAIL;
+                return WCL_E_WINRT_OPERATION_CANCELED;
+            return WCL_E_WINRT_OPERATION_FAILED;
         }
 
         /// <summary>
