@@ -19,8 +19,9 @@ namespace soldeTix
       return wclErrors.WCL_E_SUCCESS;
     }
 
-    // Tells every registered connection that the radio is gone.
-    private void NotifyConnections(Int32 Reason)
+    // Tells every registered connection that the radio is gone. With Sync a
+    // connection listening on the calling thread handles it at once.
+    private void NotifyConnections(Int32 Reason, Boolean Sync)
     {
       wclCustomConnection[] Connections;
       lock (FCS)
@@ -29,7 +30,7 @@ namespace soldeTix
       foreach (wclCustomConnection Connection in Connections)
       {
         wclMessage Msg = new soldeTixRadioUnavailableMessage(Api, Reason);
-        Connection.Receiver.Post(Msg, false);
+        Connection.Receiver.Post(Msg, Sync);
         Msg.Release();
       }
     }
@@ -65,11 +66,7 @@ namespace soldeTix
           }
 
         case soldeTixMessage.WCL_MSG_ID_BLUETOOTH_RADIO_UNAVAILABLE:
-          NotifyConnections(((soldeTixRadioUnavailableMessage)Msg).Reason);
-          break;
-
-        case soldeTixMessage.WCL_MSG_ID_BLUETOOTH_DISCOVERING_STARTED:
-          DoDiscoveringStarted();
+          NotifyConnections(((soldeTixRadioUnavailableMessage)Msg).Reason, false);
           break;
 
         case soldeTixMessage.WCL_MSG_ID_BLUETOOTH_DISCOVERING_COMPLETED:
@@ -90,15 +87,6 @@ namespace soldeTix
             Boolean OobPresent = false;
             DoIoCapabilityRequest(Address, ref Mitm, ref IoCapability, ref OobPresent);
             HalIoCapabilityReply(Address, Mitm, IoCapability, OobPresent);
-            break;
-          }
-
-        case soldeTixMessage.WCL_MSG_ID_BLUETOOTH_AUTH_PROTECTION_REQUEST:
-          {
-            Int64 Address = ((soldeTixProtectionRequestMessage)Msg).Address;
-            soldeTixLeProtectionLevel Protection = soldeTixLeProtectionLevel.pplDefault;
-            DoProtectionLevelRequest(Address, ref Protection);
-            HalProtectionLevelReply(Address, Protection);
             break;
           }
 
@@ -133,15 +121,6 @@ namespace soldeTix
           {
             soldeTixPasskeyNotificationMessage M = (soldeTixPasskeyNotificationMessage)Msg;
             DoPasskeyNotification(M.Address, M.Passkey);
-            break;
-          }
-
-        case soldeTixMessage.WCL_MSG_ID_BLUETOOTH_AUTH_CONFIRM_ONLY:
-          {
-            Int64 Address = ((soldeTixConfirmOnlyMessage)Msg).Address;
-            Boolean Confirm = false;
-            DoConfirm(Address, ref Confirm);
-            HalConfirmReply(Address, Confirm);
             break;
           }
 
@@ -340,8 +319,9 @@ namespace soldeTix
       }
     }
 
-    // Closes the radio: tells its connections the radio is gone, stops the
-    // running operations and unloads the stack. Called by the manager.
+    // Closes the radio: tells its connections the radio is gone, so they
+    // disconnect while the stack is still loaded, stops the running operations
+    // and unloads the stack. Called by the manager.
     public Int32 Close()
     {
       lock (FCS)
@@ -349,7 +329,7 @@ namespace soldeTix
         if (!FActive)
           return wclErrors.WCL_E_BLUETOOTH_API_NOT_INITIALIZED;
 
-        NotifyConnections(wclErrors.WCL_E_BLUETOOTH_RADIO_UNAVAILABLE);
+        NotifyConnections(wclErrors.WCL_E_BLUETOOTH_RADIO_UNAVAILABLE, true);
         FConnections.Clear();
 
         HalTerminateOperations();
