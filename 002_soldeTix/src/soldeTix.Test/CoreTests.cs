@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using wclCommon;
 
@@ -6,7 +7,8 @@ namespace soldeTix.Test
 {
     // Bluetooth core paths that run without a radio: advertisement payloads, the
     // components' checks before they reach a radio, the OOB data checks, and the
-    // radio base over a test stack (its state checks and pairing answers).
+    // radio base over a test stack (its state checks and pairing answers) and the
+    // GATT server connection's messages.
     [TestClass]
     public class CoreTests
     {
@@ -96,6 +98,29 @@ namespace soldeTix.Test
             protected override string HalGetApiName() { return "Test"; }
             protected override bool HalGetAvailable() { return true; }
             protected override bool HalGetPlugged() { return true; }
+        }
+
+        // A GATT server connection marked opened: Open needs Windows (its message receiver).
+        private class TestGattServer : wclGattServerConnection
+        {
+            private class Client : wclGattServerClient
+            {
+                public Client(long Address, wclGattServerConnection Connection) : base(Address, Connection) { }
+                protected override int HalDisconnect() { return 0; }
+                protected override int HalGetMaxNotificationSize(out ushort Size) { Size = 0; return 0; }
+                protected override int HalGetMaxPduSize(out ushort Size) { Size = 0; return 0; }
+            }
+
+            public TestGattServer() : base(new TestRadio(new soldeTixManager()))
+            {
+                typeof(wclGattServerConnection).GetField("FActive", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(this, true);
+            }
+            public void Receive(wclMessage Message) { MessageReceived(Message); }
+            protected override int HalInitialize() { return 0; }
+            protected override int HalUninitialize() { return 0; }
+            protected override int HalCreateService(wclGattUuid Uuid, out wclGattLocalService Service) { Service = null; return 0; }
+            protected override wclGattServerClient HalCreateClient(long Address) { return new Client(Address, this); }
         }
 
         [TestMethod]
@@ -294,6 +319,29 @@ namespace soldeTix.Test
 
             Radio.Receive(new soldeTixPinRequestMessage(soldeTixApi.baMicrosoft, 9));
             Assert.AreEqual("7/123456/True", Radio.Reply);
+        }
+
+        [TestMethod]
+        public void GattServerReportsTheClientWhoseMaxPduSizeChanged()
+        {
+            TestGattServer Server = new TestGattServer();
+            wclGattServerClient Changed = null;
+            Server.OnMaxPduSizeChanged += (S, C) => Changed = C;
+
+            Server.Receive(new soldeTixLeGattServerClientConnectedMessage(soldeTixApi.baBled112, 5, null));
+            Server.Receive(new soldeTixLeMaxPduSizeChangedMessage(soldeTixApi.baBled112, 5));
+            Assert.AreEqual(5L, Changed.Address);
+        }
+
+        [TestMethod]
+        public void GattServerClosedByTheRadioTellsItsOwner()
+        {
+            TestGattServer Server = new TestGattServer();
+            bool Closed = false;
+            Server.OnClosed += (S, E) => Closed = !Server.Active;
+
+            Server.Receive(new soldeTixRadioUnavailableMessage(soldeTixApi.baBled112, 0x0005000B));
+            Assert.IsTrue(Closed);
         }
     }
 }

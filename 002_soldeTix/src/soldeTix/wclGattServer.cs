@@ -31,6 +31,30 @@ namespace soldeTix
       try { DoMaxNotificationSizeChanged(Client); } finally { Leave(); }
     }
 
+    private void ServerMaxPduSizeChanged(object Sender, wclGattServerClient Client)
+    {
+      Enter();
+      try { DoMaxPduSizeChanged(Client); } finally { Leave(); }
+    }
+
+    // The server closed itself when the radio went away: forget it.
+    private void ServerClosed(object Sender, EventArgs e)
+    {
+      Enter();
+      try
+      {
+        if (FServer == Sender)
+        {
+          FServer.Radio.RemoveConnection(FServer);
+          FServer = null;
+        }
+      }
+      finally
+      {
+        Leave();
+      }
+    }
+
     private void ServerRead(object Sender, wclGattServerClient Client, wclGattLocalCharacteristic Characteristic,
       wclGattLocalCharacteristicValue Value)
     {
@@ -73,6 +97,12 @@ namespace soldeTix
     {
       if (OnMaxNotificationSizeChanged != null)
         OnMaxNotificationSizeChanged(this, Client);
+    }
+
+    protected virtual void DoMaxPduSizeChanged(wclGattServerClient Client)
+    {
+      if (OnMaxPduSizeChanged != null)
+        OnMaxPduSizeChanged(this, Client);
     }
 
     protected virtual void DoRead(wclGattServerClient Client, wclGattLocalCharacteristic Characteristic,
@@ -129,6 +159,8 @@ namespace soldeTix
           FServer.OnClientConnected += ServerClientConnected;
           FServer.OnClientDisconnected += ServerClientDisconnected;
           FServer.OnMaxNotificationSizeChanged += ServerMaxNotificationSizeChanged;
+          FServer.OnMaxPduSizeChanged += ServerMaxPduSizeChanged;
+          FServer.OnClosed += ServerClosed;
           FServer.OnRead += ServerRead;
           FServer.OnWrite += ServerWrite;
           FServer.OnSubscribed += ServerSubscribed;
@@ -224,6 +256,7 @@ namespace soldeTix
     public event wclGattServerClientEvent OnClientConnected;
     public event wclGattServerClientEvent OnClientDisconnected;
     public event wclGattServerClientEvent OnMaxNotificationSizeChanged;
+    public event wclGattServerClientEvent OnMaxPduSizeChanged;
     public event wclGattLocalCharacteristicReadEvent OnRead;
     public event wclGattLocalCharacteristicWriteEvent OnWrite;
     public event wclGattLocalCharacteristicSubscribedClientsChangedEvent OnSubscribed;

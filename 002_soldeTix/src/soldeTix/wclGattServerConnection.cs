@@ -75,6 +75,7 @@ namespace soldeTix
       {
         case soldeTixMessage.WCL_MSG_ID_BLUETOOTH_RADIO_UNAVAILABLE:
           Close();
+          DoClosed();
           break;
 
         case soldeTixMessage.WCL_MSG_ID_BLUETOOTH_LE_GATT_SERVER_CLIENT_CONNECTED:
@@ -134,7 +135,22 @@ namespace soldeTix
               DoMaxNotificationSizeChanged(Client);
             break;
           }
+
+        case soldeTixMessage.WCL_MSG_ID_BLUETOOTH_LE_MAX_PDU_SIZE_CHANGED:
+          {
+            wclGattServerClient Client = FindClient(((soldeTixLeMaxPduSizeChangedMessage)Msg).Address);
+            if (Client != null)
+              DoMaxPduSizeChanged(Client);
+            break;
+          }
       }
+    }
+
+    // Tells the owner that the server closed itself (the radio is gone).
+    protected virtual void DoClosed()
+    {
+      if (OnClosed != null)
+        OnClosed(this, EventArgs.Empty);
     }
 
     protected virtual void DoClientConnected(wclGattServerClient Client)
@@ -153,6 +169,12 @@ namespace soldeTix
     {
       if (OnMaxNotificationSizeChanged != null)
         OnMaxNotificationSizeChanged(this, Client);
+    }
+
+    protected virtual void DoMaxPduSizeChanged(wclGattServerClient Client)
+    {
+      if (OnMaxPduSizeChanged != null)
+        OnMaxPduSizeChanged(this, Client);
     }
 
     protected virtual void DoRead(wclGattServerClient Client, wclGattLocalCharacteristic Characteristic,
@@ -331,6 +353,8 @@ namespace soldeTix
     public event wclGattServerClientEvent OnClientConnected;
     public event wclGattServerClientEvent OnClientDisconnected;
     public event wclGattServerClientEvent OnMaxNotificationSizeChanged;
+    public event wclGattServerClientEvent OnMaxPduSizeChanged;
+    public event EventHandler OnClosed;
     public event wclGattLocalCharacteristicReadEvent OnRead;
     public event wclGattLocalCharacteristicWriteEvent OnWrite;
     public event wclGattLocalCharacteristicSubscribedClientsChangedEvent OnSubscribed;
