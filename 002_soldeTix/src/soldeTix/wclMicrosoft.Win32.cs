@@ -20,7 +20,7 @@ namespace soldeTix
     private const int WCL_E_SUCCESS = wclErrors.WCL_E_SUCCESS;
     private const int WCL_E_ALLOCMEM_FAILED = wclErrors.WCL_E_OUT_OF_MEMORY;
     private const int WCL_E_CANNOT_CREATE_THREAD = 327718;
-    private const int WCL_E_WINRT_TIMEDOUT = 77833;
+    private const int WCL_E_WINRT_TIMEDOUT = wclWinRT.WCL_E_WINRT_TIMEDOUT;
     private const int WCL_E_BLUETOOTH_EVENT_NOT_CREATED = 327762;
     private const int WCL_E_BLUETOOTH_HARDWARE_NOT_SUPPORTED = 327685;
     private const int WCL_E_BLUETOOTH_COM_PORT_NOT_FOUND = 327734;

@@ -11,7 +11,7 @@ namespace wclCommon
     {
         // The results of WaitAsync in the framework's WinRT codes: its callers test for the timeout
         // 77833; the canceled and failed codes are assigned after the codes the callers use (77834).
-        private const int WCL_E_WINRT_TIMEDOUT = 0x00013009;
+        public const int WCL_E_WINRT_TIMEDOUT = 0x00013009;
         private const int WCL_E_WINRT_OPERATION_CANCELED = 0x0001300B;
         private const int WCL_E_WINRT_OPERATION_FAILED = 0x0001300C;
         // Chosen: longer than the 30-second ATT transaction and SMP pairing timeouts of the
