@@ -546,9 +546,9 @@ namespace soldeTix
               if (V.DataSize > 0)
               {
                 Int32 Off = Marshal.OffsetOf(T, "Data").ToInt32();
-                Val = wclHelpers.IncPtr(Val, Off);
+                IntPtr DataPtr = wclHelpers.IncPtr(Val, Off);
                 for (UInt32 i = 0; i < V.DataSize; i++)
-                  Marshal.WriteByte(Val, (Int32)i, Value.Data[i]);
+                  Marshal.WriteByte(DataPtr, (Int32)i, Value.Data[i]);
               };
 
               Res = wclMsDecodeAttErrorCode(BluetoothGATTSetDescriptorValue(Handle, ref D, Val, AddProtection(Protection, 0)));
