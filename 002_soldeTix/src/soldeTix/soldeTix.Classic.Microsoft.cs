@@ -321,7 +321,7 @@ namespace soldeTix
                       Byte Pos = 0;
                       for (Byte i = 0; i < V.DataSize; i += 2)
                       {
-                        Value.CharacteristicAggregateFormat.Handles[Pos] = (UInt16)((V.Data[i] << 8) + V.Data[i + 1]);
+                        Value.CharacteristicAggregateFormat.Handles[Pos] = (UInt16)(V.Data[i] + (V.Data[i + 1] << 8));
                         Pos++;
                       };
                     };

@@ -454,7 +454,7 @@ namespace soldeTix
 
                             for (uint i = 0; i + 1 < DataOfs; i += 2)
                             {
-                              Value.CharacteristicAggregateFormat.Handles[j] = (ushort)((Bytes[i] << 8) + Bytes[i + 1]);
+                              Value.CharacteristicAggregateFormat.Handles[j] = (ushort)(Bytes[i] + (Bytes[i + 1] << 8));
                               j++;
                             }
                           }

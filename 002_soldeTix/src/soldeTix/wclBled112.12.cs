@@ -319,9 +319,8 @@ namespace soldeTix
                   for (int j = 0; j < Count; j++)
                   {
                     int i = j * 0x02;
-                    // Each pair is combined with its first byte as the high byte, so 0x00 0x2A
-                    // gives 0x002A.
-                    Value.CharacteristicAggregateFormat.Handles[j] = (ushort)((bValue.Value.data[i] << 0x08) + bValue.Value.data[i + 0x01]);
+                    // Each pair is little-endian, so 0x2A 0x00 gives 0x002A.
+                    Value.CharacteristicAggregateFormat.Handles[j] = (ushort)(bValue.Value.data[i] + (bValue.Value.data[i + 0x01] << 0x08));
                   }
                 }
               }

@@ -771,7 +771,7 @@ internal static partial class wclBlueSoleil
                                 for (byte i = 0; i < BlueSoleilVal.DataSize; i += 2)
                                 {
                                     Value.CharacteristicAggregateFormat.Handles[Idx] =
-                                      (UInt16)((BlueSoleilVal.Data[i] << 8) + BlueSoleilVal.Data[i + 1]);
+                                      (UInt16)(BlueSoleilVal.Data[i] + (BlueSoleilVal.Data[i + 1] << 8));
                                     Idx++;
                                 }
                             }
