@@ -1084,10 +1084,18 @@ namespace soldeTix
     {
       Value = new wclGattDescriptorValue();
 
-      if (FClient != null)
-        return FClient.ReadDescriptorValue(Descriptor, Flag, Protection, out Value);
-      else
-        return wclErrors.WCL_E_CONNECTION_CLOSED;
+      Enter();
+      try
+      {
+        if (FClient != null)
+          return FClient.ReadDescriptorValue(Descriptor, Flag, Protection, out Value);
+        else
+          return wclErrors.WCL_E_CONNECTION_CLOSED;
+      }
+      finally
+      {
+        Leave();
+      }
     }
 
     /// <summary>Reads included services for specific service.</summary>
