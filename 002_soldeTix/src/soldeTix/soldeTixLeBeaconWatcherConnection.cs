@@ -151,7 +151,7 @@ namespace soldeTix {
 
             if (Data.Length >= 14) {
               var battery = (ushort)((Data[2] << 8) + Data[3]);
-              var temp = Data[4] + Data[5] / 100.0;
+              var temp = (short)((Data[4] << 8) | Data[5]) / 256.0;
 
               var advCnt = ((uint)Data[6] << 24) + ((uint)Data[7] << 16) +
                 ((uint)Data[8] << 8) + Data[9];
