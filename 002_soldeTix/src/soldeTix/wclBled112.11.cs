@@ -25,17 +25,17 @@ internal static partial class wclBled112 {
 					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_16_MORE:
 					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_16_ALL:
 						_Uuid = wclUUIDs.Bluetooth_Base_UUID.ToByteArray();
-						_Uuid[0] = Data.data[Pos + 1];
-						_Uuid[1] = Data.data[Pos];
+						_Uuid[0] = Data.data[Pos];
+						_Uuid[1] = Data.data[Pos + 1];
 						Uuid = new Guid(_Uuid);
 						break;
 					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_32_MORE:
 					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_32_ALL:
 						_Uuid = wclUUIDs.Bluetooth_Base_UUID.ToByteArray();
-						_Uuid[0] = Data.data[Pos + 3];
-						_Uuid[1] = Data.data[Pos + 2];
-						_Uuid[2] = Data.data[Pos + 1];
-						_Uuid[3] = Data.data[Pos];
+						_Uuid[0] = Data.data[Pos];
+						_Uuid[1] = Data.data[Pos + 1];
+						_Uuid[2] = Data.data[Pos + 2];
+						_Uuid[3] = Data.data[Pos + 3];
 						Uuid = new Guid(_Uuid);
 						break;
 					case wclUUIDs.LE_GAP_AD_TYPE_SERVICES_128_MORE:
@@ -683,7 +683,7 @@ internal static partial class wclBled112 {
 			int Result = wclErrors.WCL_E_SUCCESS;
 
 			uint8array Data = new uint8array();
-			byte p = 0;
+			UInt16 p = 0;
 			while (p < Value.Length) {
 				byte len;
 
@@ -864,7 +864,8 @@ internal static partial class wclBled112 {
 			((wclBled112Radio)Radio).RemovePendingConnection(FConnection);
 			FConnection = 0xFF;
 			FServices = null;
-			FSubscriptions.Clear();
+			lock (FSubscriptionsCs)
+				FSubscriptions.Clear();
 			FInterval = 0;
 			FLatency = 0;
 			FLinkTimeout = 0;
