@@ -54,7 +54,8 @@ namespace soldeTix.Test
             public override void SetLength(long value) { throw new NotSupportedException(); }
         }
 
-        private static object Run(DongleStream Stream, string Method, object[] Args, Action<object> Setup = null)
+        private static object Run(DongleStream Stream, string Method, object[] Args, Action<object> Setup = null,
+            Action<object> Before = null)
         {
             Type Dev = typeof(wclCommon.wclHelpers).Assembly.GetType("soldeTix.wclBled112+wclBled112Device");
             Type Parser = Dev.BaseType.BaseType;
@@ -64,6 +65,8 @@ namespace soldeTix.Test
             Assert.AreEqual(0, Parser.GetMethod("Open", All).Invoke(Device, new object[] { Stream }));
             try
             {
+                if (Before != null)
+                    Before(Device);
                 return Dev.GetMethod(Method).Invoke(Device, Args);
             }
             finally
@@ -113,6 +116,24 @@ namespace soldeTix.Test
             Assert.AreEqual(0, Run(S, "hardware_adc_read", Args));
             Assert.AreEqual((short)-2, (short)Args[3]);
             CollectionAssert.AreEqual(new byte[] { 0x00, 0x03, 0x07, 0x02, 3, 1, 2 }, S.Written[0]);
+        }
+
+        [TestMethod, Timeout(10000)]
+        public void CommandAfterARefusedOneGetsItsOwnResultEvent()
+        {
+            DongleStream S = new DongleStream();
+            // The read of input 3 is refused (0x0181); the read of input 4 is answered with its event.
+            S.Reply = c => c[4] == 3
+                ? new[] { new byte[] { 0x00, 0x02, 0x07, 0x02, 0x81, 0x01 } }
+                : new[] {
+                    new byte[] { 0x00, 0x02, 0x07, 0x02, 0x00, 0x00 },
+                    new byte[] { 0x80, 0x03, 0x07, 0x02, 0x04, 0xFE, 0xFF } };
+            object[] Args = new object[] { (byte)4, (byte)1, (byte)2, (short)0 };
+            Action<object> Refused = Device => Assert.AreEqual(0x0181,
+                Device.GetType().GetMethod("hardware_adc_read").Invoke(Device, new object[] { (byte)3, (byte)1, (byte)2, (short)0 }));
+
+            Assert.AreEqual(0, Run(S, "hardware_adc_read", Args, null, Refused));
+            Assert.AreEqual((short)-2, (short)Args[3]);
         }
 
         [TestMethod, Timeout(10000)]

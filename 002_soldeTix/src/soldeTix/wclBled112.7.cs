@@ -5,7 +5,7 @@
  * finish later first call PrepareAsync with a handle, then block in WaitAsync. The event
  * overrides, running on the event parser's side, collect data into shared lists or fields under
  * FAsyncCs and call SetAsyncResult with the matching handle to wake the waiter. WaitAsync then
- * clears the pending handle so the next PrepareAsync can start.
+ * clears the pending handle, and ReleaseAsync does on every path, so the next PrepareAsync can start.
  */
 using System;
 using System.Collections.Generic;
@@ -26,7 +26,7 @@ namespace soldeTix
       {
          lock (FAsyncCs)
          {
-            // The slot is still in use until WaitAsync resets FAsyncHdl, so a second preparation
+            // The slot is still in use until WaitAsync or ReleaseAsync resets FAsyncHdl, so a second preparation
             // before that is refused with this code and changes nothing.
             if (FAsyncHdl != WCL_BLED112_ASYNC_NO_OPERATION)
             {
@@ -82,6 +82,17 @@ namespace soldeTix
             FAsyncHdl = WCL_BLED112_ASYNC_NO_OPERATION;
             FAsyncResult = (int)(WCL_E_SUCCESS);
             return Result;
+         }
+      }
+      /// <summary>
+      /// Frees the slot on every path of a command, including those that skipped WaitAsync
+      /// because Execute or the dongle's reply failed, so the next PrepareAsync succeeds.
+      /// </summary>
+      private void ReleaseAsync()
+      {
+         lock (FAsyncCs)
+         {
+            FAsyncHdl = WCL_BLED112_ASYNC_NO_OPERATION;
          }
       }
       /// <summary>
@@ -431,8 +442,7 @@ namespace soldeTix
                {
                   wclBled112.ble_msg_attclient_attribute_write_rsp rsp = new wclBled112.ble_msg_attclient_attribute_write_rsp(resp);
                   // A non-success reply means the dongle did not start the procedure, so no
-                  // finishing event is awaited. The slot armed above stays armed, because only
-                  // WaitAsync clears it.
+                  // finishing event is awaited. The slot armed above is then freed below.
                   Result = (int)(ConvertError(rsp.result));
                   if (Result == (int)(WCL_E_SUCCESS))
                   {
@@ -441,6 +451,7 @@ namespace soldeTix
                      Result = WaitAsync();
                   }
                }
+               ReleaseAsync();
             }
             // The command memory is freed after the lock is released, on both success and failure.
             Marshal.FreeHGlobal(CmdData);
@@ -485,6 +496,7 @@ namespace soldeTix
                      Result = WaitAsync();
                   }
                }
+               ReleaseAsync();
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -542,6 +554,7 @@ namespace soldeTix
                      }
                   }
                }
+               ReleaseAsync();
                // The list is emptied again on every path, so it never holds data between commands.
                FAttGroups.Clear();
             }
@@ -594,6 +607,7 @@ namespace soldeTix
                      }
                   }
                }
+               ReleaseAsync();
                FAttInfos.Clear();
             }
             Marshal.FreeHGlobal(CmdData);
@@ -677,6 +691,7 @@ namespace soldeTix
                      Result = WaitAsync();
                   }
                }
+               ReleaseAsync();
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -727,6 +742,7 @@ namespace soldeTix
                      }
                   }
                }
+               ReleaseAsync();
                FAttGroups.Clear();
             }
             Marshal.FreeHGlobal(CmdData);
@@ -778,6 +794,7 @@ namespace soldeTix
                      }
                   }
                }
+               ReleaseAsync();
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -829,6 +846,7 @@ namespace soldeTix
                      }
                   }
                }
+               ReleaseAsync();
                FAttValues.Clear();
             }
             Marshal.FreeHGlobal(CmdData);
@@ -878,6 +896,7 @@ namespace soldeTix
                      }
                   }
                }
+               ReleaseAsync();
                FAttValues.Clear();
             }
             Marshal.FreeHGlobal(CmdData);
@@ -929,6 +948,7 @@ namespace soldeTix
                      }
                   }
                }
+               ReleaseAsync();
             }
             Marshal.FreeHGlobal(CmdData);
          }

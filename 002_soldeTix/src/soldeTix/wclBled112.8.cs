@@ -117,6 +117,7 @@ namespace soldeTix
                 };
               };
             };
+            ReleaseAsync();
           };
 
           Marshal.FreeHGlobal(p2);
@@ -382,6 +383,7 @@ namespace soldeTix
                 };
               };
             };
+            ReleaseAsync();
 
             // The fields are cleared once more before the lock is released, on success and failure
             // alike, so the next version request starts from zero.
@@ -617,6 +619,7 @@ namespace soldeTix
               Keys = FPsKeys.ToArray();
             };
           };
+          ReleaseAsync();
 
           FPsKeys.Clear();
 

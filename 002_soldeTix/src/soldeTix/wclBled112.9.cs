@@ -278,6 +278,7 @@ namespace soldeTix
                                 }
                             }
                         }
+                        ReleaseAsync();
 
                         // Reset again on every path before the lock is released, so the shared
                         // field never keeps a reading after this call leaves.
