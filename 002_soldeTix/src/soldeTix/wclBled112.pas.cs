@@ -612,8 +612,10 @@ namespace soldeTix
       {
         // Clears both caches and ends any GAP procedure left running before reconfiguring, so
         // devices from an earlier session are not reported.
-        FLeDevices.Clear();
-        FDiscoveredDevices.Clear();
+        lock (FLeDevicesCs)
+          FLeDevices.Clear();
+        lock (FDiscoveredDevicesCs)
+          FDiscoveredDevices.Clear();
 
         FDevice.gap_end_procedure(true);
 
