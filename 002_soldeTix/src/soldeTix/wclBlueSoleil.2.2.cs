@@ -133,6 +133,8 @@ namespace soldeTix
                         Val.DataSize = (uint)Value.Length;
                     if (Val.DataSize > 0)
                         Val.Data = Value;
+                    else
+                        Val.Data = new byte[1];
 
                     Buff = wclHelpers.AllocHGlobal(Marshal.SizeOf(Val) + (int)Val.DataSize);
                     if (Buff == IntPtr.Zero)
@@ -141,9 +143,9 @@ namespace soldeTix
                     }
                     else
                     {
+                        Marshal.StructureToPtr(Val, Buff, false);
                         if (Val.DataSize > 0)
                         {
-                            Marshal.StructureToPtr(Val, Buff, false);
                             Offs = Marshal.OffsetOf(typeof(BtsdkGATTCharacteristicValueStru), "Data").ToInt32();
                             for (int c = 0; c < (long)Val.DataSize; c++)
                                 Marshal.WriteByte(Buff, Offs + c, Val.Data[c]);
