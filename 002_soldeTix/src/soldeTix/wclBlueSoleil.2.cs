@@ -680,7 +680,7 @@ namespace soldeTix
                 return _Btsdk_GetAvailableExtSPPCOMPort(bIsForLocalSPPService);
             }
 
-            return 6;
+            return 0;
         }
 
         private static int Btsdk_ConnectEx(UInt32 device_handle, ushort service_class,
