@@ -777,7 +777,7 @@ namespace soldeTix
                         break;
                 }
 
-                return wclDecodeBlueSoleilError(Btsdk_IOCapReqReply(GetDeviceHandle(Address), Cap, 0, Prot));
+                return wclDecodeBlueSoleilError(Btsdk_IOCapReqReply(GetDeviceHandle(Address), Cap, (byte)(OobPresent ? 1 : 0), Prot));
             }
 
             protected override int HalNumericComparisonReply(long Address, uint Value, bool Confirm)
