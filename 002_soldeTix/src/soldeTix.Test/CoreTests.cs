@@ -8,7 +8,7 @@ namespace soldeTix.Test
     // Bluetooth core paths that run without a radio: advertisement payloads, the
     // components' checks before they reach a radio, the OOB data checks, and the
     // radio base over a test stack (its state checks and pairing answers) and the
-    // GATT server connection's messages.
+    // GATT client and server connections' messages.
     [TestClass]
     public class CoreTests
     {
@@ -265,6 +265,17 @@ namespace soldeTix.Test
             Assert.AreEqual(0x00030005, Client.ReadServices(wclGattOperationFlag.goNone, out Services));
             Assert.IsNull(Services);
             Assert.AreEqual(0x00030005, Client.Disconnect());
+        }
+
+        [TestMethod]
+        public void GattClientIgnoresAChangedValueWhileNotConnected()
+        {
+            Type Client = typeof(wclHelpers).Assembly.GetType("soldeTix.wclBled112+wclBled112GattClientConnection");
+            object C = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(Client);
+            typeof(wclGattClientConnection).GetField("FRadio", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(C, new TestRadio(new soldeTixManager()));
+            Client.GetMethod("MessageReceived", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(C,
+                new object[] { new soldeTixLeCharacteristicChangedMessage(soldeTixApi.baBled112, 0x10, new byte[] { 1 }) });
         }
 
         [TestMethod]

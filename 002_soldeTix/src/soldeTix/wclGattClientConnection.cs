@@ -245,6 +245,9 @@ namespace soldeTix
                     {
                         case MSG_LE_CHARACTERISTIC_CHANGED:
                             {
+                                if (State != wclClientState.csConnected || FSubscriptions == null)
+                                    break;
+
                                 soldeTixLeCharacteristicChangedMessage Arg = (soldeTixLeCharacteristicChangedMessage)Msg;
 
                                 UInt16 Hdl = 0;
