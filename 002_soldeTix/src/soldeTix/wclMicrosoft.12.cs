@@ -693,9 +693,8 @@ namespace soldeTix
                                         res = pub.Start();
                                         if ((uint)res == 0x80070032)
                                             FThreadInitResult = 331970;
-                                        else
+                                        else if (wclHelpers.Succeeded(res) && wclHelpers.Succeeded(pub.Stop()))
                                         {
-                                            pub.Stop();
                                             evt.WaitOne();
                                             evt.Reset();
                                         }
