@@ -612,6 +612,8 @@ namespace soldeTix
 
                   WatcherStoppedEvent.Close();
                 }
+
+                WatcherEvent.Close();
               }
             }
             wclWinRT.DeleteHString(AqsFilter);
