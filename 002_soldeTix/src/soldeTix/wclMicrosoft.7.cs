@@ -709,7 +709,10 @@ namespace soldeTix
                 int Res = 0;
                 Marshal.StructureToPtr(Addr, ParamP, false);
                 if (wclWinSock.getsockname(FSocket, ParamP, ref AddrLen) != 0)
+                {
                     Res = wclDecodeMicrosoftError((uint)Marshal.GetLastWin32Error());
+                    Marshal.FreeHGlobal(ParamP);
+                }
                 else
                 {
                     Addr = (SOCKADDR_BTH) Marshal.PtrToStructure(ParamP,
