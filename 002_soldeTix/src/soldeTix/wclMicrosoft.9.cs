@@ -992,7 +992,7 @@ namespace soldeTix
                 }
                 catch
                 {
-                  FDevice = null;
+                  FDevice6 = null;
                 }
 
                 if (FDevice6 != null)
@@ -1088,6 +1088,7 @@ namespace soldeTix
             Closable.Close();
           }
           FDevice = null;
+          Device.remove_ConnectionStatusChanged(ConnectionStatusChanged);
           try
           {
             Closable = Device as wclWinRT.IClosable;
@@ -1100,7 +1101,6 @@ namespace soldeTix
           {
             Closable.Close();
           }
-          Device.remove_ConnectionStatusChanged(ConnectionStatusChanged);
 
           wclMicrosoft.ForceGcCollect();
           wclWinRT.Unload();
