@@ -103,7 +103,7 @@ namespace soldeTix
         
         [PreserveSig]
         [return: MarshalAs(UnmanagedType.I4)]
-        int IndexOf([In, MarshalAs(UnmanagedType.Interface)] IGattDescriptor item, [MarshalAs(UnmanagedType.U4)] out UInt32 index, [MarshalAs(UnmanagedType.U4)] out bool found);
+        int IndexOf([In, MarshalAs(UnmanagedType.Interface)] IGattDescriptor item, [MarshalAs(UnmanagedType.U4)] out UInt32 index, [MarshalAs(UnmanagedType.U1)] out bool found);
         
         [PreserveSig]
         [return: MarshalAs(UnmanagedType.I4)]
