@@ -51,7 +51,8 @@ namespace soldeTix
                     Msg.Release();
                     wclWinAPI.ReleaseMutex(Mtx);
 
-                    Wait.WaitOne();
+                    if (Res == WCL_E_SUCCESS)
+                        Wait.WaitOne();
                     IoCap = ((soldeTixMsIoCapRequestParams)Params).IoCap;
                     Params.Release();
 
@@ -84,7 +85,8 @@ namespace soldeTix
                             Msg.Release();
                             wclWinAPI.ReleaseMutex(Mtx);
 
-                            Wait.WaitOne();
+                            if (Res == WCL_E_SUCCESS)
+                                Wait.WaitOne();
                             Protection = ((soldeTixMsBleProtectionRequestParams)Params).Protection;
                             Params.Release();
                         }
@@ -692,7 +694,7 @@ namespace soldeTix
                         if (Dev != null && Dev.Substring(0, 3) == "COM")
                         {
                             Dev = Dev.Substring(3, Dev.Length - 3);
-                            Number = Convert.ToByte(Dev);
+                            Number = Convert.ToUInt16(Dev);
                             Res = WCL_E_SUCCESS;
                         }
                     }
