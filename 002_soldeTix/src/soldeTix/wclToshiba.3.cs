@@ -394,7 +394,7 @@ namespace soldeTix
         {
             [MarshalAs(UnmanagedType.U4)]
             public uint dwProfileDescNum;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1, ArraySubType = UnmanagedType.U1)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1)]
             public BTPROFILEDESC[] BtProfileDesc;
 
             public BTPROFILEDESCLIST(IntPtr p)
