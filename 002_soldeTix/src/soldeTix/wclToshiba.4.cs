@@ -217,7 +217,13 @@ namespace soldeTix
                 out stackError);         
             }
             else
+            {
+              // release the pairing thread waiting for a completion
+              // notification that can no longer arrive
+              if (FPairThread != null && FPairThreadEvent != IntPtr.Zero)
+                wclWinAPI.SetEvent(FPairThreadEvent);
               ClosePairingThreadHandle();
+            }
           }
 
           if (available != FHwAvailable)
