@@ -202,6 +202,8 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
     if (res == 0)
     {
       res = Wait(FReadMemoryEvent);
+      if ((res == 0) && (FReadBuffer == null))
+        res = wclErrors.WCL_E_INVALID_ARGUMENT;
       if (res == 0)
         Data = FReadBuffer;
     }
@@ -489,7 +491,7 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
     if (res == 0)
     {
       Array.Resize(ref mem, 2);
-      mem[0] = 0x01;
+      mem[0] = 0x1F;
       mem[1] = 0x03;
       res = WriteMemory(WCL_WII_REMOTE_REGISTER_IR_SENSITIVITY_2, mem);
     }
@@ -1075,6 +1077,11 @@ public abstract partial class wclWiiRemoteClientConnection : wclClientConnection
       FReadOffset += l;
       if (FReadOffset == buf.Length)
         FReadMemoryEvent.Set();
+    }
+    else
+    {
+      FReadBuffer = null;
+      FReadMemoryEvent.Set();
     }
   }
 
