@@ -81,15 +81,15 @@ namespace wclCommon
                 {
                     if (root.LocalName == "errors")
                     {
-                        foreach (XmlElement child in root.ChildNodes)
+                        foreach (XmlNode child in root.ChildNodes)
                         {
                             if (child.LocalName == "framework")
                             {
-                                foreach (XmlElement cat in child.ChildNodes)
+                                foreach (XmlNode cat in child.ChildNodes)
                                 {
                                     if (cat.LocalName == "category")
                                     {
-                                        foreach (XmlElement err in cat.ChildNodes)
+                                        foreach (XmlNode err in cat.ChildNodes)
                                         {
                                             if ((err.LocalName == "error") && (Convert.ToInt32(err.Attributes["value"].Value, 16) == Error))
                                             {
