@@ -210,7 +210,7 @@ namespace wclCommon
 
     protected int Synchronize(object Param)
     {
-      if (!Running)
+      if (Volatile.Read(ref FThread) == null)
         return wclCommonErrors.WCL_E_THREAD_NOT_RUNNING;
 
       wclMessage Msg = new wclThreadSynchronizeMessage(FSyncEvent, Param);
