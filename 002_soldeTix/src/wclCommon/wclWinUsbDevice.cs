@@ -164,7 +164,7 @@ namespace wclCommon
         try
           {
           if (!this.Active)
-            return 81925;
+            return wclCommonErrors.WCL_E_WINUSB_DEVICE_NOT_OPENED;
 
           UInt16 DataLen = 0;
           if ((Data != null) && (Data.Length > 0))
