@@ -227,5 +227,22 @@ namespace soldeTix.Test
             Assert.AreEqual(0x00031002, C.ChangeDir(".."));
             Assert.AreEqual(0x00010000, C.MkDir(".."));
         }
+
+        [TestMethod, Timeout(10000)]
+        public void FtpClientReadsTheSetPathDescriptionAndDropsAZeroLengthAnswer()
+        {
+            FtpClient C = new FtpClient();
+            C.Connect();
+            Pump(C.Sent, C.Receive, new Server());
+
+            string Description = null;
+            C.OnMakeDirComplete += (Sender, Error, Desc) => Description = Desc;
+            C.MkDir("new");
+            // A SETPATH answer has its headers right after the length: here a description "ok".
+            C.Receive(new byte[] { 0xC3, 0x00, 0x0C, 0x05, 0x00, 0x09, 0x00, (byte)'o', 0x00, (byte)'k', 0x00, 0x00 });
+            Assert.AreEqual("ok", Description);
+            // A length below the 3 bytes of its own header is dropped rather than read again.
+            C.Receive(new byte[] { 0xA0, 0x00, 0x00 });
+        }
     }
 }

@@ -388,7 +388,7 @@ namespace wclCommunication
 
             byte RespCode = (byte)(Buffer[0] & 0x7F);
             ushort Size = (ushort)(Buffer[1] * 256 + Buffer[2]);
-            string Description = wclObex.GetDescription(ref Buffer, Size, 7);
+            string Description = wclObex.GetDescription(ref Buffer, Size, 3);
 
             this.DoSetPathComplete(wclObex.DecodeError(RespCode), Description);
         }
@@ -413,6 +413,12 @@ namespace wclCommunication
             {
                 ushort PktSize = (ushort)(this.FBuffer[1] * 256);
                 PktSize = (ushort)(PktSize + this.FBuffer[2]);
+                if (PktSize < 3)
+                {
+                    this.FBuffer = null;
+                    this.FBufferSize = 0;
+                    break;
+                }
                 if (PktSize <= this.FBufferSize)
                 {
                     this.ProcessResponse(ref this.FBuffer);
