@@ -426,6 +426,7 @@ namespace wclCommunication
             }
           catch
             {
+            Client.Disconnect();
             }
 
           if (Res == wclConnectionErrors.WCL_E_OPERATION_SUCCEEDED)
