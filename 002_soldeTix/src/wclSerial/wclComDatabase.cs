@@ -429,7 +429,7 @@ namespace wclSerial
                         for (uint i = 0; i < ports; i++)
                         {
                             if (Marshal.ReadByte(p, (int)i) != 0)
-                                Ports.Add(i);
+                                Ports.Add(i + 1);
                         }
                     }
 
