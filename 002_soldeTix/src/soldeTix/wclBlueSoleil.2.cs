@@ -12,7 +12,7 @@ namespace soldeTix
                 return _Btsdk_RegisterGetStatusInfoCB4ThirdParty(statusCBK);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_SetStatusInfoFlag(UInt16 usMsgType)
@@ -22,7 +22,7 @@ namespace soldeTix
                 return _Btsdk_SetStatusInfoFlag(usMsgType);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_RegisterCallback4ThirdParty(ref wclBlueSoleil.BtSdkCallbackStru call_back)
@@ -32,7 +32,7 @@ namespace soldeTix
                 return _Btsdk_RegisterCallback4ThirdParty(ref call_back);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_RegisterCallbackEx(ref wclBlueSoleil.BtSdkCallbackStru call_back, UInt32 priority)
@@ -42,7 +42,7 @@ namespace soldeTix
                 return _Btsdk_RegisterCallbackEx(ref call_back, priority);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetLocalDeviceAddress(byte[] bd_addr)
@@ -52,7 +52,7 @@ namespace soldeTix
                 return _Btsdk_GetLocalDeviceAddress(bd_addr);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetDiscoveryMode(ref UInt16 mode)
@@ -62,7 +62,7 @@ namespace soldeTix
                 return _Btsdk_GetDiscoveryMode(ref mode);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetLocalLMPInfo(ref wclBlueSoleil.BtSdkLocalLMPInfoStru lmp_info)
@@ -72,7 +72,7 @@ namespace soldeTix
                 return _Btsdk_GetLocalLMPInfo(ref lmp_info);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetLocalName(byte[] name, ref UInt16 len)
@@ -82,7 +82,7 @@ namespace soldeTix
                 return _Btsdk_GetLocalName(name, ref len);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_SetDiscoveryMode(UInt16 mode)
@@ -92,7 +92,7 @@ namespace soldeTix
                 return _Btsdk_SetDiscoveryMode(mode);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_SetLocalName(byte[] name, UInt16 len)
@@ -102,7 +102,7 @@ namespace soldeTix
                 return _Btsdk_SetLocalName(name, len);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_SetIOCapability(byte io_cap)
@@ -112,7 +112,7 @@ namespace soldeTix
                 return _Btsdk_SetIOCapability(io_cap);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetLocalDeviceClass(out UInt32 pdevice_class)
@@ -123,7 +123,7 @@ namespace soldeTix
             }
 
             pdevice_class = 0;
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_SetLocalDeviceClass(UInt32 device_class)
@@ -133,7 +133,7 @@ namespace soldeTix
                 return _Btsdk_SetLocalDeviceClass(device_class);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_StartBluetooth()
@@ -143,7 +143,7 @@ namespace soldeTix
                 return _Btsdk_StartBluetooth();
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_StopBluetooth()
@@ -153,7 +153,7 @@ namespace soldeTix
                 return _Btsdk_StopBluetooth();
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static UInt32 Btsdk_StartEnumRemoteDevice(UInt32 flag, UInt32 dev_class)
@@ -183,7 +183,7 @@ namespace soldeTix
                 return _Btsdk_EndEnumRemoteDevice(enum_handle);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_StartDeviceDiscovery(UInt32 device_class, UInt16 max_num, UInt16 max_seconds)
@@ -193,7 +193,7 @@ namespace soldeTix
                 return _Btsdk_StartDeviceDiscovery(device_class, max_num, max_seconds);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_StopDeviceDiscovery()
@@ -203,7 +203,7 @@ namespace soldeTix
                 return _Btsdk_StopDeviceDiscovery();
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static UInt32 Btsdk_AddRemoteDevice(byte[] bd_addr)
@@ -234,7 +234,7 @@ namespace soldeTix
                 return _Btsdk_GetRemoteDeviceAddress(dev_hdl, bd_addr);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetRemoteDeviceClass(uint dev_hdl,
@@ -245,7 +245,7 @@ namespace soldeTix
                 return _Btsdk_GetRemoteDeviceClass(dev_hdl, ref pdevice_class);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetRemoteDeviceType(uint dev_hdl)
@@ -255,7 +255,7 @@ namespace soldeTix
                 return _Btsdk_GetRemoteDeviceType(dev_hdl);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetRemoteDeviceName(uint dev_hdl,
@@ -266,7 +266,7 @@ namespace soldeTix
                 return _Btsdk_GetRemoteDeviceName(dev_hdl, name, ref plen);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_UpdateRemoteDeviceName(uint dev_hdl,
@@ -277,7 +277,7 @@ namespace soldeTix
                 return _Btsdk_UpdateRemoteDeviceName(dev_hdl, name, ref plen);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_IsDevicePaired(uint dev_hdl,
@@ -288,7 +288,7 @@ namespace soldeTix
                 return _Btsdk_IsDevicePaired(dev_hdl, ref pis_paired);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static byte Btsdk_IsDeviceConnected(uint dev_hdl)
@@ -309,7 +309,7 @@ namespace soldeTix
                 return _Btsdk_SearchAppExtSPPService(dev_hdl, ref psvc);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_BrowseRemoteServicesEx(UInt32 dev_hdl,
@@ -322,7 +322,7 @@ namespace soldeTix
                     ptn_num, svc_hdl, ref svc_count);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_RefreshRemoteServiceAttributes(uint svc_hdl,
@@ -334,7 +334,7 @@ namespace soldeTix
                     ref attribute);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_BrowseRemoteServices(UInt32 dev_hdl,
@@ -347,7 +347,7 @@ namespace soldeTix
             }
 
             svc_count = 0;
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static UInt32 Btsdk_EnumRemoteService(uint enum_handle,
@@ -358,7 +358,7 @@ namespace soldeTix
                 return _Btsdk_EnumRemoteService(enum_handle, ref attribute);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_EndEnumRemoteService(uint enum_handle)
@@ -368,7 +368,7 @@ namespace soldeTix
                 return _Btsdk_EndEnumRemoteService(enum_handle);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static UInt32 Btsdk_StartEnumRemoteService(uint dev_hdl)
@@ -388,7 +388,7 @@ namespace soldeTix
                 return _Btsdk_PairDevice(dev_hdl);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_UnPairDevice(uint dev_hdl)
@@ -398,7 +398,7 @@ namespace soldeTix
                 return _Btsdk_UnPairDevice(dev_hdl);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_IOCapReqReply(uint dev_hdl,
@@ -410,7 +410,7 @@ namespace soldeTix
                     authen_req);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_IOCapReqReject(uint dev_hdl)
@@ -420,7 +420,7 @@ namespace soldeTix
                 return _Btsdk_IOCapReqReject(dev_hdl);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_UsrCfmReqReply(uint dev_hdl, byte accepted)
@@ -430,7 +430,7 @@ namespace soldeTix
                 return _Btsdk_UsrCfmReqReply(dev_hdl, accepted);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_PasskeyReqReply(uint dev_hdl, UInt32 num_value)
@@ -440,7 +440,7 @@ namespace soldeTix
                 return _Btsdk_PasskeyReqReply(dev_hdl, num_value);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_PinCodeReply(uint dev_hdl, string pin_code,
@@ -451,7 +451,7 @@ namespace soldeTix
                 return _Btsdk_PinCodeReply(dev_hdl, pin_code, size);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_RemOOBDataReqReply(uint dev_hdl,
@@ -462,7 +462,7 @@ namespace soldeTix
                 return _Btsdk_RemOOBDataReqReply(dev_hdl, c_val, r_val);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTCloseSession(uint hDevice, uint Flags)
@@ -472,7 +472,7 @@ namespace soldeTix
                 return _Btsdk_GATTCloseSession(hDevice, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTGetCharacteristics(UInt32 hDevice,
@@ -488,7 +488,7 @@ namespace soldeTix
                     ref CharacteristicsBufferActual, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTGetCharacteristicValue(UInt32 hDevice,
@@ -504,7 +504,7 @@ namespace soldeTix
                     Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTGetDescriptors(UInt32 hDevice,
@@ -520,7 +520,7 @@ namespace soldeTix
                     ref DescriptorsBufferActual, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
         private static int Btsdk_GATTGetDescriptorValue(UInt32 hDevice,
             ref BtsdkGATTDescriptorStru Descriptor,
@@ -534,7 +534,7 @@ namespace soldeTix
                     ref DescriptorValueSizeRequired, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
         private static int Btsdk_GATTGetIncludedServices(UInt32 hDevice,
             ref BtsdkGATTServiceStru ParentService,
@@ -550,7 +550,7 @@ namespace soldeTix
                     Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTGetServices(UInt32 hDevice,
@@ -564,7 +564,7 @@ namespace soldeTix
                     ServicesBuffer, ref ServicesBufferActual, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTSetCharacteristicValue(UInt32 hDevice,
@@ -577,7 +577,7 @@ namespace soldeTix
                     CharacteristicValue, ReliableWriteContext, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTSetDescriptorValue(uint hDevice,
@@ -590,7 +590,7 @@ namespace soldeTix
                     DescriptorValue, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTAbortReliableWrite(uint hDevice,
@@ -602,7 +602,7 @@ namespace soldeTix
                     ReliableWriteContext, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTBeginReliableWrite(uint hDevice,
@@ -614,7 +614,7 @@ namespace soldeTix
                     ref ReliableWriteContext, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
         private static int Btsdk_GATTEndReliableWrite(uint hDevice,
             uint ReliableWriteContext, uint Flags)
@@ -625,7 +625,7 @@ namespace soldeTix
                     ReliableWriteContext, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTRegisterEvent(uint hDevice, BTSDK_GATT_EVENT_TYPE EventType,
@@ -638,7 +638,7 @@ namespace soldeTix
                 return _Btsdk_GATTRegisterEvent(hDevice, EventType, ref EventParameter,
                     Callback, CallbackContext, ref pEventHandle, Flags);
             }
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTUnregisterEvent(uint EventHandle, uint Flags)
@@ -648,7 +648,7 @@ namespace soldeTix
                 return _Btsdk_GATTUnregisterEvent(EventHandle, Flags);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static UInt32 Btsdk_ConnectAppExtSPPService(uint dev_hdl,
@@ -660,7 +660,7 @@ namespace soldeTix
                     ref conn_hdl);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_Disconnect(uint handle)
@@ -670,7 +670,7 @@ namespace soldeTix
                 return _Btsdk_Disconnect(handle);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static Byte Btsdk_GetAvailableExtSPPCOMPort(byte bIsForLocalSPPService)
@@ -693,7 +693,7 @@ namespace soldeTix
                     out pconnection_handle);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_ConnectEx(uint device_handle, ushort service_class,
@@ -706,7 +706,7 @@ namespace soldeTix
                     out pconnection_handle);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static UInt32 Btsdk_StartEnumLocalServer()
@@ -737,7 +737,7 @@ namespace soldeTix
                 return _Btsdk_EndEnumLocalServer(enum_handle);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetServerStatus(uint svc_hdl, ref UInt16 status)
@@ -747,7 +747,7 @@ namespace soldeTix
                 return _Btsdk_GetServerStatus(svc_hdl, ref status);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_StopServer(UInt32 handle)
@@ -757,7 +757,7 @@ namespace soldeTix
                 return _Btsdk_StopServer(handle);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_UpdateServerAttributes(UInt32 handle,
@@ -768,7 +768,7 @@ namespace soldeTix
                 return _Btsdk_UpdateServerAttributes(handle, ref attribute);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetServerAttributes(UInt32 handle,
@@ -779,7 +779,7 @@ namespace soldeTix
                 return _Btsdk_GetServerAttributes(handle, ref attribute);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_StartServer(UInt32 handle)
@@ -789,7 +789,7 @@ namespace soldeTix
                 return _Btsdk_StartServer(handle);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static UInt32 Btsdk_StartEnumConnection()
@@ -820,7 +820,7 @@ namespace soldeTix
                 return _Btsdk_EndEnumConnection(enum_handle);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetConnectionProperty(UInt32 conn_hdl,
@@ -831,7 +831,7 @@ namespace soldeTix
                 return _Btsdk_GetConnectionProperty(conn_hdl, ref conn_prop);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_ExecuteHCICommandEx(byte cmd_idx,
@@ -843,7 +843,7 @@ namespace soldeTix
                     ev_len, ev_param);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GetRemoteRSSI(uint device_handle, ref SByte prssi)
@@ -853,7 +853,7 @@ namespace soldeTix
                 return _Btsdk_GetRemoteRSSI(device_handle, ref prssi);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static sbyte Btsdk_GetRemoteDeviceAddressType(uint dev_hdl)
@@ -873,7 +873,7 @@ namespace soldeTix
                 return _Btsdk_LESetScanEnable(le_discovery_mode, speed);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTRegisterServerEx(
@@ -887,7 +887,7 @@ namespace soldeTix
                     mutext_name, out hServer);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTUnregisterServer(uint hServer)
@@ -897,7 +897,7 @@ namespace soldeTix
                 return _Btsdk_GATTUnregisterServer(hServer);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTCreateService(uint hServer,
@@ -911,7 +911,7 @@ namespace soldeTix
                     ServiceType, out ServiceID);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTAddCharacteristic(uint ServiceID,
@@ -927,7 +927,7 @@ namespace soldeTix
                     out CharacteristicID);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTAddDescriptor(uint CharacteristicID,
@@ -940,7 +940,7 @@ namespace soldeTix
                     ref DescriptorValue, ref Permissions);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTAddInclude(uint ServiceID, BtsdkGATTServiceStru Include)
@@ -950,7 +950,7 @@ namespace soldeTix
                 return _Btsdk_GATTAddInclude(ServiceID, ref Include);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTAddService(uint ServiceID)
@@ -960,7 +960,7 @@ namespace soldeTix
                 return _Btsdk_GATTAddService(ServiceID);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTRemoveService(byte FindByUuid,
@@ -971,7 +971,7 @@ namespace soldeTix
                 return _Btsdk_GATTRemoveService(FindByUuid, ref Service);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTSendResponse(UInt32 hDevice, UInt32 RequestID,
@@ -983,7 +983,7 @@ namespace soldeTix
                     Data, DataSize);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTChangeDescriptorValue(UInt16 AttributeHandle,
@@ -995,7 +995,7 @@ namespace soldeTix
                     ref DescriptorValue);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_GATTNotifyCharacteristicChanged(UInt32 hDevice,
@@ -1007,7 +1007,7 @@ namespace soldeTix
                     AttributeHandle, Data, DataSize);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static int Btsdk_LESetAdvertisingEnable(byte le_discovery_mode,
@@ -1018,7 +1018,7 @@ namespace soldeTix
                 return _Btsdk_LESetAdvertisingEnable(le_discovery_mode, speed);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static UInt32 Btsdk_GetShortCutByDeviceHandle(UInt32 dev_hdl,
@@ -1040,7 +1040,7 @@ namespace soldeTix
                 return _Btsdk_GetShortCutProperty(ref pshc_prop);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static UInt32 Btsdk_Hid_ClntUnPluggedDev(byte[] bdaddr)
@@ -1050,7 +1050,7 @@ namespace soldeTix
                 return _Btsdk_Hid_ClntUnPluggedDev(bdaddr);
             }
 
-            return 6;
+            return BTSDK_ER_FAIL_INITIALIZE_BTSDK;
         }
 
         private static IntPtr Btsdk_MallocMemory(uint size)
