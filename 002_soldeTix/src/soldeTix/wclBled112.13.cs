@@ -17,8 +17,7 @@ namespace soldeTix
     internal static partial class wclBled112
     {
         /// <summary>
-        /// Success and failed-allocation codes of the command methods; 0x00010001 is the value
-        /// the methods that do not use the name return for a failed allocation.
+        /// Success and failed-allocation codes of the command methods.
         /// </summary>
         private const int WCL_E_SUCCESS = 0x00000000;
         private const int WCL_E_OUTOFMEMORY = 0x00010001;

@@ -414,7 +414,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_attribute_write_cmd cmd = new wclBled112.ble_msg_attclient_attribute_write_cmd();
@@ -426,7 +426,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -470,7 +470,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_execute_write_cmd cmd = new wclBled112.ble_msg_attclient_execute_write_cmd();
@@ -479,7 +479,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -515,7 +515,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_find_by_type_value_cmd cmd = new wclBled112.ble_msg_attclient_find_by_type_value_cmd();
@@ -527,7 +527,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -575,7 +575,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_find_information_cmd cmd = new wclBled112.ble_msg_attclient_find_information_cmd();
@@ -585,7 +585,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -625,7 +625,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_indicate_confirm_cmd cmd = new wclBled112.ble_msg_attclient_indicate_confirm_cmd();
@@ -633,7 +633,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -663,7 +663,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_prepare_write_cmd cmd = new wclBled112.ble_msg_attclient_prepare_write_cmd();
@@ -674,7 +674,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -709,7 +709,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_read_by_group_type_cmd cmd = new wclBled112.ble_msg_attclient_read_by_group_type_cmd();
@@ -720,7 +720,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -762,7 +762,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_read_by_handle_cmd cmd = new wclBled112.ble_msg_attclient_read_by_handle_cmd();
@@ -771,7 +771,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -813,7 +813,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_read_by_type_cmd cmd = new wclBled112.ble_msg_attclient_read_by_type_cmd();
@@ -824,7 +824,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -865,7 +865,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_read_long_cmd cmd = new wclBled112.ble_msg_attclient_read_long_cmd();
@@ -874,7 +874,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -915,7 +915,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_read_multiple_cmd cmd = new wclBled112.ble_msg_attclient_read_multiple_cmd();
@@ -924,7 +924,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -964,7 +964,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attclient_write_command_cmd cmd = new wclBled112.ble_msg_attclient_write_command_cmd();
@@ -974,7 +974,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -1003,7 +1003,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attributes_read_cmd cmd = new wclBled112.ble_msg_attributes_read_cmd();
@@ -1012,7 +1012,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -1046,7 +1046,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attributes_read_type_cmd cmd = new wclBled112.ble_msg_attributes_read_type_cmd();
@@ -1054,7 +1054,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -1086,7 +1086,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attributes_send_cmd cmd = new wclBled112.ble_msg_attributes_send_cmd();
@@ -1096,7 +1096,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -1127,7 +1127,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          lock (FExeCs)
@@ -1151,7 +1151,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          lock (FExeCs)
@@ -1171,7 +1171,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_attributes_write_cmd cmd = new wclBled112.ble_msg_attributes_write_cmd();
@@ -1181,7 +1181,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -1210,7 +1210,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_connection_channel_map_get_cmd cmd = new wclBled112.ble_msg_connection_channel_map_get_cmd();
@@ -1218,7 +1218,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {
@@ -1247,7 +1247,7 @@ namespace soldeTix
          IntPtr resp = AllocateResponse(ExpectedSize);
          if (resp == IntPtr.Zero)
          {
-            return 0x00010001;
+            return WCL_E_OUTOFMEMORY;
          }
          int Result;
          wclBled112.ble_msg_connection_channel_map_set_cmd cmd = new wclBled112.ble_msg_connection_channel_map_set_cmd();
@@ -1256,7 +1256,7 @@ namespace soldeTix
          IntPtr CmdData = (IntPtr)cmd;
          if (CmdData == IntPtr.Zero)
          {
-            Result = 0x00010001;
+            Result = WCL_E_OUTOFMEMORY;
          }
          else
          {

@@ -4,7 +4,7 @@
  * a command struct from the arguments and convert it to an unmanaged pointer, run Execute under
  * the FExeCs lock with the same 2000 wait value, decode the response, then free both buffers.
  * Commands without a reply pass IntPtr.Zero and 0 for the response, and commands without arguments
- * pass them for the command. A failed allocation yields 65537, a failed Execute yields Execute's
+ * pass them for the command. A failed allocation yields WCL_E_OUTOFMEMORY, a failed Execute yields Execute's
  * own code, and otherwise the response's result field goes through ConvertError. The ADC read also
  * waits for a second step and reads the shared FAdcValue field.
  */
@@ -24,13 +24,13 @@ namespace soldeTix
             public int gap_set_mode(byte Connect, byte Discover)
             {
                 // The response buffer is allocated before anything else, so a failed allocation
-                // returns 65537 before a command struct exists and nothing has to be freed.
+                // returns WCL_E_OUTOFMEMORY before a command struct exists and nothing has to be freed.
                 ushort rsp_size = ble_msg_gap_set_mode_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
-                // Res is assigned on every branch below and carries back either 65537, Execute's
+                // Res is assigned on every branch below and carries back either WCL_E_OUTOFMEMORY, Execute's
                 // own code or the converted device result.
                 int Res;
                 ble_msg_gap_set_mode_cmd cmd = new ble_msg_gap_set_mode_cmd();
@@ -43,7 +43,7 @@ namespace soldeTix
                 // On a zero command pointer only RspPtr is released at the end, because there is
                 // no command block to free.
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     // FExeCs is held only around Execute, so calls from different threads reach
@@ -78,7 +78,7 @@ namespace soldeTix
                     Marshal.FreeHGlobal(PCmd);
                 }
 
-                // Reached on every path after the early 65537 return, so the response buffer is
+                // Reached on every path after the early WCL_E_OUTOFMEMORY return, so the response buffer is
                 // freed exactly once.
                 Marshal.FreeHGlobal(RspPtr);
                 return Res;
@@ -93,7 +93,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_gap_set_nonresolvable_address_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_gap_set_nonresolvable_address_cmd cmd = new ble_msg_gap_set_nonresolvable_address_cmd();
@@ -103,7 +103,7 @@ namespace soldeTix
                 cmd.address = ConvertAddress(Address);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     // The lock covers only the exchange with the dongle; the local buffers need no
@@ -144,10 +144,10 @@ namespace soldeTix
                 cmd.central_privacy = Central;
                 IntPtr PCmd = (IntPtr)cmd;
 
-                // A zero command pointer returns 65537 at once; nothing else has been allocated
+                // A zero command pointer returns WCL_E_OUTOFMEMORY at once; nothing else has been allocated
                 // yet, so there is nothing to free.
                 if (PCmd == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
 
@@ -177,7 +177,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_gap_set_scan_parameters_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_gap_set_scan_parameters_cmd cmd = new ble_msg_gap_set_scan_parameters_cmd();
@@ -191,7 +191,7 @@ namespace soldeTix
                 cmd.active = BoolToByte(Active);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -221,14 +221,14 @@ namespace soldeTix
 
             public int hardware_adc_read(byte Input, byte Decimation, byte ReferenceSelection, out Int16 Value)
             {
-                // Value starts at 0, so every early or failed return, including the 65537
+                // Value starts at 0, so every early or failed return, including the WCL_E_OUTOFMEMORY
                 // allocation failure, leaves the caller a defined reading.
                 Value = 0;
 
                 ushort rsp_size = ble_msg_hardware_adc_read_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_adc_read_cmd cmd = new ble_msg_hardware_adc_read_cmd();
@@ -237,7 +237,7 @@ namespace soldeTix
                 cmd.reference_selection = ReferenceSelection;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     // Unlike the other commands, the whole exchange stays inside the lock.
@@ -300,7 +300,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_analog_comparator_config_irq_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_analog_comparator_config_irq_cmd cmd = new ble_msg_hardware_analog_comparator_config_irq_cmd();
@@ -309,7 +309,7 @@ namespace soldeTix
                 cmd.enabled = BoolToByte(EnableIrq);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -374,7 +374,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_analog_comparator_read_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
 
@@ -414,7 +414,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_get_timestamp_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
 
@@ -444,13 +444,13 @@ namespace soldeTix
             public int hardware_i2c_read(byte Address, bool Stop, byte Length, out uint8array Data)
             {
                 // Data starts as an empty uint8array, so the out parameter is assigned on the
-                // early 65537 return and on every failure.
+                // early WCL_E_OUTOFMEMORY return and on every failure.
                 Data = new uint8array();
 
                 ushort rsp_size = ble_msg_hardware_i2c_read_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_i2c_read_cmd cmd = new ble_msg_hardware_i2c_read_cmd();
@@ -461,7 +461,7 @@ namespace soldeTix
                 cmd.length = Length;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -502,7 +502,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_i2c_write_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_i2c_write_cmd cmd = new ble_msg_hardware_i2c_write_cmd();
@@ -513,7 +513,7 @@ namespace soldeTix
                 cmd.data = Data;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -546,7 +546,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_io_port_config_direction_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_io_port_config_direction_cmd cmd = new ble_msg_hardware_io_port_config_direction_cmd();
@@ -556,7 +556,7 @@ namespace soldeTix
                 cmd.direction = Direction;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -588,7 +588,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_io_port_config_function_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_io_port_config_function_cmd cmd = new ble_msg_hardware_io_port_config_function_cmd();
@@ -597,7 +597,7 @@ namespace soldeTix
                 cmd._function = Func;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -630,7 +630,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_io_port_config_irq_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_io_port_config_irq_cmd cmd = new ble_msg_hardware_io_port_config_irq_cmd();
@@ -641,7 +641,7 @@ namespace soldeTix
                 cmd.falling_edge = BoolToByte(FallingEdge);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -673,7 +673,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_io_port_config_pull_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_io_port_config_pull_cmd cmd = new ble_msg_hardware_io_port_config_pull_cmd();
@@ -683,7 +683,7 @@ namespace soldeTix
                 cmd.pull_up = BoolToByte(PullUp);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -716,7 +716,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_io_port_irq_direction_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_io_port_irq_direction_cmd cmd = new ble_msg_hardware_io_port_irq_direction_cmd();
@@ -725,7 +725,7 @@ namespace soldeTix
                 cmd.falling_edge = BoolToByte(FallingEdge);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -758,7 +758,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_io_port_irq_enable_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_io_port_irq_enable_cmd cmd = new ble_msg_hardware_io_port_irq_enable_cmd();
@@ -767,7 +767,7 @@ namespace soldeTix
                 cmd.enable_bits = EnableBits;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -802,7 +802,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_io_port_read_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_io_port_read_cmd cmd = new ble_msg_hardware_io_port_read_cmd();
@@ -812,7 +812,7 @@ namespace soldeTix
                 cmd.mask = Mask;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -849,7 +849,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_io_port_write_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_io_port_write_cmd cmd = new ble_msg_hardware_io_port_write_cmd();
@@ -860,7 +860,7 @@ namespace soldeTix
                 cmd.data = Data;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -896,7 +896,7 @@ namespace soldeTix
                 cmd.gain = BoolToByte(HighGain);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
 
@@ -922,7 +922,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_set_soft_timer_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_set_soft_timer_cmd cmd = new ble_msg_hardware_set_soft_timer_cmd();
@@ -933,7 +933,7 @@ namespace soldeTix
                 cmd.single_shot = BoolToByte(SingleShot);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -969,7 +969,7 @@ namespace soldeTix
                 cmd.power = Power;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
 
@@ -994,7 +994,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_sleep_enable_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_sleep_enable_cmd cmd = new ble_msg_hardware_sleep_enable_cmd();
@@ -1002,7 +1002,7 @@ namespace soldeTix
                 cmd.enable = BoolToByte(Enable);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -1035,7 +1035,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_spi_config_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_spi_config_cmd cmd = new ble_msg_hardware_spi_config_cmd();
@@ -1049,7 +1049,7 @@ namespace soldeTix
                 cmd.baud_m = BaudM;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -1084,7 +1084,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_spi_transfer_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_spi_transfer_cmd cmd = new ble_msg_hardware_spi_transfer_cmd();
@@ -1094,7 +1094,7 @@ namespace soldeTix
                 cmd.data = Data;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -1130,7 +1130,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_timer_comparator_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_timer_comparator_cmd cmd = new ble_msg_hardware_timer_comparator_cmd();
@@ -1142,7 +1142,7 @@ namespace soldeTix
                 cmd.comparator_value = Value;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -1174,7 +1174,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_hardware_usb_enable_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_hardware_usb_enable_cmd cmd = new ble_msg_hardware_usb_enable_cmd();
@@ -1182,7 +1182,7 @@ namespace soldeTix
                 cmd.enable = BoolToByte(Enable);
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -1218,7 +1218,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_system_address_get_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
 
@@ -1254,7 +1254,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_system_aes_decrypt_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_system_aes_decrypt_cmd cmd = new ble_msg_system_aes_decrypt_cmd();
@@ -1263,7 +1263,7 @@ namespace soldeTix
                 cmd.data = Enc;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)
@@ -1300,7 +1300,7 @@ namespace soldeTix
                 ushort rsp_size = ble_msg_system_aes_encrypt_rsp.Size;
                 IntPtr RspPtr = AllocateResponse(rsp_size);
                 if (RspPtr == IntPtr.Zero)
-                    return 65537;
+                    return WCL_E_OUTOFMEMORY;
 
                 int Res;
                 ble_msg_system_aes_encrypt_cmd cmd = new ble_msg_system_aes_encrypt_cmd();
@@ -1308,7 +1308,7 @@ namespace soldeTix
                 cmd.data = Dec;
                 IntPtr PCmd = (IntPtr)cmd;
                 if (PCmd == IntPtr.Zero)
-                    Res = 65537;
+                    Res = WCL_E_OUTOFMEMORY;
                 else
                 {
                     lock (FExeCs)

@@ -47,10 +47,10 @@ namespace soldeTix
                 IntPtr Data = (IntPtr)Cmd;
                 if (Data == IntPtr.Zero)
                 {
-                    // 0x00010001 is the code every method in this class returns when an unmanaged
+                    // WCL_E_OUTOFMEMORY is the code every method in this class returns when an unmanaged
                     // buffer cannot be obtained; nothing has been allocated yet, so returning at
                     // once leaks nothing.
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -77,7 +77,7 @@ namespace soldeTix
                 IntPtr Data = (IntPtr)Cmd;
                 if (Data == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -106,7 +106,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -117,7 +117,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -158,7 +158,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -169,7 +169,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -202,7 +202,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -212,7 +212,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -247,7 +247,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -279,7 +279,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -316,7 +316,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -362,7 +362,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -417,7 +417,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -427,7 +427,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -461,7 +461,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -470,7 +470,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -503,7 +503,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -513,7 +513,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -544,7 +544,7 @@ namespace soldeTix
                 IntPtr Data = (IntPtr)Cmd;
                 if (Data == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -570,7 +570,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -600,7 +600,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -612,7 +612,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -656,7 +656,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -668,7 +668,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -701,7 +701,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -710,7 +710,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -739,7 +739,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -751,7 +751,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -787,7 +787,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -843,7 +843,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -853,7 +853,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -884,7 +884,7 @@ namespace soldeTix
                 IntPtr Data = (IntPtr)Cmd;
                 if (Data == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -908,7 +908,7 @@ namespace soldeTix
                 IntPtr Data = (IntPtr)Cmd;
                 if (Data == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -928,7 +928,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -940,7 +940,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -973,7 +973,7 @@ namespace soldeTix
                 IntPtr Data = (IntPtr)Cmd;
                 if (Data == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -998,7 +998,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -1033,7 +1033,7 @@ namespace soldeTix
                 IntPtr Data = (IntPtr)Cmd;
                 if (Data == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -1059,7 +1059,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -1069,7 +1069,7 @@ namespace soldeTix
                 IntPtr Data1 = (IntPtr)Cmd;
                 if (Data1 == IntPtr.Zero)
                 {
-                    Res = 0x00010001;
+                    Res = WCL_E_OUTOFMEMORY;
                 }
                 else
                 {
@@ -1103,7 +1103,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -1135,7 +1135,7 @@ namespace soldeTix
                 IntPtr Rsp = AllocateResponse(RspSize);
                 if (Rsp == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -1179,7 +1179,7 @@ namespace soldeTix
                 IntPtr Data = (IntPtr)Cmd;
                 if (Data == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;
@@ -1203,7 +1203,7 @@ namespace soldeTix
                 IntPtr Data = (IntPtr)Cmd;
                 if (Data == IntPtr.Zero)
                 {
-                    return 0x00010001;
+                    return WCL_E_OUTOFMEMORY;
                 }
 
                 int Res;

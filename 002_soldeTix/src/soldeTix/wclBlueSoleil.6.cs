@@ -55,11 +55,11 @@ namespace soldeTix
         if (!Manager.HandlePairing) return 327849;
 
         IntPtr lpData = wclHelpers.AllocHGlobal(1);
-        if (lpData == IntPtr.Zero) return 65537;
+        if (lpData == IntPtr.Zero) return wclErrors.WCL_E_OUT_OF_MEMORY;
 
         Int32 Err = 0;
         IntPtr lpBytesReturned = wclHelpers.AllocHGlobal(1);
-        if (lpBytesReturned == IntPtr.Zero) Err = 65537;
+        if (lpBytesReturned == IntPtr.Zero) Err = wclErrors.WCL_E_OUT_OF_MEMORY;
         else
         {
           if (Enable)
@@ -503,7 +503,7 @@ namespace soldeTix
         Ovr.hEvent = FOverEvent;
 
         IntPtr lpOvr = wclHelpers.AllocHGlobal(Marshal.SizeOf(Ovr));
-        if (lpOvr == IntPtr.Zero) NotifyClosed(65537);
+        if (lpOvr == IntPtr.Zero) NotifyClosed(wclErrors.WCL_E_OUT_OF_MEMORY);
         else
         {
           Marshal.StructureToPtr(Ovr, lpOvr, false);
@@ -529,7 +529,7 @@ namespace soldeTix
               IntPtr Buff = wclHelpers.AllocHGlobal((Int32)BuffSize);
               if (Buff == IntPtr.Zero)
               {
-                Err = 65537;
+                Err = wclErrors.WCL_E_OUT_OF_MEMORY;
                 Exit = true;
               }
               else
@@ -835,7 +835,7 @@ namespace soldeTix
           Ovr.hEvent = Events[2];
 
           IntPtr lpOvr = wclHelpers.AllocHGlobal(Marshal.SizeOf(Ovr));
-          if (lpOvr == IntPtr.Zero) NotifyClosed(65537);
+          if (lpOvr == IntPtr.Zero) NotifyClosed(wclErrors.WCL_E_OUT_OF_MEMORY);
           else
           {
             Marshal.StructureToPtr(Ovr, lpOvr, false);
@@ -861,7 +861,7 @@ namespace soldeTix
                 IntPtr Buff = wclHelpers.AllocHGlobal((Int32)BuffSize);
                 if (Buff == IntPtr.Zero)
                 {
-                  Err = 65537;
+                  Err = wclErrors.WCL_E_OUT_OF_MEMORY;
                   Exit = true;
                 }
                 else

@@ -563,7 +563,7 @@ internal static partial class wclBlueSoleil
                 }
 
                 if (Chars == null)
-                    Res = 65537;
+                    Res = wclErrors.WCL_E_OUT_OF_MEMORY;
                 else
                 {
                     Res = wclDecodeBlueSoleilError(Btsdk_GATTGetCharacteristics(FHandle,
@@ -613,7 +613,7 @@ internal static partial class wclBlueSoleil
             {
                 IntPtr Buffer = wclHelpers.AllocHGlobal(Len);
                 if (Buffer == IntPtr.Zero)
-                    Res = 65537;
+                    Res = wclErrors.WCL_E_OUT_OF_MEMORY;
                 else
                 {
                     Res = wclDecodeBlueSoleilError(Btsdk_GATTGetCharacteristicValue(FHandle,
@@ -659,7 +659,7 @@ internal static partial class wclBlueSoleil
                 }
 
                 if (Descs == null)
-                    Res = 65537;
+                    Res = wclErrors.WCL_E_OUT_OF_MEMORY;
                 else
                 {
                     Res = wclDecodeBlueSoleilError(Btsdk_GATTGetDescriptors(FHandle,
@@ -695,7 +695,7 @@ internal static partial class wclBlueSoleil
             UInt16 Len = (UInt16)Marshal.SizeOf(typeof(BtsdkGATTDescriptorValueStru));
             IntPtr Buffer = wclHelpers.AllocHGlobal(Len);
             if (Buffer == IntPtr.Zero)
-                return 65537;
+                return wclErrors.WCL_E_OUT_OF_MEMORY;
 
             int Res = Btsdk_GATTGetDescriptorValue(FHandle, ref BlueSoleilLDesc,
               Len, Buffer, ref Len, OpFlag(Flag, false, Protection));
@@ -705,7 +705,7 @@ internal static partial class wclBlueSoleil
 
                 Buffer = wclHelpers.AllocHGlobal(Len);
                 if (Buffer == IntPtr.Zero)
-                    return 65537;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
                 Res = 0;
             }
 

@@ -694,7 +694,7 @@ namespace soldeTix
                 int Size = Marshal.SizeOf(CharVal) + (int)CharVal.DataSize;
                 Val = wclHelpers.AllocHGlobal(Size);
                 if (Val == IntPtr.Zero)
-                    return 65537;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 Marshal.StructureToPtr(CharVal, Val, false);
                 if (CharVal.DataSize > 0)

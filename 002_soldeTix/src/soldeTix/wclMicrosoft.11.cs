@@ -470,7 +470,7 @@ namespace soldeTix
 									bool flag5 = wclHelpers.Failed(dataWriter.WriteBytes((uint)Descriptor.Data.Length, Descriptor.Data));
 									if (flag5)
 									{
-										num = 65537;
+										num = wclErrors.WCL_E_OUT_OF_MEMORY;
 									}
 									else
 									{
@@ -1100,7 +1100,7 @@ namespace soldeTix
 					bool flag2 = wclHelpers.Failed(dataWriter.WriteBytes((uint)Data.Length, Data));
 					if (flag2)
 					{
-						num = 65537;
+						num = wclErrors.WCL_E_OUT_OF_MEMORY;
 					}
 					else
 					{

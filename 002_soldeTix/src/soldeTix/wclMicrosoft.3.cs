@@ -164,7 +164,7 @@ namespace soldeTix
 
                 OOBData = wclHelpers.AllocHGlobal(Marshal.SizeOf(typeof(BLUETOOTH_OOB_DATA_INFO)));
                 if (OOBData == IntPtr.Zero)
-                  Res = 65537;
+                  Res = wclErrors.WCL_E_OUT_OF_MEMORY;
                 else
                   Marshal.StructureToPtr(OobData, OOBData, false);
               }
@@ -858,7 +858,7 @@ namespace soldeTix
       {
         IntPtr Addr = wclHelpers.AllocHGlobal(Marshal.SizeOf(typeof(WCL_BTH_LE_ADDR)));
         if (Addr == IntPtr.Zero)
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         Marshal.StructureToPtr(new WCL_BTH_LE_ADDR() { Unk = 0, Address = Address }, Addr, false);
 
         uint BytesReturned;

@@ -15,7 +15,7 @@ namespace soldeTix
       {
         IntPtr ptr = wclHelpers.AllocHGlobal(8);
         if (ptr == IntPtr.Zero)
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
 
         Marshal.WriteInt64(ptr, Address);
 

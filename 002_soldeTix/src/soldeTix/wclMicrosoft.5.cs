@@ -172,7 +172,7 @@ namespace soldeTix {
           }
           IntPtr Opts = wcl.wclHelpers.AllocHGlobal(1);
           if (Opts == IntPtr.Zero) {
-            Status = 65537;
+            Status = wcl.wclErrors.WCL_E_OUT_OF_MEMORY;
           }
           else {
             Marshal.WriteByte(Opts, I);
@@ -213,7 +213,7 @@ namespace soldeTix {
           }
           IntPtr Opts = wcl.wclHelpers.AllocHGlobal(1);
           if (Opts == IntPtr.Zero) {
-            Status = 65537;
+            Status = wcl.wclErrors.WCL_E_OUT_OF_MEMORY;
           }
           else {
             Marshal.WriteByte(Opts, I);
@@ -285,7 +285,7 @@ namespace soldeTix {
 
           IntPtr Opts = wcl.wclHelpers.AllocHGlobal(4);
           if (Opts == IntPtr.Zero) {
-            Status = 65537;
+            Status = wcl.wclErrors.WCL_E_OUT_OF_MEMORY;
           }
           else {
             Marshal.WriteInt32(Opts, 4);
@@ -504,7 +504,7 @@ namespace soldeTix {
         uint Size = 61440;
         IntPtr Info = wcl.wclHelpers.AllocHGlobal((int)Size);
         if (Info == IntPtr.Zero) {
-          return 65537;
+          return wcl.wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         int Status = 0;
@@ -829,7 +829,7 @@ namespace soldeTix {
 
           IntPtr ListPtr = wcl.wclHelpers.AllocHGlobal((int)Size);
           if (ListPtr == IntPtr.Zero) {
-            Status = 65537;
+            Status = wcl.wclErrors.WCL_E_OUT_OF_MEMORY;
           }
           else {
             uint Returned = 0;
@@ -840,7 +840,7 @@ namespace soldeTix {
                 Marshal.FreeHGlobal(ListPtr);
                 ListPtr = wcl.wclHelpers.AllocHGlobal((int)Returned);
                 if (ListPtr == IntPtr.Zero) {
-                  Status = 65537;
+                  Status = wcl.wclErrors.WCL_E_OUT_OF_MEMORY;
                 }
                 else {
                   if (!wcl.wclWinAPI.DeviceIoControl(FHandle, IOCTL_BTH_GET_DEVICE_INFO, IntPtr.Zero, 0, ListPtr, Returned, out Size, IntPtr.Zero)) {

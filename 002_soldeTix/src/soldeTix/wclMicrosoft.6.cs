@@ -864,7 +864,7 @@ namespace soldeTix
                                     catch
                                     {
                                         Closed = true;
-                                        GlobalError = 65537;
+                                        GlobalError = wclErrors.WCL_E_OUT_OF_MEMORY;
                                     }
 
                                     if (GlobalError == 0)

@@ -25,7 +25,7 @@ namespace soldeTix
                         // allocates memory for socket parameters
                         IntPtr P = wclHelpers.AllocHGlobal(4);
                         if (P == IntPtr.Zero)
-                            Result = 0x00010001;
+                            Result = wclErrors.WCL_E_OUT_OF_MEMORY;
                         else
                         {
                             // allows address reuse
@@ -92,7 +92,7 @@ namespace soldeTix
                                                 // expand memory for address
                                                 IntPtr ParamP = wclHelpers.AllocHGlobal(AddrLen);
                                                 if (ParamP == IntPtr.Zero)
-                                                    Result = 0x00010001;
+                                                    Result = wclErrors.WCL_E_OUT_OF_MEMORY;
                                                 else
                                                 {
                                                     Marshal.StructureToPtr(Addr, ParamP, false);
@@ -259,7 +259,7 @@ namespace soldeTix
 
                 IntPtr P = wclHelpers.AllocHGlobal(4);
                 if (P == IntPtr.Zero)
-                    return 0x00010001;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 int Res = 0;
                 int L = 4;
@@ -277,7 +277,7 @@ namespace soldeTix
                 // allocates memory for socket parameters
                 IntPtr P = wclHelpers.AllocHGlobal(4);
                 if (P == IntPtr.Zero)
-                    return 0x00010001;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 // zeroes the result
                 int Res = 0;
@@ -298,7 +298,7 @@ namespace soldeTix
 
                 IntPtr P = wclHelpers.AllocHGlobal(4);
                 if (P == IntPtr.Zero)
-                    return 0x00010001;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 int Res = 0;
                 int L = 4;
@@ -316,7 +316,7 @@ namespace soldeTix
                 // allocates memory for socket parameters
                 IntPtr P = wclHelpers.AllocHGlobal(4);
                 if (P == IntPtr.Zero)
-                    return 0x00010001;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 // zeroes the result
                 int Res = 0;
@@ -392,7 +392,7 @@ namespace soldeTix
                         // expand memory for address
                         IntPtr AddrP = wclHelpers.AllocHGlobal(AddrLen);
                         if (AddrP == IntPtr.Zero)
-                            Result = 0x00010001;
+                            Result = wclErrors.WCL_E_OUT_OF_MEMORY;
                         else
                         {
                             Marshal.StructureToPtr(Addr, AddrP, false);
@@ -476,7 +476,7 @@ namespace soldeTix
 
                                         if (Data == null)
                                         {
-                                            EventResult = 0x00010001;
+                                            EventResult = wclErrors.WCL_E_OUT_OF_MEMORY;
                                             Exit = true;
                                         }
                                         else
@@ -602,7 +602,7 @@ namespace soldeTix
 
                 IntPtr P = wclHelpers.AllocHGlobal(4);
                 if (P == IntPtr.Zero)
-                    return 0x00010001;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 int Res = 0;
                 int L = 4;
@@ -620,7 +620,7 @@ namespace soldeTix
                 // allocates memory for socket parameters
                 IntPtr P = wclHelpers.AllocHGlobal(4);
                 if (P == IntPtr.Zero)
-                    return 0x00010001;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 // zeroes the result
                 int Res = 0;
@@ -641,7 +641,7 @@ namespace soldeTix
 
                 IntPtr P = wclHelpers.AllocHGlobal(4);
                 if (P == IntPtr.Zero)
-                    return 0x00010001;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 int Res = 0;
                 int L = 4;
@@ -659,7 +659,7 @@ namespace soldeTix
                 // allocates memory for socket parameters
                 IntPtr P = wclHelpers.AllocHGlobal(4);
                 if (P == IntPtr.Zero)
-                    return 0x00010001;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 // zeroes the result
                 int Res = 0;
@@ -704,7 +704,7 @@ namespace soldeTix
                 // expand memory for address
                 IntPtr ParamP = wclHelpers.AllocHGlobal(AddrLen);
                 if (ParamP == IntPtr.Zero)
-                    return 0x00010001;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 int Res = 0;
                 Marshal.StructureToPtr(Addr, ParamP, false);
@@ -768,7 +768,7 @@ namespace soldeTix
                     }
 
                     if (ServiceData == null)
-                        return 0x00010001;
+                        return wclErrors.WCL_E_OUT_OF_MEMORY;
                     
                     int Index = 0;
                     ServiceData[Index++] = 0x35;
@@ -910,13 +910,13 @@ namespace soldeTix
                         Marshal.SizeOf(typeof(BTH_SET_SERVICE)) - 1);
                     IntPtr Bss = wclHelpers.AllocHGlobal((int)ULLength);
                     if (Bss == IntPtr.Zero)
-                        return 0x00010001;
+                        return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                     IntPtr SdpVersion = wclHelpers.AllocHGlobal(4);
                     if (SdpVersion == IntPtr.Zero)
                     {
                         Marshal.FreeHGlobal(Bss);
-                        return 0x00010001;
+                        return wclErrors.WCL_E_OUT_OF_MEMORY;
                     }
 
                     IntPtr RecordHandle = wclHelpers.AllocHGlobal(IntPtr.Size);
@@ -924,7 +924,7 @@ namespace soldeTix
                     {
                         Marshal.FreeHGlobal(SdpVersion);
                         Marshal.FreeHGlobal(Bss);
-                        return 0x00010001;
+                        return wclErrors.WCL_E_OUT_OF_MEMORY;
                     }
 
                     // sets data
@@ -960,7 +960,7 @@ namespace soldeTix
                     FServiceRecord.dwNumberOfCsAddrs = 1;
                     FServiceRecord.lpBlob = wclHelpers.AllocHGlobal(Marshal.SizeOf(typeof(wclCommon.wclWinSock.BLOB)));
                     if (FServiceRecord.lpBlob == IntPtr.Zero)
-                        Res = 0x00010001;
+                        Res = wclErrors.WCL_E_OUT_OF_MEMORY;
                     else
                     {
                         Marshal.StructureToPtr(BS, FServiceRecord.lpBlob, false);

@@ -276,7 +276,7 @@ namespace soldeTix
 					uint Size = (Value != null) ? (uint)Value.Length : 0;
 					Result = DW.WriteBytes(Size, Value);
 					if (wclHelpers.Failed(Result)) {
-						Res = 65537;
+						Res = wclErrors.WCL_E_OUT_OF_MEMORY;
 					} else {
 						IBuffer Buffer;
 						Result = DW.DetachBuffer(out Buffer);

@@ -700,7 +700,7 @@ namespace soldeTix
         case 0x00002743: return 327702;  // WSAENETUNREACH
         case 0x00002745: return 327711;  // WSAECONNABORTED
         case 0x00002746: return 327744;  // WSAECONNRESET
-        case 0x00002747: return 65537;   // WSAENOBUFS
+        case 0x00002747: return wclErrors.WCL_E_OUT_OF_MEMORY;   // WSAENOBUFS
         case 0x00002748: return 327728;  // WSAEISCONN
         case 0x0000274A: return 327730;  // WSAESHUTDOWN
         case 0x0000274C: return 327712;  // WSAETIMEDOUT

@@ -445,7 +445,7 @@ namespace soldeTix
                     return 327703;
 
                 case(-4):
-                    return 65537;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 case(-7):
                     return 327715;
@@ -536,7 +536,7 @@ namespace soldeTix
                     return 327686;
 
                 case(-1994):
-                    return 65537;
+                    return wclErrors.WCL_E_OUT_OF_MEMORY;
 
                 case(2000):
                 case(-1995):
@@ -650,7 +650,7 @@ namespace soldeTix
 
             IntPtr OvlPtr = wclCommon.wclHelpers.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(OvlData));
             if (OvlPtr == IntPtr.Zero)
-                Res = 65537;
+                Res = wclErrors.WCL_E_OUT_OF_MEMORY;
             else
             {
                 System.Runtime.InteropServices.Marshal.StructureToPtr(OvlData, OvlPtr, false);

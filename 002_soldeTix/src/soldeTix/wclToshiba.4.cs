@@ -274,18 +274,18 @@ namespace soldeTix
         {
           IntPtr connHandle = wclHelpers.AllocHGlobal(2);
           if (connHandle == IntPtr.Zero)
-            error = 0x00010001;
+            error = wclErrors.WCL_E_OUT_OF_MEMORY;
           else
           {
             IntPtr param = wclHelpers.AllocHGlobal(Marshal.SizeOf(
               typeof(BTCONFIG)));
             if (param == IntPtr.Zero)
-              error = 0x00010001;
+              error = wclErrors.WCL_E_OUT_OF_MEMORY;
             else
             {
               IntPtr status = wclHelpers.AllocHGlobal(4);
               if (status == IntPtr.Zero)
-                error = 0x00010001;
+                error = wclErrors.WCL_E_OUT_OF_MEMORY;
               else
               {
                 bool res = BtConnect(addr, 3, IntPtr.Zero, connHandle, param,
@@ -492,12 +492,12 @@ namespace soldeTix
           {
             IntPtr connHandle = wclHelpers.AllocHGlobal(2);
             if (connHandle == IntPtr.Zero)
-              FSdpResult = 0x00010001;
+              FSdpResult = wclErrors.WCL_E_OUT_OF_MEMORY;
             else
             {
               IntPtr status = wclHelpers.AllocHGlobal(4);
               if (status == IntPtr.Zero)
-                FSdpResult = 0x00010001;
+                FSdpResult = wclErrors.WCL_E_OUT_OF_MEMORY;
               else
               {
                 Byte[] addr;
@@ -516,7 +516,7 @@ namespace soldeTix
                   {
                     IntPtr value = wclHelpers.AllocHGlobal(IntPtr.Size);
                     if (value == IntPtr.Zero)
-                      FSdpResult = 0x00010001;
+                      FSdpResult = wclErrors.WCL_E_OUT_OF_MEMORY;
                     else
                     {
                       res = BtServiceSearchAttribute2(connHandleInt,
@@ -703,7 +703,7 @@ namespace soldeTix
         IntPtr commPtr = BtMemAlloc((uint)
           Marshal.SizeOf(typeof(BTAUTOCONNECTCOMMINFOLIST)), 1);
         if (commPtr == IntPtr.Zero)
-          return 0x00010001;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
 
         BTAUTOCONNECTCOMMINFOLIST comms = new
           BTAUTOCONNECTCOMMINFOLIST();
@@ -760,7 +760,7 @@ namespace soldeTix
         IntPtr commPtr = BtMemAlloc((uint)
           Marshal.SizeOf(typeof(BTCOMMINFOLIST)), 1);
         if (commPtr == IntPtr.Zero)
-          return 0x00010001;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
 
         BTCOMMINFOLIST comms = new BTCOMMINFOLIST();
 

@@ -14,14 +14,14 @@ namespace soldeTix
       {
         FCID = wclHelpers.AllocHGlobal(2);
         if (FCID == IntPtr.Zero)
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
 
         FDevAddr = wclHelpers.AllocHGlobal(6);
         if (FDevAddr == IntPtr.Zero)
         {
           Marshal.FreeHGlobal(FCID);
           FCID = IntPtr.Zero;
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         FStatus = wclHelpers.AllocHGlobal(4);
@@ -31,7 +31,7 @@ namespace soldeTix
           FDevAddr = IntPtr.Zero;
           Marshal.FreeHGlobal(FCID);
           FCID = IntPtr.Zero;
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         int Error = RegisterMessages();
@@ -421,7 +421,7 @@ namespace soldeTix
         if (CtrlSCID == IntPtr.Zero)
         {
           base.HalDisconnect();
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         IntPtr DataSCID = wclHelpers.AllocHGlobal(2);
@@ -429,7 +429,7 @@ namespace soldeTix
         {
           Marshal.FreeHGlobal(CtrlSCID);
           base.HalDisconnect();
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         IntPtr Config = wclHelpers.AllocHGlobal(Marshal.SizeOf(typeof(BTCONFIG)));
@@ -438,7 +438,7 @@ namespace soldeTix
           Marshal.FreeHGlobal(DataSCID);
           Marshal.FreeHGlobal(CtrlSCID);
           base.HalDisconnect();
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         FStatus = wclHelpers.AllocHGlobal(4);
@@ -448,7 +448,7 @@ namespace soldeTix
           Marshal.FreeHGlobal(DataSCID);
           Marshal.FreeHGlobal(CtrlSCID);
           base.HalDisconnect();
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         FInfo = wclHelpers.AllocHGlobal(Marshal.SizeOf(typeof(BTNOTIFYINFO)));
@@ -460,7 +460,7 @@ namespace soldeTix
           Marshal.FreeHGlobal(DataSCID);
           Marshal.FreeHGlobal(CtrlSCID);
           base.HalDisconnect();
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         byte[] Address;
@@ -634,8 +634,8 @@ namespace soldeTix
         IntPtr ReadBuffer = wclHelpers.AllocHGlobal(23);
         if (ReadBuffer == IntPtr.Zero)
         {        
-          NotifyClosed(65537);
-          return 65537;
+          NotifyClosed(wclErrors.WCL_E_OUT_OF_MEMORY);
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         IntPtr[] Handles = new IntPtr[3];

@@ -433,7 +433,7 @@ namespace soldeTix
 
           IntPtr Status = wclHelpers.AllocHGlobal(4);
           if (Status == IntPtr.Zero)
-            Res = 65537;
+            Res = wclErrors.WCL_E_OUT_OF_MEMORY;
           else
           {
             Marshal.WriteInt32(Status, 0);

@@ -42,7 +42,7 @@ namespace soldeTix
 
       IntPtr lpOvr = wclHelpers.AllocHGlobal(Marshal.SizeOf(Ovr));
       if (lpOvr == IntPtr.Zero)
-        Closed(65537);
+        Closed(wclErrors.WCL_E_OUT_OF_MEMORY);
       else
       {
         Marshal.StructureToPtr(Ovr, lpOvr, false);
@@ -71,7 +71,7 @@ namespace soldeTix
             IntPtr Buff = wclHelpers.AllocHGlobal((int)BuffSize);
             if (Buff == IntPtr.Zero)
             {
-              Err = 65537;
+              Err = wclErrors.WCL_E_OUT_OF_MEMORY;
               Exit = true;
             }
             else
@@ -335,7 +335,7 @@ namespace soldeTix
         if (FCID == IntPtr.Zero || FDevAddr == IntPtr.Zero || FStatus == IntPtr.Zero)
         {
           HalDisconnect();
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
         byte[] Addr;
@@ -862,7 +862,7 @@ namespace soldeTix
         byte[] Record = BuildSdpRecord();
         FSdp = wclHelpers.AllocHGlobal(Record.Length);
         if (FSdp == IntPtr.Zero)
-          return 65537;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         Marshal.Copy(Record, 0, FSdp, Record.Length);
 
         if (!BtAddServiceRecord(FLocalAddr, (uint)Record.Length, FSdp, out FRecordHandle, out StackError))
