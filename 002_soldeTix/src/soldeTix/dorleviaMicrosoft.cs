@@ -63,7 +63,7 @@ namespace soldeTix
               case 327796:
                 Res = 331870;
                 break;
-              case 327700:
+              case soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED:
                 Res = 331871;
                 break;
               case 327782:
@@ -234,9 +234,9 @@ namespace soldeTix
           try { Dev4 = Device as IBluetoothDevice4; }
           catch { Dev4 = null; }
           if (Dev4 == null)
-            Res = 327700;
+            Res = soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
           else if (wclHelpers.Failed(Dev4.get_BluetoothDeviceId(out DevId)))
-            Res = 327700;
+            Res = soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
           else
           {
             Res = wclErrors.WCL_E_SUCCESS;
@@ -261,7 +261,7 @@ namespace soldeTix
             Res2 = DevId.get_IsLowEnergyDevice(out isLowEnergyDevice);
 
           if (wclHelpers.Failed(Res2))
-            Res = 327700;
+            Res = soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
           else if (Classic && isLowEnergyDevice)
             FDevType = soldeTixDeviceType.dtMixed;
           else if (isLowEnergyDevice)
@@ -479,11 +479,11 @@ namespace soldeTix
         Selector = IntPtr.Zero;
         wclWinRT.IInspectable Obj;
         if (wclWinRT.ActivateFactory(BluetoothDeviceName, typeof(IBluetoothDeviceStatics2).GUID, out Obj) != 0)
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
         if (wclHelpers.Failed((Obj as IBluetoothDeviceStatics2).
           GetDeviceSelectorFromConnectionStatus(BluetoothConnectionStatus.BluetoothConnectionStatus_Connected, out Selector)))
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
         return wclErrors.WCL_E_SUCCESS;
       }
@@ -493,11 +493,11 @@ namespace soldeTix
         Selector = IntPtr.Zero;
         wclWinRT.IInspectable Obj;
         if (wclWinRT.ActivateFactory(BluetoothLEDeviceName, typeof(IBluetoothLEDeviceStatics2).GUID, out Obj) != 0)
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
         if (wclHelpers.Failed((Obj as IBluetoothLEDeviceStatics2).
           GetDeviceSelectorFromConnectionStatus(BluetoothConnectionStatus.BluetoothConnectionStatus_Connected, out Selector)))
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
         return wclErrors.WCL_E_SUCCESS;
       }

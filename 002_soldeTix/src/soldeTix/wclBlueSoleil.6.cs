@@ -47,7 +47,7 @@ namespace soldeTix
       protected override Int32 HalGetSimplePairingMode(out Boolean Enabled)
       {
         Enabled = false;
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       protected override Int32 HalSetSimplePairingMode(Boolean Enable)
@@ -97,7 +97,7 @@ namespace soldeTix
         }
 
         Connection = null;
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       protected override Int32 HalCreateComPort(Int64 Address, Guid Service, out UInt16 Number)

@@ -736,7 +736,7 @@ namespace soldeTix
 
             protected override int HalConfirmReply(long Address, bool Confirm)
             {
-                return 327700;
+                return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
             }
 
             protected override int HalIoCapabilityReply(long Address, soldeTixMitmProtection Mitm, soldeTixIoCapability IoCapability, bool OobPresent)

@@ -243,7 +243,7 @@ namespace soldeTix
             protected override int HalStart()
             {
                 if ((int)wclOsVersion.OsVersion < 7)
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
                 if (FThread != null)
                     return 331825;
@@ -294,7 +294,7 @@ namespace soldeTix
             protected override int HalStop()
             {
                 if ((int)wclOsVersion.OsVersion < 7)
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
                 if (FThread == null)
                     return 331826;

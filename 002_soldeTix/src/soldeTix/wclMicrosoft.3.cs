@@ -308,7 +308,7 @@ namespace soldeTix
       private int LePairing(Int64 Address)
       {
         if (!((wclOsVersion.OsVersion == wclWinVer.verWin10 && wclOsVersion.OsBuild >= 14393) || wclOsVersion.OsVersion > wclWinVer.verWin10))
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
         WinRtBlePairingParams Params = new WinRtBlePairingParams();
         Params.Address = Address;

@@ -145,7 +145,7 @@ namespace soldeTix {
           return Status;
         }
 
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       protected override int HalSetConnectable(bool Connectable) {
@@ -232,7 +232,7 @@ namespace soldeTix {
 
       protected override int HalSetName(string Name) {
         if (wcl.wclOsVersion.IsWinIot) {
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
         }
 
         if (!wcl.wclWinAPI.wclIsUserAnAdmin()) {
@@ -313,7 +313,7 @@ namespace soldeTix {
 
       protected override int HalTurnOn() {
         if (wcl.wclOsVersion.OsVersion < wcl.wclWinVer.verWin8) {
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
         }
 
         return ChangeRadioState(true);
@@ -321,7 +321,7 @@ namespace soldeTix {
 
       protected override int HalTurnOff() {
         if (wcl.wclOsVersion.OsVersion < wcl.wclWinVer.verWin8) {
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
         }
 
         return ChangeRadioState(false);
@@ -356,7 +356,7 @@ namespace soldeTix {
       protected override int HalDiscoverBle(byte Timeout) {
         if (wcl.wclOsVersion.OsVersion < wcl.wclWinVer.verWin8) {
           // BLE is not supported
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
         }
 
         if (((wcl.wclOsVersion.OsVersion == wcl.wclWinVer.verWin10) && (wcl.wclOsVersion.OsBuild >= 14393)) || (wcl.wclOsVersion.OsVersion > wcl.wclWinVer.verWin10)) {
@@ -716,7 +716,7 @@ namespace soldeTix {
 
       protected override int HalRemoteDisconnect(Int64 Address) {
         if (wcl.wclOsVersion.OsVersion <= wcl.wclWinVer.verWinXP) {
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
         }
 
         soldeTixDeviceType DevType;

@@ -56,7 +56,7 @@ namespace soldeTix
                                 }
                     }
                     else
-                        Result = 327700;
+                        Result = soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
                 }
 
                 return Result;
@@ -91,7 +91,7 @@ namespace soldeTix
                             Result = 331904;
                     }
                     else
-                        Result = 327700;
+                        Result = soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
                 }
 
                 return Result;
@@ -102,7 +102,7 @@ namespace soldeTix
                 Rssi = 0;
 
                 if (wclOsVersion.OsVersion < wclCommon.wclWinVer.verWin10)
-                  return 327700;
+                  return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
                 soldeTixDeviceType Type;
                 int Result = this.HalGetRemoteDeviceType(Address, out Type);
@@ -135,12 +135,12 @@ namespace soldeTix
 
             protected override int HalConfirmReply(Int64 Address, bool Confirm)
             {
-                return 327700;
+                return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
             }
 
             protected override int HalIoCapabilityReply(Int64 Address, soldeTixMitmProtection Mitm, soldeTixIoCapability IoCapability, bool OobPresent)
             {
-                return 327700;
+                return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
             }
             
             protected override int HalNumericComparisonReply(Int64 Address, uint Value, bool Confirm)
@@ -228,7 +228,7 @@ namespace soldeTix
                     return 327849;
 
                 if (wclOsVersion.IsWinIot)
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
                 switch (Method)
                 {
@@ -252,7 +252,7 @@ namespace soldeTix
                                    (wclOsVersion.OsVersion > wclCommon.wclWinVer.verWin10);
 
                 if (!AutoAllowed && (Method == soldeTixPairingMethod.pmLe))
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
                 soldeTixDeviceType DevType;
                 switch (Method)
@@ -321,7 +321,7 @@ namespace soldeTix
             protected override int HalSetSimplePairingMode(bool Enable)
             {
                 // this parameters is read-only under Windows
-                return 327700;
+                return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
             }
 
             protected override int HalCreateConnection(soldeTixConnectionType ConnectionType, out wclCustomConnection Connection)
@@ -382,7 +382,7 @@ namespace soldeTix
 
                 default:
                     Connection = null;
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
                 }
 
                 return 0;
@@ -393,7 +393,7 @@ namespace soldeTix
                 if (wclOsVersion.IsWinIot)
                 {
                     Number = 0;
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
                 }
 
                 int Result = this.FindVirtualComPort(Address, Service, out Number);
@@ -452,7 +452,7 @@ namespace soldeTix
             protected override int HalDestroyComPort(ushort Number)
             {
                 if (wclOsVersion.IsWinIot)
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
                 if (this.FPrecreatedComs != null)
                 {
@@ -503,7 +503,7 @@ namespace soldeTix
                 ComPorts = null;
 
                 if (wclOsVersion.IsWinIot)
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
                 Int64[] Paireds;
                 int Result = this.HalEnumPairedDevices(out Paireds);
@@ -522,7 +522,7 @@ namespace soldeTix
             protected override int HalInstallDevice(Int64 Address, Guid Service)
             {
                 if (wclOsVersion.IsWinIot)
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
                 wclMicrosoft.BLUETOOTH_DEVICE_INFO DevInfo = new wclMicrosoft.BLUETOOTH_DEVICE_INFO();
                 DevInfo.dwSize = (uint)Marshal.SizeOf(typeof(wclMicrosoft.BLUETOOTH_DEVICE_INFO));
@@ -538,7 +538,7 @@ namespace soldeTix
             protected override int HalUninstallDevice(Int64 Address, Guid Service)
             {
                 if (wclOsVersion.IsWinIot)
-                    return 327700;
+                    return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
                 wclMicrosoft.BLUETOOTH_DEVICE_INFO DevInfo = new wclMicrosoft.BLUETOOTH_DEVICE_INFO();
                 DevInfo.dwSize = (uint)Marshal.SizeOf(typeof(wclMicrosoft.BLUETOOTH_DEVICE_INFO));

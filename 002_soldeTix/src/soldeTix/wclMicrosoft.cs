@@ -678,7 +678,7 @@ namespace soldeTix
         case 0x00000005: return 327721;  // ERROR_ACCESS_DENIED
         case 0x00000016: return 331806;
         case 0x0000001F: return 327847;  // ERROR_GEN_FAILURE
-        case 0x00000032: return 327700;  // ERROR_NOT_SUPPORTED
+        case 0x00000032: return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;  // ERROR_NOT_SUPPORTED
         case 0x0000003A: return 331807;
         case 0x00000057: return 65536;   // ERROR_INVALID_PARAMETER
         case 0x00000079: return 331795;  // ERROR_SEM_TIMEOUT

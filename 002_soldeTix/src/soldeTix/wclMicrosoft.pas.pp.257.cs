@@ -722,7 +722,7 @@ namespace soldeTix {
 			}
 			public wclMicrosoftRemoteInfoReader() {
 				this.FAddress = 0;
-				this.FResult = 327700;
+				this.FResult = soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 			}
 		}
 
@@ -774,7 +774,7 @@ namespace soldeTix {
 										else {
 											object Value;
 											if (wclCommon.wclHelpers.Failed(Map.Lookup(Str, out Value)) || Value == null) {
-												Res = 327700;
+												Res = soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 											}
 											else {
 												bool b;

@@ -454,7 +454,7 @@ namespace soldeTix
 
       protected override int HalDiscoverBle(byte Timeout)
       {
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       protected override int HalTerminate()

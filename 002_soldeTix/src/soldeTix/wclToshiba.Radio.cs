@@ -193,7 +193,7 @@ namespace soldeTix
 
       protected override int HalConfirmReply(long Address, bool Confirm)
       {
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       protected override int HalIoCapabilityReply(long Address, soldeTixMitmProtection Mitm,
@@ -253,17 +253,17 @@ namespace soldeTix
 
       protected override int HalNumericComparisonReply(long Address, uint Value, bool Confirm)
       {
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       protected override int HalOobDataReply(long Address, soldeTixOobData OobData)
       {
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       protected override int HalPasskeyReply(long Address, uint Passkey)
       {
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       // The stack replies with the PIN set for the device.
@@ -282,7 +282,7 @@ namespace soldeTix
 
       protected override int HalProtectionLevelReply(long Address, soldeTixLeProtectionLevel Protection)
       {
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       // Pairs in the pairing thread (PairThreadProc): a legacy device gets
@@ -293,7 +293,7 @@ namespace soldeTix
           return 327849;
 
         if (Method == soldeTixPairingMethod.pmLe)
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
         ClosePairingThreadHandle();
 
@@ -338,7 +338,7 @@ namespace soldeTix
       protected override int HalRemoteUnpair(long Address, soldeTixPairingMethod Method)
       {
         if (Method == soldeTixPairingMethod.pmLe)
-          return 327700;
+          return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
 
         BTDEVICELIST List = new BTDEVICELIST();
         List.dwDevListNum = 1;
@@ -391,7 +391,7 @@ namespace soldeTix
         }
 
         Connection = null;
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       // Creates an outgoing virtual COM port that the stack connects to
@@ -516,12 +516,12 @@ namespace soldeTix
 
       protected override int HalInstallDevice(long Address, Guid Service)
       {
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       protected override int HalUninstallDevice(long Address, Guid Service)
       {
-        return 327700;
+        return soldeTixManager.WCL_E_BLUETOOTH_UNSUPPORTED;
       }
 
       #endregion
