@@ -1,6 +1,6 @@
 namespace wclCommon
 {
-  // Error codes of the WinRT GATT wrappers of the Microsoft stack (wclMicrosoft.8.cs: the
+  // Error codes of the WinRT GATT wrappers of the Microsoft stack (wclMicrosoft.WrtGattWrappers.cs: the
   // wclWrtGatt* classes; soldeTix.MicrosoftWrtGatt.cs: descriptor and presentation format access).
   // Where the backend's own code returns a value for the same step, the constant has that value:
   // starting an operation 331816, getting its IAsyncInfo 331817, getting its results 331818, the
