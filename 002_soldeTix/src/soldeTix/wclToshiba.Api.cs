@@ -9,7 +9,7 @@ namespace soldeTix
   //
   // Toshiba stack API: the functions the radio resolves from TosBtAPI.dll
   // (HalGetFunctions), the structures they fill and helper declarations.
-  // Signatures follow the wrappers in wclToshiba.cs and wclToshiba.2.cs.
+  // Signatures follow the wrappers in wclToshiba.cs and wclToshiba.ApiWrappers.cs.
   //
 
   internal static partial class wclToshiba

@@ -1,8 +1,0 @@
-namespace soldeTix
-{
-    using wclCommon;
-
-    internal static partial class wclBlueSoleil
-    {
-    }
-}
