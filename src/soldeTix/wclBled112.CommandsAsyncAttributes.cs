@@ -36,8 +36,8 @@ namespace soldeTix
             // over from an earlier operation would let WaitAsync return at once.
             FAsyncEvent.Reset();
             FAsyncHdl = Hdl;
-            FAsyncResult = (int)(WCL_E_SUCCESS);
-            return (int)(WCL_E_SUCCESS);
+            FAsyncResult = WCL_E_SUCCESS;
+            return WCL_E_SUCCESS;
          }
       }
       /// <summary>
@@ -54,7 +54,7 @@ namespace soldeTix
             {
                FAsyncResult = Res;
                FAsyncEvent.Set();
-               return (int)(WCL_E_SUCCESS);
+               return WCL_E_SUCCESS;
             }
             else
             {
@@ -80,7 +80,7 @@ namespace soldeTix
             // Resetting the handle after the wait is what lets the next PrepareAsync succeed. It
             // also makes later events for this connection stop matching.
             FAsyncHdl = WCL_BLED112_ASYNC_NO_OPERATION;
-            FAsyncResult = (int)(WCL_E_SUCCESS);
+            FAsyncResult = WCL_E_SUCCESS;
             return Result;
          }
       }
@@ -247,7 +247,7 @@ namespace soldeTix
       protected override void AttClientProcedureCompletedEvent(wclBled112.ble_msg_attclient_procedure_completed_evt Param)
       {
          base.AttClientProcedureCompletedEvent(Param);
-         SetAsyncResult((int)(ConvertError(Param.result)), Param.connection);
+         SetAsyncResult(ConvertError(Param.result), Param.connection);
       }
       /// <summary>
       /// Stores the raw handle data of a read-multiple reply in FAttValuesSet and finishes the wait
@@ -261,7 +261,7 @@ namespace soldeTix
             if (FAsyncHdl == Param.connection)
             {
                FAttValuesSet = Param.handles;
-               SetAsyncResult((int)(WCL_E_SUCCESS), Param.connection);
+               SetAsyncResult(WCL_E_SUCCESS, Param.connection);
             }
          }
       }
@@ -346,7 +346,7 @@ namespace soldeTix
       protected override void SysProtocolErrorEvent(wclBled112.ble_msg_system_protocol_error_evt Param)
       {
          base.SysProtocolErrorEvent(Param);
-         Terminate((int)(ConvertError(Param.reason)));
+         Terminate(ConvertError(Param.reason));
       }
       /// <summary>
       /// Counts bond reports down from FBondsCount and collects each one into FBonds. When the
@@ -388,7 +388,7 @@ namespace soldeTix
          FExeCs = new Object();
          FAsyncEvent = null;
          FAsyncHdl = WCL_BLED112_ASYNC_NO_OPERATION;
-         FAsyncResult = (int)(WCL_E_SUCCESS);
+         FAsyncResult = WCL_E_SUCCESS;
          FAdcValue = 0;
          FAttGroups = null;
          FAttInfos = null;
@@ -438,13 +438,13 @@ namespace soldeTix
                // the reply is not missed.
                PrepareAsync(Connection);
                Result = Execute(0x0405, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_attribute_write_rsp rsp = new wclBled112.ble_msg_attclient_attribute_write_rsp(resp);
                   // A non-success reply means the dongle did not start the procedure, so no
                   // finishing event is awaited. The slot armed above is then freed below.
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      // Blocks until the procedure-completed event for this connection, or
                      // Terminate, supplies the final result.
@@ -487,11 +487,11 @@ namespace soldeTix
             {
                PrepareAsync(Connection);
                Result = Execute(0x040A, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_execute_write_rsp rsp = new wclBled112.ble_msg_attclient_execute_write_rsp(resp);
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      Result = WaitAsync();
                   }
@@ -538,14 +538,14 @@ namespace soldeTix
                FAttGroups.Clear();
                PrepareAsync(Connection);
                Result = Execute(0x0400, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_find_by_type_value_rsp rsp = new wclBled112.ble_msg_attclient_find_by_type_value_rsp(resp);
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      Result = WaitAsync();
-                     if (Result == (int)(WCL_E_SUCCESS))
+                     if (Result == WCL_E_SUCCESS)
                      {
                         // The array is copied while FExeCs is still held, so a later command
                         // cannot clear the list first. Events that arrived before completion are
@@ -594,14 +594,14 @@ namespace soldeTix
                FAttInfos.Clear();
                PrepareAsync(Connection);
                Result = Execute(0x0403, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_find_information_rsp rsp = new wclBled112.ble_msg_attclient_find_information_rsp(resp);
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      Result = WaitAsync();
-                     if (Result == (int)(WCL_E_SUCCESS))
+                     if (Result == WCL_E_SUCCESS)
                      {
                         Infos = FAttInfos.ToArray();
                      }
@@ -643,10 +643,10 @@ namespace soldeTix
             }
             // The reply buffer belongs only to this call, so it is parsed after the lock is
             // released.
-            if (Result == (int)(WCL_E_SUCCESS))
+            if (Result == WCL_E_SUCCESS)
             {
                wclBled112.ble_msg_attclient_indicate_confirm_rsp rsp = new wclBled112.ble_msg_attclient_indicate_confirm_rsp(resp);
-               Result = (int)(ConvertError(rsp.result));
+               Result = ConvertError(rsp.result);
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -682,11 +682,11 @@ namespace soldeTix
             {
                PrepareAsync(Connection);
                Result = Execute(0x0409, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_prepare_write_rsp rsp = new wclBled112.ble_msg_attclient_prepare_write_rsp(resp);
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      Result = WaitAsync();
                   }
@@ -729,14 +729,14 @@ namespace soldeTix
                FAttGroups.Clear();
                PrepareAsync(Connection);
                Result = Execute(0x0401, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_read_by_group_type_rsp rsp = new wclBled112.ble_msg_attclient_read_by_group_type_rsp(resp);
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      Result = WaitAsync();
-                     if (Result == (int)(WCL_E_SUCCESS))
+                     if (Result == WCL_E_SUCCESS)
                      {
                         Groups = FAttGroups.ToArray();
                      }
@@ -779,14 +779,14 @@ namespace soldeTix
             {
                PrepareAsync(Connection);
                Result = Execute(0x0404, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_read_by_handle_rsp rsp = new wclBled112.ble_msg_attclient_read_by_handle_rsp(resp);
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      Result = WaitAsync();
-                     if (Result == (int)(WCL_E_SUCCESS))
+                     if (Result == WCL_E_SUCCESS)
                      {
                         // FAttValue is not cleared beforehand. It is copied out only when the wait
                         // succeeds, and Value otherwise stays at its default.
@@ -833,14 +833,14 @@ namespace soldeTix
                FAttValues.Clear();
                PrepareAsync(Connection);
                Result = Execute(0x0402, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_read_by_type_rsp rsp = new wclBled112.ble_msg_attclient_read_by_type_rsp(resp);
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      Result = WaitAsync();
-                     if (Result == (int)(WCL_E_SUCCESS))
+                     if (Result == WCL_E_SUCCESS)
                      {
                         Values = FAttValues.ToArray();
                      }
@@ -883,14 +883,14 @@ namespace soldeTix
                FAttValues.Clear();
                PrepareAsync(Connection);
                Result = Execute(0x0408, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_read_long_rsp rsp = new wclBled112.ble_msg_attclient_read_long_rsp(resp);
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      Result = WaitAsync();
-                     if (Result == (int)(WCL_E_SUCCESS))
+                     if (Result == WCL_E_SUCCESS)
                      {
                         Values = FAttValues.ToArray();
                      }
@@ -935,14 +935,14 @@ namespace soldeTix
                FAttValuesSet = default(wclBled112.uint8array);
                PrepareAsync(Connection);
                Result = Execute(0x040B, CmdData, cmd.Size, resp, ExpectedSize, 2000);
-               if (Result == (int)(WCL_E_SUCCESS))
+               if (Result == WCL_E_SUCCESS)
                {
                   wclBled112.ble_msg_attclient_read_multiple_rsp rsp = new wclBled112.ble_msg_attclient_read_multiple_rsp(resp);
-                  Result = (int)(ConvertError(rsp.result));
-                  if (Result == (int)(WCL_E_SUCCESS))
+                  Result = ConvertError(rsp.result);
+                  if (Result == WCL_E_SUCCESS)
                   {
                      Result = WaitAsync();
-                     if (Result == (int)(WCL_E_SUCCESS))
+                     if (Result == WCL_E_SUCCESS)
                      {
                         Values = FAttValuesSet;
                      }
@@ -982,10 +982,10 @@ namespace soldeTix
             {
                Result = Execute(0x0406, CmdData, cmd.Size, resp, ExpectedSize, 2000);
             }
-            if (Result == (int)(WCL_E_SUCCESS))
+            if (Result == WCL_E_SUCCESS)
             {
                wclBled112.ble_msg_attclient_write_command_rsp rsp = new wclBled112.ble_msg_attclient_write_command_rsp(resp);
-               Result = (int)(ConvertError(rsp.result));
+               Result = ConvertError(rsp.result);
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -1020,11 +1020,11 @@ namespace soldeTix
             {
                Result = Execute(0x0201, CmdData, cmd.Size, resp, ExpectedSize, 2000);
             }
-            if (Result == (int)(WCL_E_SUCCESS))
+            if (Result == WCL_E_SUCCESS)
             {
                wclBled112.ble_msg_attributes_read_rsp rsp = new wclBled112.ble_msg_attributes_read_rsp(resp);
-               Result = (int)(ConvertError(rsp.result));
-               if (Result == (int)(WCL_E_SUCCESS))
+               Result = ConvertError(rsp.result);
+               if (Result == WCL_E_SUCCESS)
                {
                   // The value comes straight from the reply, so no event handling is involved.
                   Value = rsp.value;
@@ -1062,11 +1062,11 @@ namespace soldeTix
             {
                Result = Execute(0x0202, CmdData, cmd.Size, resp, ExpectedSize, 2000);
             }
-            if (Result == (int)(WCL_E_SUCCESS))
+            if (Result == WCL_E_SUCCESS)
             {
                wclBled112.ble_msg_attributes_read_type_rsp rsp = new wclBled112.ble_msg_attributes_read_type_rsp(resp);
-               Result = (int)(ConvertError(rsp.result));
-               if (Result == (int)(WCL_E_SUCCESS))
+               Result = ConvertError(rsp.result);
+               if (Result == WCL_E_SUCCESS)
                {
                   Value = rsp.value;
                }
@@ -1104,10 +1104,10 @@ namespace soldeTix
             {
                Result = Execute(0x0205, CmdData, cmd.Size, resp, ExpectedSize, 2000);
             }
-            if (Result == (int)(WCL_E_SUCCESS))
+            if (Result == WCL_E_SUCCESS)
             {
                wclBled112.ble_msg_attributes_send_rsp rsp = new wclBled112.ble_msg_attributes_send_rsp(resp);
-               Result = (int)(ConvertError(rsp.result));
+               Result = ConvertError(rsp.result);
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -1189,10 +1189,10 @@ namespace soldeTix
             {
                Result = Execute(0x0200, CmdData, cmd.Size, resp, ExpectedSize, 2000);
             }
-            if (Result == (int)(WCL_E_SUCCESS))
+            if (Result == WCL_E_SUCCESS)
             {
                wclBled112.ble_msg_attributes_write_rsp rsp = new wclBled112.ble_msg_attributes_write_rsp(resp);
-               Result = (int)(ConvertError(rsp.result));
+               Result = ConvertError(rsp.result);
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -1226,7 +1226,7 @@ namespace soldeTix
             {
                Result = Execute(0x0304, CmdData, cmd.Size, resp, ExpectedSize, 2000);
             }
-            if (Result == (int)(WCL_E_SUCCESS))
+            if (Result == WCL_E_SUCCESS)
             {
                wclBled112.ble_msg_connection_channel_map_get_rsp rsp = new wclBled112.ble_msg_connection_channel_map_get_rsp(resp);
                // Map stays at its default unless Execute succeeded.
@@ -1264,10 +1264,10 @@ namespace soldeTix
             {
                Result = Execute(0x0305, CmdData, cmd.Size, resp, ExpectedSize, 2000);
             }
-            if (Result == (int)(WCL_E_SUCCESS))
+            if (Result == WCL_E_SUCCESS)
             {
                wclBled112.ble_msg_connection_channel_map_set_rsp rsp = new wclBled112.ble_msg_connection_channel_map_set_rsp(resp);
-               Result = (int)(ConvertError(rsp.result));
+               Result = ConvertError(rsp.result);
             }
             Marshal.FreeHGlobal(CmdData);
          }
