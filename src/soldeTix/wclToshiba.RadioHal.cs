@@ -92,7 +92,7 @@ namespace soldeTix
           return soldeTixManager.WCL_E_BLUETOOTH_RADIO_FUNCTIONS_NOT_LOADED;
         }
 
-        return (int)wclErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       protected override int HalInitialize()
@@ -101,7 +101,7 @@ namespace soldeTix
         if (FThreadEvent == IntPtr.Zero)
           return soldeTixManager.WCL_E_BLUETOOTH_RADIO_CANNOT_CREATE_EVENT;
 
-        FError = (int)wclErrors.WCL_E_SUCCESS;
+        FError = wclErrors.WCL_E_SUCCESS;
         try
         { FThread = new Thread(ThreadProc); }
         catch { FThread = null; }
@@ -120,7 +120,7 @@ namespace soldeTix
         wclWinAPI.CloseHandle(FThreadEvent);
         FThreadEvent = IntPtr.Zero;
 
-        if (Res == (int)wclErrors.WCL_E_SUCCESS)
+        if (Res == wclErrors.WCL_E_SUCCESS)
           FHwAvailable = BtGetLocalInfo2(out BTLOCALDEVINFO2 _, out int _);
         else
         {
@@ -144,18 +144,18 @@ namespace soldeTix
         if (FDiscoveringStatus == IntPtr.Zero)
         {
           HalUnloadApi();
-          return (int)wclErrors.WCL_E_OUT_OF_MEMORY;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
         }
 
-        return (int)wclErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       protected override int HalRegisterCallbacks() {
-        return (int)wclErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       protected override int HalSetGlobalInstance() {
-        return (int)wclErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       protected override void HalClearFunctions()
@@ -261,7 +261,7 @@ namespace soldeTix
         if (BtGetLocalInfo2(out BTLOCALDEVINFO2 Info, out int Error))
         {
           Address = wclConvertAddress(Info.BdAddr);
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         else
         {
@@ -273,7 +273,7 @@ namespace soldeTix
       protected override int HalGetCod(out uint Cod)
       {
         if (BtGetClassOfDevice(out Cod, out int Error))
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         else
           return wclDecodeToshibaError(Error);
       }
@@ -283,7 +283,7 @@ namespace soldeTix
         if (BtGetConnectabilityMode(out ushort Mode, out int Error))
         {
           Connectable = Mode == WCL_BT_MODE_ON;
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         else
         {
@@ -297,7 +297,7 @@ namespace soldeTix
         if (BtGetDiscoverabilityMode(out ushort Mode, out int Error))
         {
           Discoverable = Mode == WCL_BT_MODE_ON;
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         else
         {
@@ -312,7 +312,7 @@ namespace soldeTix
         {
           Version = Info.Version.bHCIVer;
           Revision = Info.Version.wHCIRev;
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         else
         {
@@ -328,7 +328,7 @@ namespace soldeTix
         {
           Version = Info.Version.bLMPVer;
           Subversion = Info.Version.wLMPSubVer;
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         else
         {
@@ -343,7 +343,7 @@ namespace soldeTix
         if (BtGetLocalInfo2(out BTLOCALDEVINFO2 Info, out int Error))
         {
           Manu = Info.Version.wManufuctureName;
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         else
         {
@@ -359,7 +359,7 @@ namespace soldeTix
         {
           Name = Encoding.UTF8.GetString(NameArray);
           Name = Name.TrimEnd('\0');
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         else
         {
@@ -371,7 +371,7 @@ namespace soldeTix
       protected override int HalSetCod(uint Cod)
       {
         if (BtSetClassOfDevice(Cod, out int Error))
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         else
           return wclDecodeToshibaError(Error);
       }
@@ -385,7 +385,7 @@ namespace soldeTix
           Mode = WCL_BT_MODE_OFF;
 
         if (BtSetConnectabilityMode(Mode, out int Error))
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         else
           return wclDecodeToshibaError(Error);
       }
@@ -399,7 +399,7 @@ namespace soldeTix
           Mode = WCL_BT_MODE_OFF;
 
         if (BtSetDiscoverabilityMode(Mode, out int Error))
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         else
           return wclDecodeToshibaError(Error);
       }
@@ -408,11 +408,11 @@ namespace soldeTix
       {
         byte[] NameArray = Encoding.UTF8.GetBytes(Name);
         if (NameArray.Length > soldeTixLocal.WCL_MAX_BT_NAME_LEN)
-          return (int)wclErrors.WCL_E_INVALID_PROPERTY_VALUE;
+          return wclErrors.WCL_E_INVALID_PROPERTY_VALUE;
         Array.Resize(ref NameArray, soldeTixLocal.WCL_MAX_BT_NAME_LEN + 2);
 
         if (BtSetLocalDeviceName(NameArray, out int Error))
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         else
           return wclDecodeToshibaError(Error);
       }
@@ -420,7 +420,7 @@ namespace soldeTix
       protected override int HalTurnOn()
       {
         if (BtSetPowerSwitch(WCL_BT_VALUE_ON, out int Error))
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         else
           return wclDecodeToshibaError(Error);
       }
@@ -428,7 +428,7 @@ namespace soldeTix
       protected override int HalTurnOff()
       {
         if (BtSetPowerSwitch(WCL_BT_VALUE_OFF, out int Error))
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         else
           return wclDecodeToshibaError(Error);
       }
@@ -439,12 +439,12 @@ namespace soldeTix
 
         FDevList = wclHelpers.AllocHGlobal(IntPtr.Size);
         if (FDevList == IntPtr.Zero)
-          return (int)wclErrors.WCL_E_OUT_OF_MEMORY;
+          return wclErrors.WCL_E_OUT_OF_MEMORY;
 
         if (BtDiscoverRemoteDevice2(FDevList, WCL_BT_CLS_BOTH, FDiscoveringStatus,
           FWnd, FCommonMsg, new IntPtr(BTS_NUMBER_OF_RETRY)))
         {
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
 
         Marshal.FreeHGlobal(FDevList);
@@ -460,7 +460,7 @@ namespace soldeTix
       protected override int HalTerminate()
       {
         if (BtCancelDiscoverRemoteDevice(out int Error))
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         else
           return wclDecodeToshibaError(Error);
       }
@@ -496,7 +496,7 @@ namespace soldeTix
 
             BtMemFree(Buffer);
           }
-          return (int)wclErrors.WCL_E_SUCCESS;
+          return wclErrors.WCL_E_SUCCESS;
         }
         else
           return wclDecodeToshibaError(Error);
@@ -525,7 +525,7 @@ namespace soldeTix
           BtMemFree(Buffer);
         }
 
-        return (int)wclErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
 
       protected override int HalEnumRemoteServices(long Address, Guid Uuid,
@@ -544,14 +544,14 @@ namespace soldeTix
         if (T != null)
         {
           FSdpUuid = Uuid;
-          FSdpResult = (int)wclErrors.WCL_E_SUCCESS;
+          FSdpResult = wclErrors.WCL_E_SUCCESS;
           FSdpServices = null;
           FSdpAddress = Address;
 
           T.Start();
           T.Join();
 
-          if (FSdpResult == (int)wclErrors.WCL_E_SUCCESS)
+          if (FSdpResult == wclErrors.WCL_E_SUCCESS)
             Services = FSdpServices;
 
           FSdpServices = null;
@@ -567,8 +567,8 @@ namespace soldeTix
       protected override int HalIsRemoteDeviceInRange(long Address, out bool InRange)
       {
         InRange = HalEnumRemoteServices(Address, wclUUIDs.L2CAP_PROTOCOL_UUID, out _) ==
-          (int)wclErrors.WCL_E_SUCCESS;
-        return (int)wclErrors.WCL_E_SUCCESS;
+          wclErrors.WCL_E_SUCCESS;
+        return wclErrors.WCL_E_SUCCESS;
       }
     }
     #endregion
