@@ -5,7 +5,7 @@
  * finish later first call PrepareAsync with a handle, then block in WaitAsync. The event
  * overrides, running on the event parser's side, collect data into shared lists or fields under
  * FAsyncCs and call SetAsyncResult with the matching handle to wake the waiter. WaitAsync then
- * clears the pending handle, and ReleaseAsync does on every path, so the next PrepareAsync can start.
+ * clears the pending handle; a command that skipped the wait leaves it to the next PrepareAsync.
  */
 using System;
 using System.Collections.Generic;
@@ -19,19 +19,14 @@ namespace soldeTix
    {
       /// <summary>
       /// Arms the single pending-operation slot: resets the event, records which handle the
-      /// finishing event must carry, and clears the stored result. Callers here ignore the return
-      /// value and rely on FExeCs to keep the slot free.
+      /// finishing event must carry, and clears the stored result. Every caller holds FExeCs, so a
+      /// slot still armed here was left by a command that skipped WaitAsync (Execute or the
+      /// dongle's reply failed) and is armed again.
       /// </summary>
       private int PrepareAsync(UInt32 Hdl = 0xEFFFFFFF)
       {
          lock (FAsyncCs)
          {
-            // The slot is still in use until WaitAsync or ReleaseAsync resets FAsyncHdl, so a second preparation
-            // before that is refused with this code and changes nothing.
-            if (FAsyncHdl != WCL_BLED112_ASYNC_NO_OPERATION)
-            {
-               return 0x0005300F;
-            }
             // A ManualResetEvent stays signaled until it is reset, so without this a signal left
             // over from an earlier operation would let WaitAsync return at once.
             FAsyncEvent.Reset();
@@ -77,22 +72,11 @@ namespace soldeTix
          lock (FAsyncCs)
          {
             int Result = FAsyncResult;
-            // Resetting the handle after the wait is what lets the next PrepareAsync succeed. It
-            // also makes later events for this connection stop matching.
+            // Resetting the handle after the wait makes later events for this connection stop
+            // matching.
             FAsyncHdl = WCL_BLED112_ASYNC_NO_OPERATION;
             FAsyncResult = WCL_E_SUCCESS;
             return Result;
-         }
-      }
-      /// <summary>
-      /// Frees the slot on every path of a command, including those that skipped WaitAsync
-      /// because Execute or the dongle's reply failed, so the next PrepareAsync succeeds.
-      /// </summary>
-      private void ReleaseAsync()
-      {
-         lock (FAsyncCs)
-         {
-            FAsyncHdl = WCL_BLED112_ASYNC_NO_OPERATION;
          }
       }
       /// <summary>
@@ -442,7 +426,7 @@ namespace soldeTix
                {
                   wclBled112.ble_msg_attclient_attribute_write_rsp rsp = new wclBled112.ble_msg_attclient_attribute_write_rsp(resp);
                   // A non-success reply means the dongle did not start the procedure, so no
-                  // finishing event is awaited. The slot armed above is then freed below.
+                  // finishing event is awaited; the next PrepareAsync arms the slot again.
                   Result = ConvertError(rsp.result);
                   if (Result == WCL_E_SUCCESS)
                   {
@@ -451,7 +435,6 @@ namespace soldeTix
                      Result = WaitAsync();
                   }
                }
-               ReleaseAsync();
             }
             // The command memory is freed after the lock is released, on both success and failure.
             Marshal.FreeHGlobal(CmdData);
@@ -496,7 +479,6 @@ namespace soldeTix
                      Result = WaitAsync();
                   }
                }
-               ReleaseAsync();
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -554,7 +536,6 @@ namespace soldeTix
                      }
                   }
                }
-               ReleaseAsync();
                // The list is emptied again on every path, so it never holds data between commands.
                FAttGroups.Clear();
             }
@@ -607,7 +588,6 @@ namespace soldeTix
                      }
                   }
                }
-               ReleaseAsync();
                FAttInfos.Clear();
             }
             Marshal.FreeHGlobal(CmdData);
@@ -691,7 +671,6 @@ namespace soldeTix
                      Result = WaitAsync();
                   }
                }
-               ReleaseAsync();
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -742,7 +721,6 @@ namespace soldeTix
                      }
                   }
                }
-               ReleaseAsync();
                FAttGroups.Clear();
             }
             Marshal.FreeHGlobal(CmdData);
@@ -794,7 +772,6 @@ namespace soldeTix
                      }
                   }
                }
-               ReleaseAsync();
             }
             Marshal.FreeHGlobal(CmdData);
          }
@@ -846,7 +823,6 @@ namespace soldeTix
                      }
                   }
                }
-               ReleaseAsync();
                FAttValues.Clear();
             }
             Marshal.FreeHGlobal(CmdData);
@@ -896,7 +872,6 @@ namespace soldeTix
                      }
                   }
                }
-               ReleaseAsync();
                FAttValues.Clear();
             }
             Marshal.FreeHGlobal(CmdData);
@@ -948,7 +923,6 @@ namespace soldeTix
                      }
                   }
                }
-               ReleaseAsync();
             }
             Marshal.FreeHGlobal(CmdData);
          }

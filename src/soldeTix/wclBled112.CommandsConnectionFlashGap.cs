@@ -117,7 +117,6 @@ namespace soldeTix
                 };
               };
             };
-            ReleaseAsync();
           };
 
           Marshal.FreeHGlobal(p2);
@@ -383,7 +382,6 @@ namespace soldeTix
                 };
               };
             };
-            ReleaseAsync();
 
             // The fields are cleared once more before the lock is released, on success and failure
             // alike, so the next version request starts from zero.
@@ -619,7 +617,6 @@ namespace soldeTix
               Keys = FPsKeys.ToArray();
             };
           };
-          ReleaseAsync();
 
           FPsKeys.Clear();
 

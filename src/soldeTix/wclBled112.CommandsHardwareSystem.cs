@@ -278,7 +278,6 @@ namespace soldeTix
                                 }
                             }
                         }
-                        ReleaseAsync();
 
                         // Reset again on every path before the lock is released, so the shared
                         // field never keeps a reading after this call leaves.

@@ -819,7 +819,6 @@ namespace soldeTix
                             }
                         }
                     }
-                    ReleaseAsync();
 
                     // The list is cleared again before the lock is released, whatever Res is, so
                     // the shared FBonds state never survives this call.
