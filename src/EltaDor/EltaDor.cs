@@ -499,7 +499,7 @@ namespace EltaDor
         }
 
         /// <summary>
-        /// Returns the first address DNS gives, as text, or an empty string on failure. The
+        /// Returns the first IPv4 address DNS gives, as text, or an empty string on failure. The
         /// hostname field changes only on success. The address is not stored here; the caller
         /// passes it to SetNtripServerIpAddress.
         /// </summary>
@@ -509,9 +509,10 @@ namespace EltaDor
             try
             {
                 IPHostEntry hostEntry = Dns.GetHostEntry(txt);
-                if (hostEntry.AddressList.Length > 0)
+                // The socket is IPv4 only, so the first IPv4 address is taken.
+                var ip = Array.Find(hostEntry.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork);
+                if (ip != null)
                 {
-                    var ip = hostEntry.AddressList[0];
                     this.actualNtripServerHostName = txt;
                     ipaddr = ip.ToString();
                 }
@@ -959,7 +960,7 @@ namespace EltaDor
 
         /// <summary>
         /// Makes a new TCP socket for every connect. A bad address or port is added to the status
-        /// text and does not propagate from here.
+        /// text and clears the endpoint; it does not propagate from here.
         /// </summary>
         private void SetNtripClient()
         {
@@ -973,6 +974,8 @@ namespace EltaDor
             catch (Exception ex)
             {
                 this.ActualNtripResponse = this.ActualNtripResponse + Environment.NewLine + ex.Message;
+                // No endpoint of an earlier session is kept, so NtripConnect fails.
+                this.actualNtripClientSocketEndPoint = null;
             }
         }
 

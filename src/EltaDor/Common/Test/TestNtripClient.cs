@@ -177,6 +177,21 @@ namespace EltaDor.Common.Test
         }
 
         [TestMethod]
+        public void BadAddressAfterASessionDoesNotConnect()
+        {
+            using (var caster = new Caster())
+            {
+                var client = NewClient(caster, "pass");
+                client.SetActualNtripSendGgaEnabled(false);
+                Assert.IsTrue(client.NtripConnect());
+                Assert.IsTrue(client.NtripDisconnect());
+
+                client.SetNtripServerIpAddress("no address");
+                Assert.IsFalse(client.NtripConnect());
+            }
+        }
+
+        [TestMethod]
         public void WrongPasswordGivesNoStream()
         {
             using (var caster = new Caster())
