@@ -838,13 +838,13 @@ namespace soldeTix
         {
           case soldeTixIoCapability.iocapDisplayOnly:
             return wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
-              wclWinRT.DevicePairingKinds.DevicePairingKinds_ProvidePin;
+              wclWinRT.DevicePairingKinds.DevicePairingKinds_DisplayPin;
           case soldeTixIoCapability.iocapDisplayYesNo:
             return wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
               wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmPinMatch;
           case soldeTixIoCapability.iocapKeyboardOnly:
             return wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly |
-              wclWinRT.DevicePairingKinds.DevicePairingKinds_DisplayPin;
+              wclWinRT.DevicePairingKinds.DevicePairingKinds_ProvidePin;
           case soldeTixIoCapability.iocapNoInputNoOutput:
             return wclWinRT.DevicePairingKinds.DevicePairingKinds_ConfirmOnly;
           case soldeTixIoCapability.iocapDisplayKeyboard:
