@@ -137,6 +137,48 @@ namespace soldeTix.Test
         }
 
         [TestMethod, Timeout(10000)]
+        public void GetBondsHandsBackTheBondsReportedAfterTheCount()
+        {
+            DongleStream S = new DongleStream();
+            // The response counts one bond, then its status event: handle 2, key size 16, MITM, keys 3.
+            S.Reply = c => new[] {
+                new byte[] { 0x00, 0x01, 0x05, 0x05, 0x01 },
+                new byte[] { 0x80, 0x04, 0x05, 0x04, 0x02, 0x10, 0x01, 0x03 } };
+            object[] Args = new object[] { null };
+
+            Assert.AreEqual(0, Run(S, "sm_get_bonds", Args));
+            Array Bonds = (Array)Args[0];
+            Assert.AreEqual(1, Bonds.Length);
+            Assert.AreEqual((byte)2, Bonds.GetValue(0).GetType().GetField("Handle").GetValue(Bonds.GetValue(0)));
+        }
+
+        [TestMethod, Timeout(10000)]
+        public void AdvertiserRefusedByTheDongleCanStartAgainAndIsNotStopped()
+        {
+            DongleStream S = new DongleStream();
+            // gap_set_mode (6, 1) succeeds, gap_set_adv_parameters (6, 8) is refused with 0x0181.
+            S.Reply = c => new[] { c[3] == 0x08
+                ? new byte[] { 0x00, 0x02, 0x06, 0x08, 0x81, 0x01 }
+                : new byte[] { 0x00, 0x02, 0x06, 0x01, 0x00, 0x00 } };
+            Action<object> Start = Device =>
+            {
+                Assembly Asm = Device.GetType().Assembly;
+                Type Radio = Asm.GetType("soldeTix.wclBled112+wclBled112Radio");
+                object R = FormatterServices.GetUninitializedObject(Radio);
+                Radio.GetField("FLocalName", All).SetValue(R, "BLED112");
+                Type Adv = Asm.GetType("soldeTix.wclBled112+wclBled112AdvertiserConnection");
+                object A = FormatterServices.GetUninitializedObject(Adv);
+                Adv.GetField("FRadio", All).SetValue(A, R);
+                Adv.GetField("FDevice", All).SetValue(A, Device);
+                Assert.AreEqual(0x0181, Adv.GetMethod("HalStart", All).Invoke(A, null));
+                Assert.AreEqual(0x0181, Adv.GetMethod("HalStart", All).Invoke(A, null));
+                Assert.AreEqual(331828, Adv.GetMethod("HalStop", All).Invoke(A, null));
+            };
+
+            Assert.AreEqual(0, Run(S, "gap_set_mode", new object[] { (byte)0, (byte)0 }, null, Start));
+        }
+
+        [TestMethod, Timeout(10000)]
         public void ReadByHandleReturnsTheValueThatFollowsAnIndication()
         {
             DongleStream S = new DongleStream();

@@ -755,7 +755,7 @@ internal static partial class wclBled112 {
 			if (ah == soldeTixAddressType.atUnspecified)
 				return 331864;
 
-			if (ah == soldeTixAddressType.atPublic)
+			if (ah == soldeTixAddressType.atClassic)
 				return 331868;
 
 			bool ConnStatus = false;

@@ -784,6 +784,7 @@ namespace soldeTix
               {
                 FDevice.gap_set_adv_data(false, adData[0]);
                 index = 0;
+                bRes = true;
               }
               else
               {
@@ -870,6 +871,8 @@ namespace soldeTix
               // and then returns the worker's result.
               FInitEvent.WaitOne();
               Result = FInitResult;
+              if (Result != wclErrors.WCL_E_SUCCESS)
+                FThread = null;
             }
 
             // The worker only sets FInitEvent once, before its loop, so the event can be closed

@@ -779,7 +779,7 @@ namespace soldeTix
             /// lock, so no other command can run between resetting the list, sending the request
             /// and waiting.
             /// </summary>
-            public int sm_get_bonds(wclBled112Bond[] Bonds)
+            public int sm_get_bonds(out wclBled112Bond[] Bonds)
             {
                 Bonds = null;
                 UInt16 RspSize = ble_msg_sm_get_bonds_rsp.Size;
