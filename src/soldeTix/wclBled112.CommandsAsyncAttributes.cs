@@ -341,8 +341,9 @@ namespace soldeTix
          base.SmBondStatusEvent(Param);
          lock (FAsyncCs)
          {
-            // With a count of zero, reports are ignored and the list stays as it is.
-            if (FBondsCount > 0)
+            // With a count of zero, reports are ignored and the list stays as it is, unless
+            // sm_get_bonds has armed its wait and has not yet read the count from the response.
+            if ((FBondsCount > 0) || (FAsyncHdl == WCL_BLED112_ASYNC_NO_HANDLE))
             {
                wclBled112.wclBled112Bond Bond = new wclBled112.wclBled112Bond();
                Bond.Handle = Param.bond;
@@ -350,10 +351,9 @@ namespace soldeTix
                Bond.Mitm = ByteToBool(Param.mitm);
                Bond.Keys = Param.keys;
                FBonds.Add(Bond);
-               FBondsCount--;
                // Example: with FBondsCount set to 3, the first two reports only append, and the
                // third appends and signals, leaving three bonds in FBonds.
-               if (FBondsCount == 0)
+               if ((FBondsCount > 0) && (--FBondsCount == 0))
                {
                   SetAsyncResult(WCL_E_SUCCESS, WCL_BLED112_ASYNC_NO_HANDLE);
                }

@@ -806,11 +806,18 @@ namespace soldeTix
                     if (Res == 0)
                     {
                         ble_msg_sm_get_bonds_rsp Rsp1 = new ble_msg_sm_get_bonds_rsp(Rsp);
-                        FBondsCount = Rsp1.bonds;
+                        lock (FAsyncCs)
+                        {
+                            // Reports handled before the response was read are in FBonds already;
+                            // only the rest are counted down.
+                            FBondsCount = (byte)Math.Max(Rsp1.bonds - FBonds.Count, 0);
+                            if ((Rsp1.bonds > 0) && (FBondsCount == 0))
+                                SetAsyncResult(WCL_E_SUCCESS, WCL_BLED112_ASYNC_NO_HANDLE);
+                        }
 
                         // WaitAsync is only called when the reported count is above zero. With no
                         // bonds, Res keeps Execute's 0 and the method returns without waiting.
-                        if (FBondsCount > 0)
+                        if (Rsp1.bonds > 0)
                         {
                             Res = WaitAsync();
                             if (Res == 0)
